@@ -13,9 +13,9 @@ namespace Alrivio.Local2 {
 		public AxHeapMap(AxVectorFile vfile, short vno) {
 			this.vno = vno;
 			FieldFactory ff = new FieldFactory();
-			ff.Add(AxPrimitive.Int8key);
-			ff.Add(AxPrimitive.Int16);
-			ff.Add(AxPrimitive.Handle);
+			ff.Add(AxPrimitive.KEY);
+			ff.Add(AxPrimitive.INT64);
+			ff.Add(AxPrimitive.INT32);
 
 			recsize=0;
 			int chunkCount=0;

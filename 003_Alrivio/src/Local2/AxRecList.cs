@@ -294,8 +294,8 @@ namespace Alrivio.Local2 {
 		//findex is probably zero in each of these
 
 		public int [] ScanKeys(int findex, object val, ScanOp op, int startAt, out int keycount) {
-			// Every scan returns field 0 as the key, so field 0 has to be the Int8key field.
-			if (fields[0].FixedPrimitive != AxPrimitive.Int8key) {
+			// Every scan returns field 0 as the key, so field 0 has to be the KEY field.
+			if (fields[0].FixedPrimitive != AxPrimitive.KEY) {
 				throw new Exception("ScanKeys only works if the first field is KEY"); 
 			}
 			keycount = 0;
@@ -311,7 +311,7 @@ namespace Alrivio.Local2 {
 				if (o != null) {
 					// These breaks assume records are ordered by field findex, so the first row
 					// that fails the test ends the scan.
-					if (op==ScanOp.StartsWith) {
+					if (op==ScanOp.STARTSWITH) {
 						//see if string starts with
 						if (((string)((object[])o)[findex]).StartsWith((string)val)) {
 							//it does
@@ -320,21 +320,21 @@ namespace Alrivio.Local2 {
 							//it is not there
 							break;
 						}
-					} else if (op != ScanOp.NoOp) {
+					} else if (op != ScanOp.NONE) {
 
 						//standard orderwise comparisons
 						int cmp = ((IComparable)((object[])o)[findex]).CompareTo(val);
-						// Under GT, rows are kept while the field is below val and the scan stops
+						// Under LT, rows are kept while the field is below val and the scan stops
 						// at the first field that reaches val.
-						if (op==ScanOp.GT) {
+						if (op==ScanOp.LT) {
 							if (cmp < 0) {
 								//smaller; keep it
 							} else {
 								//otherwise leave
-								break; //finished with the GT scan		
+								break; //finished with the LT scan		
 							}
-						} else if (op==ScanOp.LT) {
-							// Under LT, rows are kept while the field is at most val and the scan
+						} else if (op==ScanOp.LE) {
+							// Under LE, rows are kept while the field is at most val and the scan
 							// stops at the first larger field.
 							if (cmp > 0) {
 								//too big; leave
@@ -353,7 +353,7 @@ namespace Alrivio.Local2 {
 
 		//only use this if ScanKeyIN(key) is keyword ordered.
 		public int [] ScanKeysIN(int findex, object [] invals, int startAt, out int keycount) {
-			if (fields[0].FixedPrimitive != AxPrimitive.Int8key) {
+			if (fields[0].FixedPrimitive != AxPrimitive.KEY) {
 				throw new Exception("ScanKeysIN only works if the first field is KEY"); 
 			}
 			keycount = 0;
@@ -397,7 +397,7 @@ namespace Alrivio.Local2 {
 		}
 
 		public int FindRecNoOfKey(int key, int startAt) {
-			if (fields[0].FixedPrimitive != AxPrimitive.Int8key) {
+			if (fields[0].FixedPrimitive != AxPrimitive.KEY) {
 				throw new Exception("FindRecNoOfKey only works if the first field is KEY"); 
 			}
 			int reccount = file.GetChunkCount(vno);
@@ -420,27 +420,27 @@ namespace Alrivio.Local2 {
 				AxField f = fields[i];
 				AxPrimitive prim = f.FixedPrimitive;
 				int offs = f.Offs;
-				if (prim==AxPrimitive.Int8
-												|| prim==AxPrimitive.Int8key
-												|| prim==AxPrimitive.Handle) {
+				if (prim==AxPrimitive.HANDLE
+												|| prim==AxPrimitive.KEY
+												|| prim==AxPrimitive.INT32) {
 					AxUtil.WriteInt32(ch, offs, (int)rec[i]);
-				} else if (prim==AxPrimitive.Int2) {
+				} else if (prim==AxPrimitive.INT16) {
 					AxUtil.WriteInt16(ch, offs, (short)rec[i]);
-				} else if (prim==AxPrimitive.Int16) {
+				} else if (prim==AxPrimitive.INT64) {
 					AxUtil.WriteInt64(ch, offs, (long)rec[i]);
-				} else if (prim==AxPrimitive.Int1) {
+				} else if (prim==AxPrimitive.UINT8) {
 					ch[offs] = (byte)rec[i];
-				} else if (prim==AxPrimitive.Float64) {
+				} else if (prim==AxPrimitive.DOUBLE) {
 					AxUtil.WriteDouble(ch, offs, (double)rec[i]);
-				} else if (prim==AxPrimitive.Float128) {
+				} else if (prim==AxPrimitive.DECIMAL) {
 					AxUtil.WriteDecimal(ch, offs, (decimal)rec[i]);
-				} else if (prim==AxPrimitive.Date) {
+				} else if (prim==AxPrimitive.DATE) {
 					AxUtil.WriteDate(ch, offs, (AxDate)rec[i]);
-				} else if (prim==AxPrimitive.DateTime) {
+				} else if (prim==AxPrimitive.DATETIME) {
 					AxUtil.WriteDateTime(ch, offs, (DateTime)rec[i]);
-				} else if (prim==AxPrimitive.Bool) {
+				} else if (prim==AxPrimitive.BOOL) {
 					AxUtil.WriteBool(ch, offs, (bool)rec[i]);
-				} else if (prim==AxPrimitive.Blob) {
+				} else if (prim==AxPrimitive.BLOB) {
 					int fieldsize = fields[i].Size;
 					// The length byte takes up the first byte of the field, which leaves Size
 					// minus one bytes for data.
@@ -465,7 +465,7 @@ namespace Alrivio.Local2 {
 							Array.Copy(blob, 0, ch, offs, blob.Length);
 						}
 					}
-				} else if (prim==AxPrimitive.Str) {
+				} else if (prim==AxPrimitive.STRING) {
 					int fieldsize = fields[i].Size;
 					if (f.UsingLengthByte) {
 						fieldsize--;
@@ -507,27 +507,27 @@ namespace Alrivio.Local2 {
 			try {
 
 				int offs = rbase + f.Offs;
-				if (fromPrim==AxPrimitive.Int8
-									|| fromPrim==AxPrimitive.Int8key
-									|| fromPrim==AxPrimitive.Handle) {
+				if (fromPrim==AxPrimitive.HANDLE
+									|| fromPrim==AxPrimitive.KEY
+									|| fromPrim==AxPrimitive.INT32) {
 					return AxUtil.ReadInt32(chunk, offs);
-				} else if (fromPrim==AxPrimitive.Int2) {
+				} else if (fromPrim==AxPrimitive.INT16) {
 					return AxUtil.ReadInt16(chunk, offs);
-				} else if (fromPrim==AxPrimitive.Int16) {
+				} else if (fromPrim==AxPrimitive.INT64) {
 					return AxUtil.ReadInt64(chunk, offs);
-				} else if (fromPrim==AxPrimitive.Int1) {
+				} else if (fromPrim==AxPrimitive.UINT8) {
 					return chunk[offs];
-				} else if (fromPrim==AxPrimitive.Float64) {
+				} else if (fromPrim==AxPrimitive.DOUBLE) {
 					return AxUtil.ReadDouble(chunk, offs);
-				} else if (fromPrim==AxPrimitive.Float128) {
+				} else if (fromPrim==AxPrimitive.DECIMAL) {
 					return AxUtil.ReadDecimal(chunk, offs);
-				} else if (fromPrim==AxPrimitive.Date) {
+				} else if (fromPrim==AxPrimitive.DATE) {
 					return AxUtil.ReadDate(chunk, offs);
-				} else if (fromPrim==AxPrimitive.DateTime) {
+				} else if (fromPrim==AxPrimitive.DATETIME) {
 					return AxUtil.ReadDateTime(chunk, offs);
-				} else if (fromPrim==AxPrimitive.Bool) {
+				} else if (fromPrim==AxPrimitive.BOOL) {
 					return AxUtil.ReadBool(chunk, offs);
-				} else if (fromPrim==AxPrimitive.Blob) {
+				} else if (fromPrim==AxPrimitive.BLOB) {
 
 					// Size fits in a byte because LayoutFactory builds blob and string fields of
 					// at most 241 bytes.
@@ -549,7 +549,7 @@ namespace Alrivio.Local2 {
 						Array.Copy(chunk, offs, val, 0, realSize);
 					}
 					return val;
-				} else if (fromPrim==AxPrimitive.Str) {
+				} else if (fromPrim==AxPrimitive.STRING) {
 					byte fieldSize = (byte)f.Size;
 					byte realSize = fieldSize;
 					if (f.UsingLengthByte) {

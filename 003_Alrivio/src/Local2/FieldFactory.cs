@@ -47,23 +47,23 @@ namespace Alrivio.Local2
 			// Types not listed keep the caller's size. DATETIME takes 7 bytes.
 			switch ( ftype )
 				{
-				case AxPrimitive.REFERENCE:
+				case AxPrimitive.KEY:
 				case AxPrimitive.INT32:
-				case AxPrimitive.PRECISION64:
+				case AxPrimitive.HANDLE:
 					field.Size = 4;
 					break;
 				case AxPrimitive.INT64:
-				case AxPrimitive.DOUBLE64:
+				case AxPrimitive.DOUBLE:
 					field.Size = 8;
 					break;
 				case AxPrimitive.INT16:
 					field.Size = 2;
 					break;
-				case AxPrimitive.BYTE:
-				case AxPrimitive.BOOLEAN:
+				case AxPrimitive.UINT8:
+				case AxPrimitive.BOOL:
 					field.Size = 1;
 					break;
-				case AxPrimitive.PRECISION128:
+				case AxPrimitive.DECIMAL:
 					field.Size = 16;
 					break;
 				case AxPrimitive.DATE:
@@ -85,8 +85,8 @@ namespace Alrivio.Local2
 			{
 			if ( fields.Count < 1 )
 				throw new Exception( "FieldFactory encountered zero-size record" );
-			// The first field acts as the record key and must be INT32.
-			if ( fields[0].FixedPrimitive != AxPrimitive.INT32 )
+			// The first field acts as the record key and must be KEY.
+			if ( fields[0].FixedPrimitive != AxPrimitive.KEY )
 				throw new Exception( "FieldFactory: first field must be typed as KEY" );
 			return fields.ToArray();
 			}

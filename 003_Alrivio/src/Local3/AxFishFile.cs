@@ -156,7 +156,7 @@ namespace Alrivio.Local3
                     AxField[] fields = tlay.FieldArray;
                     bool hasHandles = false;
                     foreach (AxField fld in fields)
-                        if (fld.FixedPrimitive == AxPrimitive.HEAPFILEPTR)
+                        if (fld.FixedPrimitive == AxPrimitive.HANDLE)
                             hasHandles = true;
                     if (hasHandles)
                     {
@@ -172,7 +172,7 @@ namespace Alrivio.Local3
                                 // Field 0 is the key and is never a heap handle, so the scan
                                 // starts at 1.
                                 for (int ifld = 1; ifld < fields.Length; ifld++)
-                                    if (fields[ifld].FixedPrimitive == AxPrimitive.HEAPFILEPTR)
+                                    if (fields[ifld].FixedPrimitive == AxPrimitive.HANDLE)
                                     {
                                         string problem = null;
                                         if (!(rec[ifld] is int))
@@ -558,7 +558,7 @@ namespace Alrivio.Local3
                         field.Description = "Field will be added";
                         field.FieldName = new_flay.Name;
                         field.NewProperty = new_flay.Property;
-                        field.OldExtPrimitive = AxPrimitive.NONE;
+                        field.OldExtPrimitive = AxPrimitive.NULL;
                         field.NewExtPrimitive = new_flay.ExtPrimitive;
                     }
                     else
@@ -569,14 +569,14 @@ namespace Alrivio.Local3
                         field.NewProperty = new_flay.Property;
                         if (field.NewExtPrimitive == field.OldExtPrimitive)
                         {// may be slight change in the name or length constraints
-                            field.ChangeMode = PropertyChangeMode.UNCHANGED;
+                            field.ChangeMode = PropertyChangeMode.NoChange;
                             // Only re-build string if the length constraints got tighter.
                             if (field.NewProperty.MaxLength < field.OldProperty.MaxLength ||
                                 field.NewProperty.MinLength > field.OldProperty.MinLength)
                             {
-                                if (field.NewExtPrimitive == AxPrimitive.TEXT)
+                                if (field.NewExtPrimitive == AxPrimitive.STRING)
                                 {
-                                    field.ChangeMode = PropertyChangeMode.RESTRING;
+                                    field.ChangeMode = PropertyChangeMode.LossConversion;
                                     field.Description = "Data may be truncated or lengthened";
                                 }
                                 else if (field.NewExtPrimitive == AxPrimitive.BLOB)
@@ -588,15 +588,15 @@ namespace Alrivio.Local3
                                 }
                             }
                         }
-                        else if (field.NewExtPrimitive == AxPrimitive.FLOAT64
-                              || field.NewExtPrimitive == AxPrimitive.FLOAT32)
+                        else if (field.NewExtPrimitive == AxPrimitive.DOUBLE
+                              || field.NewExtPrimitive == AxPrimitive.DECIMAL)
                         {
                             // Every integer source can become a float without the change being
                             // refused; other sources, including text, cannot.
-                            if (field.OldExtPrimitive == AxPrimitive.INTEGER8
-                             || field.OldExtPrimitive == AxPrimitive.INTEGER16
-                             || field.OldExtPrimitive == AxPrimitive.INTEGER32
-                             || field.OldExtPrimitive == AxPrimitive.INTEGER64)
+                            if (field.OldExtPrimitive == AxPrimitive.UINT8
+                             || field.OldExtPrimitive == AxPrimitive.INT16
+                             || field.OldExtPrimitive == AxPrimitive.INT32
+                             || field.OldExtPrimitive == AxPrimitive.INT64)
                                 field.SetAsSafeConversion();
                             else
                             {
@@ -604,13 +604,13 @@ namespace Alrivio.Local3
                                 changeInfo.Allowed = false;
                             }
                         }
-                        else if (field.NewExtPrimitive == AxPrimitive.INTEGER8)
+                        else if (field.NewExtPrimitive == AxPrimitive.UINT8)
                         {
-                            if (field.OldExtPrimitive == AxPrimitive.INTEGER16
-                             || field.OldExtPrimitive == AxPrimitive.INTEGER32
-                             || field.OldExtPrimitive == AxPrimitive.INTEGER64
-                             || field.OldExtPrimitive == AxPrimitive.FLOAT32
-                             || field.OldExtPrimitive == AxPrimitive.FLOAT64)
+                            if (field.OldExtPrimitive == AxPrimitive.INT16
+                             || field.OldExtPrimitive == AxPrimitive.INT32
+                             || field.OldExtPrimitive == AxPrimitive.INT64
+                             || field.OldExtPrimitive == AxPrimitive.DECIMAL
+                             || field.OldExtPrimitive == AxPrimitive.DOUBLE)
                                 field.SetAsLossConversion();
                             else
                             {
@@ -618,14 +618,14 @@ namespace Alrivio.Local3
                                 changeInfo.Allowed = false;
                             }
                         }
-                        else if (field.NewExtPrimitive == AxPrimitive.INTEGER16)
+                        else if (field.NewExtPrimitive == AxPrimitive.INT16)
                         {
-                            if (field.OldExtPrimitive == AxPrimitive.INTEGER8)
+                            if (field.OldExtPrimitive == AxPrimitive.UINT8)
                                 field.SetAsSafeConversion();
-                            else if (field.OldExtPrimitive == AxPrimitive.INTEGER32
-                                  || field.OldExtPrimitive == AxPrimitive.INTEGER64
-                                  || field.OldExtPrimitive == AxPrimitive.FLOAT32
-                                  || field.OldExtPrimitive == AxPrimitive.FLOAT64)
+                            else if (field.OldExtPrimitive == AxPrimitive.INT32
+                                  || field.OldExtPrimitive == AxPrimitive.INT64
+                                  || field.OldExtPrimitive == AxPrimitive.DECIMAL
+                                  || field.OldExtPrimitive == AxPrimitive.DOUBLE)
                                 field.SetAsLossConversion();
                             else
                             {
@@ -633,14 +633,14 @@ namespace Alrivio.Local3
                                 changeInfo.Allowed = false;
                             }
                         }
-                        else if (field.NewExtPrimitive == AxPrimitive.INTEGER32)
+                        else if (field.NewExtPrimitive == AxPrimitive.INT32)
                         {
-                            if (field.OldExtPrimitive == AxPrimitive.INTEGER8
-                             || field.OldExtPrimitive == AxPrimitive.INTEGER16)
+                            if (field.OldExtPrimitive == AxPrimitive.UINT8
+                             || field.OldExtPrimitive == AxPrimitive.INT16)
                                 field.SetAsSafeConversion();
-                            else if (field.OldExtPrimitive == AxPrimitive.INTEGER64
-                                  || field.OldExtPrimitive == AxPrimitive.FLOAT32
-                                  || field.OldExtPrimitive == AxPrimitive.FLOAT64)
+                            else if (field.OldExtPrimitive == AxPrimitive.INT64
+                                  || field.OldExtPrimitive == AxPrimitive.DECIMAL
+                                  || field.OldExtPrimitive == AxPrimitive.DOUBLE)
                                 field.SetAsLossConversion();
                             else
                             {
@@ -648,14 +648,14 @@ namespace Alrivio.Local3
                                 changeInfo.Allowed = false;
                             }
                         }
-                        else if (field.NewExtPrimitive == AxPrimitive.INTEGER64)
+                        else if (field.NewExtPrimitive == AxPrimitive.INT64)
                         {
-                            if (field.OldExtPrimitive == AxPrimitive.INTEGER8
-                             || field.OldExtPrimitive == AxPrimitive.INTEGER16
-                             || field.OldExtPrimitive == AxPrimitive.INTEGER32)
+                            if (field.OldExtPrimitive == AxPrimitive.UINT8
+                             || field.OldExtPrimitive == AxPrimitive.INT16
+                             || field.OldExtPrimitive == AxPrimitive.INT32)
                                 field.SetAsSafeConversion();
-                            else if (field.OldExtPrimitive == AxPrimitive.FLOAT32
-                                  || field.OldExtPrimitive == AxPrimitive.FLOAT64)
+                            else if (field.OldExtPrimitive == AxPrimitive.DECIMAL
+                                  || field.OldExtPrimitive == AxPrimitive.DOUBLE)
                                 field.SetAsLossConversion();
                             else
                             {
@@ -669,7 +669,7 @@ namespace Alrivio.Local3
                         else if (field.OldExtPrimitive == AxPrimitive.DATE
                              && field.NewExtPrimitive == AxPrimitive.DATETIME)
                             field.SetAsSafeConversion();
-                        else if (field.NewExtPrimitive == AxPrimitive.TEXT)
+                        else if (field.NewExtPrimitive == AxPrimitive.STRING)
                             field.SetAsLossConversion();
                         else
                         {
@@ -789,7 +789,7 @@ namespace Alrivio.Local3
                     } // for igen each property in new list
 
                     fields[0] = new AxTypeChangeInfo.TCIField(); // fake TCIField
-                    fields[0].ChangeMode = PropertyChangeMode.UNCHANGED;
+                    fields[0].ChangeMode = PropertyChangeMode.NoChange;
                     // The key is copied as is, so records keep their keys in the new type and
                     // references to them stay valid.
                     oldIndex[0] = 0;
@@ -824,14 +824,14 @@ namespace Alrivio.Local3
                                     {
                                         // get old property value
                                         object prop = oldRec[oldIndex[inull]];
-                                        if (field.ChangeMode == PropertyChangeMode.UNCHANGED)
+                                        if (field.ChangeMode == PropertyChangeMode.NoChange)
                                             newargs[inull] = prop;
-                                        else if (field.ChangeMode == PropertyChangeMode.NUMERIC)
+                                        else if (field.ChangeMode == PropertyChangeMode.SafeConversion)
                                             newargs[inull] = AxUtil.Convert(prop, AxUtil.PrimitiveToType(field.NewExtPrimitive));
-                                        else if (field.ChangeMode == PropertyChangeMode.RESTRING)
+                                        else if (field.ChangeMode == PropertyChangeMode.LossConversion)
                                         {
-                                            if (field.OldExtPrimitive == AxPrimitive.TEXT
-                                             && field.NewExtPrimitive == AxPrimitive.TEXT)
+                                            if (field.OldExtPrimitive == AxPrimitive.STRING
+                                             && field.NewExtPrimitive == AxPrimitive.STRING)
                                             {
                                                 string s = "";
                                                 if (prop is string)
@@ -853,7 +853,7 @@ namespace Alrivio.Local3
                                             else
                                             {
                                                 newargs[inull] = AxUtil.Convert(prop, AxUtil.PrimitiveToType(field.NewExtPrimitive));
-                                                if (field.NewExtPrimitive == AxPrimitive.TEXT)
+                                                if (field.NewExtPrimitive == AxPrimitive.STRING)
                                                 {
                                                     string s = (string)newargs[inull];
                                                     if (s.Length > field.NewProperty.MaxLength)
@@ -862,12 +862,12 @@ namespace Alrivio.Local3
                                             }
                                         }
                                     } // if property existed in old list.
-                                    if (field.NewExtPrimitive == AxPrimitive.TEXT
-                                     && newtlay.FieldLayouts[inull].Field.FixedPrimitive == AxPrimitive.HEAPFILEPTR
+                                    if (field.NewExtPrimitive == AxPrimitive.STRING
+                                     && newtlay.FieldLayouts[inull].Field.FixedPrimitive == AxPrimitive.HANDLE
                                      && newargs[inull] is string)
                                         newargs[inull] = heap.Store((string)newargs[inull]);
                                     else if (field.NewExtPrimitive == AxPrimitive.BLOB
-                                      && newtlay.FieldLayouts[inull].Field.FixedPrimitive == AxPrimitive.HEAPFILEPTR
+                                      && newtlay.FieldLayouts[inull].Field.FixedPrimitive == AxPrimitive.HANDLE
                                       && newargs[inull] is byte[])
                                     {
                                         byte[] blob = (byte[])newargs[inull];
@@ -1119,7 +1119,7 @@ namespace Alrivio.Local3
             Hashtable origProps = recordToHash(tlay, rec);
             // free strings and blobs
             for (int i = 0; i < tlay.FieldLayouts.Count; i++)
-                if (tlay.FieldLayouts[i].Field.FixedPrimitive == AxPrimitive.HEAPFILEPTR)
+                if (tlay.FieldLayouts[i].Field.FixedPrimitive == AxPrimitive.HANDLE)
                 {
                     int h = (int)rec[i];
                     if (h != 0) // if it's allocated
@@ -1170,10 +1170,10 @@ namespace Alrivio.Local3
                 object val = rec[i];
                 if (val == null)
                     throw new Exception("internal TY^6");
-                if (flay.Field.FixedPrimitive == AxPrimitive.HEAPFILEPTR)
+                if (flay.Field.FixedPrimitive == AxPrimitive.HANDLE)
                 {
                     int x = (int)val;
-                    if (flay.ExtPrimitive == AxPrimitive.TEXT)
+                    if (flay.ExtPrimitive == AxPrimitive.STRING)
                     {
                         // Handle 0 reads back as "" for text and null for a blob, the mirror of
                         // how hashToRecord2 stores empty values.
@@ -1228,7 +1228,7 @@ namespace Alrivio.Local3
                 object origValue = origRec[irec];
                 object finalValue = finalProps[flay.Name];
                 object finalFlatValue = null;
-                if (flay.ExtPrimitive == AxPrimitive.TEXT)
+                if (flay.ExtPrimitive == AxPrimitive.STRING)
                 {
                     // if final is null, use original pointer:
                     if (finalValue == null && origValue != null)
@@ -1243,14 +1243,14 @@ namespace Alrivio.Local3
                         }
                         AxUtil.CheckType(typeof(string), finalValue);
                         // if original pointer exists, delete it
-                        if (flay.Field.FixedPrimitive == AxPrimitive.HEAPFILEPTR
+                        if (flay.Field.FixedPrimitive == AxPrimitive.HANDLE
                          && origValue != null && (int)origValue != 0)
                         {
                             origProps[flay.Name] = heap.GetString((int)origValue);
                             heap.Delete((int)origValue);
                         }
                         // write new string and set finalFlatValue
-                        if (flay.Field.FixedPrimitive == AxPrimitive.HEAPFILEPTR)
+                        if (flay.Field.FixedPrimitive == AxPrimitive.HANDLE)
                         {
                             // Handle 0 stands for the empty string, so zero-length text uses no
                             // heap space.
@@ -1278,14 +1278,14 @@ namespace Alrivio.Local3
                         }
                         AxUtil.CheckType(typeof(byte[]), finalValue);
                         // if original pointer exists, delete it
-                        if (flay.Field.FixedPrimitive == AxPrimitive.HEAPFILEPTR
+                        if (flay.Field.FixedPrimitive == AxPrimitive.HANDLE
                          && origValue != null && (int)origValue != 0)
                         {
                             origProps[flay.Name] = heap.GetBlob((int)origValue);
                             heap.Delete((int)origValue);
                         }
                         // write new blob and set finalFlatValue
-                        if (flay.Field.FixedPrimitive == AxPrimitive.HEAPFILEPTR)
+                        if (flay.Field.FixedPrimitive == AxPrimitive.HANDLE)
                         {
                             if (((byte[])finalValue).Length == 0)
                                 finalFlatValue = 0; // use 0 for length 0, not an address
@@ -1381,7 +1381,7 @@ namespace Alrivio.Local3
             foreach (AxProperty axprop in usertype.Properties)
             {
                 AxPrimitive ap = AxUtil.PrimitiveByName(axprop.TypeName);
-                if (ap != AxPrimitive.NONE)
+                if (ap != AxPrimitive.NULL)
                 {
                     if (axprop.IsReference)
                         throw new Exception("Internal 4HCLP");
@@ -1426,7 +1426,7 @@ namespace Alrivio.Local3
             LayoutFactory factory = new LayoutFactory(null);
             factory.Add("key", AxPrimitive.KEY, new AxProperty("key",
                 "key", null, null));
-            factory.Add("^ver", AxPrimitive.INTEGER16, new AxProperty("^ver",
+            factory.Add("^ver", AxPrimitive.INT16, new AxProperty("^ver",
                 "int16", null, null));
             factory.Add("serial", AxPrimitive.BLOB, new AxProperty("serial",
                 "blob", null, null, 0, int.MaxValue, false));
@@ -1705,7 +1705,7 @@ namespace Alrivio.Local3
             if (fldidx <= 0)
                 return new IndexReader(tlay.Mainlist, 0); // sort by keyfield = natural order for this vector.
 
-            if (flay.ExtPrimitive == AxPrimitive.NONE || flay.ExtPrimitive == AxPrimitive.BLOB)
+            if (flay.ExtPrimitive == AxPrimitive.NULL || flay.ExtPrimitive == AxPrimitive.BLOB)
                 return null;
 
             // Get rid of index if corrupted
@@ -1740,7 +1740,7 @@ namespace Alrivio.Local3
                         if (recKey != 0) // if null, skip it!
                         {
                             object fieldVal = src[fldidx];
-                            if (flay.Field.FixedPrimitive == AxPrimitive.HEAPFILEPTR)
+                            if (flay.Field.FixedPrimitive == AxPrimitive.HANDLE)
                                 fieldVal = ((int)fieldVal == 0) ? "" : heap.GetString((int)fieldVal);
                             sorter.Add(recKey, (IComparable)fieldVal);
                         }
@@ -1750,7 +1750,7 @@ namespace Alrivio.Local3
                 // in their first 8 characters after uppercasing can therefore land in any order
                 // relative to each other.
                 sorter.SortByValue();
-                bool makeIndexable = flay.ExtPrimitive == AxPrimitive.TEXT;
+                bool makeIndexable = flay.ExtPrimitive == AxPrimitive.STRING;
                 int leng = sorter.Count;
                 for (int isort = 0; isort < leng; isort++)
                 {
@@ -1789,8 +1789,8 @@ namespace Alrivio.Local3
         {
             FieldFactory factory = new FieldFactory();
             factory.Add(AxPrimitive.KEY);
-            if (flay.ExtPrimitive == AxPrimitive.TEXT)
-                factory.Add(AxPrimitive.TEXT, STRINGINDEXBYTES, true); // special field
+            if (flay.ExtPrimitive == AxPrimitive.STRING)
+                factory.Add(AxPrimitive.STRING, STRINGINDEXBYTES, true); // special field
             else
                 factory.Add(flay.ExtPrimitive);
             return factory;
@@ -1840,7 +1840,7 @@ namespace Alrivio.Local3
                             // Text index entries hold the uppercased first STRINGINDEXCHARS
                             // characters, so the old value has to be folded the same way before it
                             // can be found. Example: "Hamburger" is stored as "HAMBURGE".
-                            if (flay.ExtPrimitive == AxPrimitive.TEXT)
+                            if (flay.ExtPrimitive == AxPrimitive.STRING)
                                 fldval = MakeStringIndexable(oldHeapProps[flay.Name]);
                             else if (flay.ExtPrimitive == AxPrimitive.BLOB)
                                 fldval = oldHeapProps[flay.Name];
@@ -1860,7 +1860,7 @@ namespace Alrivio.Local3
                         if (doInsert)
                         {
                             object fldval;
-                            if (flay.ExtPrimitive == AxPrimitive.TEXT)
+                            if (flay.ExtPrimitive == AxPrimitive.STRING)
                                 fldval = MakeStringIndexable(newHeapProps[flay.Name]);
                             else if (flay.ExtPrimitive == AxPrimitive.BLOB)
                                 fldval = newHeapProps[flay.Name];

@@ -25,9 +25,9 @@ namespace Alrivio.Local3 {
 			AxPrimitive prim = extPrim;
 			bool usingLengthByte = false;
 			byte size=0;
-			if (extPrim==AxPrimitive.Str) {
+			if (extPrim==AxPrimitive.STRING) {
 				// Strings of fixed length up to 100 chars take 200 bytes, and those up to 20 chars
-				// take 41 bytes with the length byte; anything else is stored as an Int8 field.
+				// take 41 bytes with the length byte; anything else is stored as a HANDLE field.
 				if (prop.MinLength==prop.MaxLength && prop.MaxLength <= 100) {
 					//store at twice the length to allow for UNICODE.
 					size = (byte)(prop.MaxLength * 2);
@@ -35,18 +35,18 @@ namespace Alrivio.Local3 {
 					usingLengthByte = true;
 					size = (byte)(prop.MaxLength * 2 + 1);
 				} else {
-					prim = AxPrimitive.Int8;
+					prim = AxPrimitive.HANDLE;
 				}
-			} else if (extPrim==AxPrimitive.Blob) {
+			} else if (extPrim==AxPrimitive.BLOB) {
 				// Fixed blobs go up to 240 bytes and variable blobs up to 40 bytes plus the length
-				// byte; anything larger is stored as an Int8 field.
+				// byte; anything larger is stored as a HANDLE field.
 				if (prop.MinLength==prop.MaxLength && prop.MaxLength <= 240) {
 					size = (byte)prop.MaxLength;
 				} else if (prop.MaxLength <= 40) { // max 40 bytes, *plus* length byte
 					usingLengthByte = true;
 					size = (byte)(prop.MaxLength + 1);
 				} else {
-					prim = AxPrimitive.Int8;
+					prim = AxPrimitive.HANDLE;
 				}
 			}			
 			// The FieldFactory gives each field its offset in the order that Add is called, so the
