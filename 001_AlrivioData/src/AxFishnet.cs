@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Alrivio.Util;
-using Alrivio.Local;
+using Alrivio.Local3;
 using System.Runtime.Serialization;
 
 namespace Alrivio.Data

@@ -1,7 +1,7 @@
 using System;
 using System.Xml;
 using Alrivio.Util;
-using Alrivio.Local;
+using Alrivio.Local3;
 using Db = System.Data;
 using System.Runtime.Remoting;
 using System.Collections;

@@ -2,7 +2,7 @@ using System;
 using System.Collections;
 using System.Windows.Forms;
 using System.Xml;
-using Alrivio.Local;
+using Alrivio.Local3;
 using Alrivio.Util;
 
 namespace Alrivio.Data

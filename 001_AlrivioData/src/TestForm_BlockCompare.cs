@@ -4,7 +4,7 @@ using System.Drawing;
 using System.Runtime.CompilerServices;
 using System.Windows.Forms;
 
-using Alrivio.Local;
+using Alrivio.Local3;
 using Alrivio.Data;
 #endregion
 

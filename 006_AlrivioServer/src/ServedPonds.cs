@@ -5,7 +5,7 @@ using System.Data;
 using System.IO;
 using System.Text;
 using Alrivio.Data;
-using Alrivio.Local;
+using Alrivio.Local3;
 using Alrivio.Util;
 
 namespace Alrivio.Server
