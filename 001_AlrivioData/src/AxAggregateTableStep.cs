@@ -62,7 +62,8 @@ namespace Alrivio.Data
         {
             base.Sweep(priorResultColumns, ref linkFound, paramShed);
             // Each sweep makes a hidden summary table in the owning fishnet named owner name +
-            // "_sum" + counter, e.g. Sales_sum1, then Sales_sum2 on the next sweep.
+            // "_sum" + counter, e.g. Sales_sum1 for the table's first summary step; the counter
+            // restarts with each sweep, so a new sweep names it the same.
             AxTypedTableDef t = new AxTypedTableDef(owner.owner);
             // Unnamed tables are generated with numbers; also unnamed tables are not persistent meaning they do not appear in the fishnet table list.
             t.Name = owner.Name + SUMSUFFIX + (++owner.autoTableNumber);
@@ -81,7 +82,7 @@ namespace Alrivio.Data
             AddColsNoDups(UsedColumns, found, false);
             foreach (OutputDef od in Outputs)
             {
-                AxFieldInfo fi = new AxFieldInfo(od.OutputColumnName, AxPrimitive.Decimal, null);
+                AxFieldInfo fi = new AxFieldInfo(od.OutputColumnName, AxPrimitive.DECIMAL, null);
                 t.BaseColumns.Add(fi);
             }
             // The summary table records this step's table as a dependency so it is rebuilt from

@@ -9,7 +9,7 @@ namespace Alrivio.Data
     [Serializable()]
     public class AxSequenceTableDef : AxTableDef
     {
-        public AxPrimitive Primitive = AxPrimitive.Float;
+        public AxPrimitive Primitive = AxPrimitive.INT32;
         public string RangeStartExpr = "1";
         public string RangeEndExpr = "100";
         public int StepValue = 1;

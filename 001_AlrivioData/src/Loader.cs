@@ -1479,22 +1479,22 @@ namespace Alrivio.Data
             ScanOp scanOp;
             if (filter.Operator == '$')
             {
-                scanOp = ScanOp.StartsWith;
+                scanOp = ScanOp.STARTSWITH;
                 // For 'starts with', the same key is used as the prefix for the scan, and
                 // Value2/Parameter2 are not used.
                 upperKey = lowerKey;
             }
             else if (filter.Operator2 == '-')
             {
-                scanOp = ScanOp.Unbounded;
+                scanOp = ScanOp.NONE;
             }
             else if (filter.Operator2 == ']')
             {
-                scanOp = ScanOp.LessThanOrEqualTo;
+                scanOp = ScanOp.LE;
             }              
             else if (filter.Operator2 == ')')
             {
-                scanOp = ScanOp.LessThan;
+                scanOp = ScanOp.LT;
             }
             else
             {

@@ -1,3 +1,5 @@
+using Alrivio.Util;
+
 namespace Alrivio.Data
 {
     public enum AggregateKind { Sum,Average,Min,Max,Count }
