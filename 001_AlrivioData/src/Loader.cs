@@ -125,10 +125,14 @@ namespace Alrivio.Data
 			{
 				AxFastFilterTableStep filter = (AxFastFilterTableStep)fstep;
 				AxFieldInfo fi0 = filter.UsedColumns[0];
-				object lowerVal;
+				object lowerVal = null;
 				object val = row[fi0.Name];
 
-				if (filter.Parameter == null)
+				// an open end ('-') has no value to convert, as in loadKeyList
+				if (filter.Operator == '-')
+				{
+				}
+				else if (filter.Parameter == null)
 				{
 					try
 					{
@@ -147,8 +151,11 @@ namespace Alrivio.Data
 					lowerVal = p.SingleValue;
 				}
 
-				object upperVal;
-				if (filter.Parameter2 == null)
+				object upperVal = null;
+				if (filter.Operator2 == '-')
+				{
+				}
+				else if (filter.Parameter2 == null)
 				{
 					try
 					{
