@@ -425,6 +425,12 @@ namespace Axis.Launchpad
             }
 
         /// <summary>
+        /// Starts a program with its arguments. Tests put their own here to see what would be
+        /// started.
+        /// </summary>
+        internal static Func<string, string, System.Diagnostics.Process> StartProcess = System.Diagnostics.Process.Start;
+
+        /// <summary>
         /// Builds the command line "C&lt;host&gt; &lt;port&gt; &lt;axisID&gt;" for a server or
         /// "F&lt;path&gt;" for a file, then starts axisbase1.exe from the launcher's own folder.
         /// </summary>
@@ -447,7 +453,7 @@ namespace Axis.Launchpad
 
                 try
                     {
-                    System.Diagnostics.Process.Start(GetPathInExeDir("axisbase1.exe"), args);
+                    StartProcess(GetPathInExeDir("axisbase1.exe"), args);
                     }
                 catch (Exception e)
                     {
