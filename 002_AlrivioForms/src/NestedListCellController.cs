@@ -27,7 +27,7 @@ namespace Alrivio.Forms
 			if (CellDef.Hyperlink != null) {
 				Hyperlink hlink = CellDef.Hyperlink;
 				// Nesting stops below level 6, which bounds recursion when lists nest each other.
-				if (hlink.LinkMode == HyperlinkMode.NestedDisplay && nestLevel < 6) {
+				if (hlink.LinkMode == CellLinkMode.Embed && nestLevel < 6) {
 					NutBase ret = hlink.Target.Resolve (nutGroup, owningNut);
 					if (ret is ListNut) {
 						ListNut lnut = (ListNut) ret;
@@ -62,7 +62,7 @@ namespace Alrivio.Forms
 			{
 			// Without a built nested list, the cell measures like an ordinary cell.
 			if (CellDef.Hyperlink == null || nestedList == null
-			 || CellDef.Hyperlink.LinkMode != HyperlinkMode.NestedDisplay)
+			 || CellDef.Hyperlink.LinkMode != CellLinkMode.Embed)
 				return base.Measure (row, pageBreakEveryY,
 				  thisCellY, nextPageWhiteY, lastPageMaxY, out heightPlus, out fitsOnPage);
 
@@ -86,7 +86,7 @@ namespace Alrivio.Forms
 			
 			// Returning false tells the caller nothing was painted here.
 			if (CellDef.Hyperlink == null || nestedList == null
-			 || CellDef.Hyperlink.LinkMode != HyperlinkMode.NestedDisplay)
+			 || CellDef.Hyperlink.LinkMode != CellLinkMode.Embed)
 				return false;
 
 			// An empty fill colour paints the nested list background white.

@@ -90,7 +90,7 @@ namespace Alrivio.Forms
                 lnut.Repeater.Cells[0].Width = 150;
                 lnut.Repeater.Cells[1].Width = 150;
                 // Tab-separated: "c:list" followed by the choices offered in the type cell.
-                lnut.Repeater.Cells[1].Ctrl = "c:list\t-skip this column-\tstring\tbool\tinteger\tdecimal\tdate-time";
+                ((CellData)lnut.Repeater.Cells[1]).Ctrl = "c:list\t-skip this column-\tstring\tbool\tinteger\tdecimal\tdate-time";
 
                 MemoryDataManager dmgr = new MemoryDataManager(new AxParameterShed(), ds, null);
                 {

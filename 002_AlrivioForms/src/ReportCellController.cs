@@ -108,7 +108,7 @@ namespace Alrivio.Forms
 		{
 			//re srv: Don't recurse for 2 reasons - wd give bad results, and may not need it -
 			// the nest may just be a hyperlink (fields or query string).
-			if (CellDef.Hyperlink == null || nestedList == null || CellDef.Hyperlink.LinkMode != HyperlinkLinkMode.ExpandSubReport)
+			if (CellDef.Hyperlink == null || nestedList == null || CellDef.Hyperlink.LinkMode != CellLinkMode.Embed)
 			{	//ask the base, which doesn't know about nests, but pass the parameters thru
 				int x = base.Measure(row, pageBreakEveryY, thisCellY, nextPageWhiteY, lastPageMaxY, out heightPlus, out fitsOnPage);
 				return x;
@@ -131,7 +131,7 @@ namespace Alrivio.Forms
 		{
 			// Returning false leaves the nested area unpainted by this cell, matching the fallback
 			// in Measure.
-			if (CellDef.Hyperlink == null || nestedList == null || CellDef.Hyperlink.LinkMode != HyperlinkLinkMode.ExpandSubReport)
+			if (CellDef.Hyperlink == null || nestedList == null || CellDef.Hyperlink.LinkMode != CellLinkMode.Embed)
 			{
 				return false;
 			}
