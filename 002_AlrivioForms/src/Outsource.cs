@@ -281,10 +281,10 @@ namespace Alrivio.Forms
         private void compile()
         {
             string execPath = AppDomain.CurrentDomain.BaseDirectory;
-            // A trailing backslash is ensured because the Alrivio library paths below are built by
+            // A trailing separator is ensured because the Alrivio library paths below are built by
             // plain concatenation.
-            if (execPath.EndsWith("\\") == false)
-                execPath += "\\";
+            if (execPath.EndsWith(Path.DirectorySeparatorChar.ToString()) == false)
+                execPath += Path.DirectorySeparatorChar;
 
             Microsoft.CSharp.CSharpCodeProvider provider = new Microsoft.CSharp.CSharpCodeProvider();
             System.CodeDom.Compiler.CompilerParameters iparameters = new System.CodeDom.Compiler.CompilerParameters();
@@ -292,11 +292,11 @@ namespace Alrivio.Forms
             // once the nut is dirtied.
             iparameters.GenerateInMemory = true;
             iparameters.GenerateExecutable = false;
-            iparameters.ReferencedAssemblies.Add("system.dll");
-            iparameters.ReferencedAssemblies.Add("system.data.dll");
-            iparameters.ReferencedAssemblies.Add("system.drawing.dll");
-            iparameters.ReferencedAssemblies.Add("system.windows.forms.dll");
-            iparameters.ReferencedAssemblies.Add("system.xml.dll");
+            iparameters.ReferencedAssemblies.Add("System.dll");
+            iparameters.ReferencedAssemblies.Add("System.Data.dll");
+            iparameters.ReferencedAssemblies.Add("System.Drawing.dll");
+            iparameters.ReferencedAssemblies.Add("System.Windows.Forms.dll");
+            iparameters.ReferencedAssemblies.Add("System.Xml.dll");
             iparameters.ReferencedAssemblies.Add(execPath + "Alrivio.Data.dll");
             iparameters.ReferencedAssemblies.Add(execPath + "Alrivio.Util.dll");
             iparameters.ReferencedAssemblies.Add(execPath + "Alrivio.Forms.dll");
