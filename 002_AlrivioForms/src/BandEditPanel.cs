@@ -336,7 +336,7 @@ namespace Alrivio.Forms {
 				// The text is measured in the panel font, wrapped at 400 px, then 12 is added and
 				// the result snapped. For example, 87.4 measured becomes 99 before snapping.
 				string s = "";
-				if (!InputBox.Execute(FindForm(), "Text", "Enter text", ref s))
+				if (!InputBox.Execute(FindForm(), "Text", "Enter text", ref s, 0, 32767))
 					return;
 				CellStaticText cst = new CellStaticText();
 				cst.Text = s;
@@ -364,7 +364,7 @@ namespace Alrivio.Forms {
 
 			if (cc.CellDef is CellStaticText) {
 				string s = cc.DesignControl.Text;
-				if (!InputBox.Execute(FindForm(), "Text", "Enter text", ref s))
+				if (!InputBox.Execute(FindForm(), "Text", "Enter text", ref s, 0, 32767))
 					return;
 				cc.DesignControl.Text = s;
 				((CellStaticText) cc.CellDef).Text = s;
@@ -1251,6 +1251,4 @@ namespace Alrivio.Forms {
 			}
 		}
 	}
-	// UI event on Band Editor panel
-	public delegate void BandEditEventHandler(Alrivio.Forms.BandEditPanel bep, int x, int screenX, int screenY);
 }

@@ -329,7 +329,7 @@ namespace Alrivio.Forms {
                 BulkOpStep step = opNut.Steps[remainingSteps[0]];
                 // A preview step is dequeued before the pause, so Continue resumes with the step
                 // after it. finishedNormally stays false, so no completion message is shown.
-                if (step.Kind==BulkOpStepKind.PreviewData) {
+                if (step.Kind==BulkOpStepKind.UserReview) {
                     ePausedForPreviewPanel.Visible=true;
                     eTabs.SelectedTab = ePreviewPage;
                     finishedNormally=false;

@@ -125,7 +125,7 @@ namespace Alrivio.Forms {
 				controlClause = cs.Get('c');
 
 			//then, write the parameter appropriately for its type
-			if (param.Primitive == AxPrimitive.String) {
+			if (param.Primitive == AxPrimitive.STRING) {
 				if (controlClause != null && controlClause.Head == "list")
 					return new ListParamCellPainter(param, font, cc, cs, false);
 				if (controlClause != null && controlClause.Head == "combo")
@@ -139,17 +139,17 @@ namespace Alrivio.Forms {
 				//else:
 				return new TextParamCellPainter(param, font, cc);
 			}
-			if (param.Primitive == AxPrimitive.Bool)
+			if (param.Primitive == AxPrimitive.BOOL)
 				return new CheckboxParamCellPainter(param, font, cc, true, false);
-			if (AxUtil.IsPrimitiveNumeric(param.Primitive) || param.Primitive == AxPrimitive.Guid) {
+			if (AxUtil.IsPrimitiveNumeric(param.Primitive) || param.Primitive == AxPrimitive.KEY) {
 				if (param.IsReference)
 					return new ReferenceListParamCellPainter(param, font, cc, mainPond);
 				//else:
 				return new TextParamCellPainter(param, font, cc);
 			}
-			if (param.Primitive == AxPrimitive.Date)
+			if (param.Primitive == AxPrimitive.DATE)
 				return new DateParamCellPainter(param, font, cc);
-			if (param.Primitive == AxPrimitive.DateTime)
+			if (param.Primitive == AxPrimitive.DATETIME)
 				return new DateTimeParamCellPainter(param, font, cc);
 
 			//else:
@@ -212,7 +212,7 @@ namespace Alrivio.Forms {
 			}
 			//else:
 			ArrayList v = new ArrayList(epValues.Length);
-			if (param.Primitive == AxPrimitive.String)
+			if (param.Primitive == AxPrimitive.STRING)
 				v.AddRange(epValues);
 			else {
 				Type epType = AxUtil.PrimitiveToType(param.Primitive);

@@ -2,7 +2,6 @@ using System.Data;
 using System.Drawing;
 using System.Windows.Forms;
 
-using Alrivio.Application;
 using Alrivio.Util;
 
 namespace Alrivio.Forms

@@ -65,6 +65,7 @@ namespace Alrivio.Forms
         BulkOp = 6,
         Code = 7,
         UserDef = 8,
+        Any = 9,
     }
 
     public enum NutEditingContext

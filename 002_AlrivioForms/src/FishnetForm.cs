@@ -308,7 +308,7 @@ namespace Alrivio.Forms {
 
         /// <summary>
         /// Fills the form from the nut. Unless the context is DesignFirst, it resolves params,
-        /// verifies quietly and opens on the preview. In HandOff mode a failure disposes the form,
+        /// verifies quietly and opens on the preview. In ResultsOnly mode a failure disposes the form,
         /// and on success the form shows only the data.
         /// </summary>
         public override void Execute(NutEditingContext editingContext, NutGroup group, NutBase nut, Form mdi, INutWindowManager nutWindowManager, IHelpProvider hintSink, AxArgumentSet seedParams,
@@ -357,7 +357,7 @@ namespace Alrivio.Forms {
                     }
                     // The finally block still runs after this return, but base.Execute is skipped
                     // because the form is disposed.
-                    if (failed && editingContext == NutEditingContext.HandOff) {
+                    if (failed && editingContext == NutEditingContext.ResultsOnly) {
                         // Abandon this fishnet, since its data could not be shown.
                         Dispose(); // ok to call more than once
                         return;
@@ -375,7 +375,7 @@ namespace Alrivio.Forms {
             }
             // Moves the results and the parameter link out of the tab control onto the form
             // itself, then hides the tabs.
-            if (editingContext == NutEditingContext.HandOff) {
+            if (editingContext == NutEditingContext.ResultsOnly) {
                 SuspendLayout();
                 eResultsSeries.Parent = this;
                 eResultsButtonPanel.Parent = this;

@@ -20,9 +20,9 @@ namespace Alrivio.Forms
 		/// the class name at the same index here, so reorder or extend both together.
 		/// </summary>
 		public static string[] NUTCLASSNAMES = { "FishnetNut", "OutsourceNut", "ListNut", "SlateNut", "ReportNut", 
-												 "LabelPrintNut", "BulkOpNut", "CodeNut", "UserDefNut" };
+												 "LabelPrintNut", "BulkOpNut", "CodeNut", "UserDefNut", "NutBase" };
 		public static string[] NUTDISPLAYNAMES = { "Data Subset", "Data Outsource", "List", "Window", "Report", 
-												   "Label Printer", "Bulk Operation", "Code", "User-defined" };
+												   "Label Printer", "Bulk Operation", "Code", "User-defined", "Any" };
 
 		[DllImport("user32.dll", CharSet=CharSet.Auto, ExactSpelling=true)]
 		public static extern short GetKeyState(int keyCode);
@@ -37,7 +37,7 @@ namespace Alrivio.Forms
 		{
 			try
 			{
-				// SlateNut, ReportNut and UserDefNut get a different form for View than for other
+				// SlateNut, ReportNut and UserDefNut get a different form for ResultsOnly than for other
 				// contexts; the rest use one form for every context.
 				if (nut is FishnetNut)
 					return new FishnetForm();
@@ -46,12 +46,12 @@ namespace Alrivio.Forms
 				else if (nut is ListNut)
 					return new ListForm();
 				else if (nut is SlateNut)
-					if (context == NutEditingContext.View)
+					if (context == NutEditingContext.ResultsOnly)
 						return new SlateViewForm();
 					else
 						return new SlateEditForm();
 				else if (nut is ReportNut)
-					if (context == NutEditingContext.View)
+					if (context == NutEditingContext.ResultsOnly)
 						return new ReportViewForm();
 					else
 						return new ReportEditForm();
@@ -62,9 +62,9 @@ namespace Alrivio.Forms
 				else if (nut is CodeNut)
 					return new CodeForm();
 				else if (nut is UserDefNut)
-					if (context == NutEditingContext.View)
+					if (context == NutEditingContext.ResultsOnly)
 					{
-						// In View mode the window class comes from the user's compiled code, so it
+						// In ResultsOnly mode the window class comes from the user's compiled code, so it
 						// must have a public parameterless constructor and derive from NutFormBase
 						// or the cast below throws.
 						UserDefNut udn = (UserDefNut)nut;

@@ -186,7 +186,7 @@ namespace Alrivio.Forms
 			Graphics g = e.Graphics;
 			int dpi = 100;
 			// Registers the page number so cells can show it. It is added again on every page.
-			AxParameter pageParam = new AxParameter("page", "Page number", false, false, AxPrimitive.PrimitiveInt, null, null);
+			AxParameter pageParam = new AxParameter("page", "Page number", false, false, AxPrimitive.INT32, null, null);
 			dm.ParameterShed.Add(pageParam, false, true);
 			pageParam.SingleValue = nextPageNo;
 			int yrow = 0;

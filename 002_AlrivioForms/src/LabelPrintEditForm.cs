@@ -148,7 +148,7 @@ namespace Alrivio.Forms {
         // if we came in from a link item, the datasource expression in
         // the link node takes precedence. This will typically not work
         // but it's a convenient design time behavior.
-        if (null != hy && editingContext == NutEditingContext.Design) {
+        if (null != hy && editingContext == NutEditingContext.DesignFirst) {
           this.dataSourceOverride = hy.DataSourceOverride;
         }
 

@@ -1524,7 +1524,7 @@ namespace Alrivio.Forms {
 		}
 
 		private void trimSpacesToolStripMenuItem_Click(object sender, EventArgs e) {
-			this.doMassage(MassageKind.Trim, null, 0, null, false);
+			this.doMassage(MassageKind.TrimLR, null, 0, null, false);
 		}
 
 		private void truncateToolStripMenuItem_Click(object sender, EventArgs e) {
@@ -1549,19 +1549,19 @@ namespace Alrivio.Forms {
 				if (!f.ShowDialog(out findTo, out replaceText, out options, out secondOption)) {
 					return;
 				}
-				// With no find text, replaceText alone drives plain Find or Replace. Otherwise the
-				// regex kinds get findTo and secondOption.
+				// With no find text, replaceText alone is set into every cell, as a value or as a
+				// formula. Otherwise the replace kinds get findTo and the match-case option.
 				if (findTo==null) {
 					if (options) {
-						this.doMassage(MassageKind.Replace, replaceText, 0, null, false);
+						this.doMassage(MassageKind.SetExpression, replaceText, 0, null, false);
 					} else {
-						this.doMassage(MassageKind.Find, replaceText, 0, null, false);
+						this.doMassage(MassageKind.SetValue, replaceText, 0, null, false);
 					}
 				} else {
 					if (options) {
-						this.doMassage(MassageKind.ReplaceRE, replaceText, 0, findTo, secondOption);
+						this.doMassage(MassageKind.ReplaceExpression, replaceText, 0, findTo, secondOption);
 					} else {
-						this.doMassage(MassageKind.FindRE, replaceText, 0, findTo, secondOption);
+						this.doMassage(MassageKind.ReplaceValue, replaceText, 0, findTo, secondOption);
 					}
 				}
 			} finally {

@@ -992,9 +992,9 @@ namespace Alrivio.Forms
 				// nut dirty.
 				changedInCode = true;
 				nutGroup = group;
-				// The override applies only in Normal context. createDataManager prefers it over
+				// The override applies only in ResultsOnly context. createDataManager prefers it over
 				// listNut.DataSource.
-				if (hy != null && editingContext == NutEditingContext.Normal)
+				if (hy != null && editingContext == NutEditingContext.ResultsOnly)
 					dataSourceOverride = hy.DataSourceOverride;
 
 				// defind default bands if necessary
@@ -1060,7 +1060,7 @@ namespace Alrivio.Forms
 				eGroupBy.Text = listNut.GroupBy1;
 
 				// band layout
-				if (editingContext != NutEditingContext.Normal)
+				if (editingContext != NutEditingContext.ResultsOnly)
 				{
 					addToBand(eIntro, listNut.Intro);
 					addToBand(eHeader, listNut.Header);
@@ -1073,7 +1073,7 @@ namespace Alrivio.Forms
 				this.MdiParent = mdi;
 
 				// DesignFirst skips the preview and opens on General. Any other context tries the
-				// preview. Only Normal treats a failed preview as fatal.
+				// preview. Only ResultsOnly treats a failed preview as fatal.
 				if (editingContext != NutEditingContext.DesignFirst
 					&& loadPreview(false))
 				{
@@ -1081,7 +1081,7 @@ namespace Alrivio.Forms
 					eTabs.SelectedTab = eResultsPage;
 					showHideResultsPanel();
 				}
-				else if (editingContext == NutEditingContext.Normal)
+				else if (editingContext == NutEditingContext.ResultsOnly)
 				{
 					Dispose();
 					return;
@@ -1105,13 +1105,13 @@ namespace Alrivio.Forms
 					base.Execute(editingContext, group, nut, mdi, nutWindowManager,
 						hintSink, paramArgs, hy);
 			}
-			// The form disposes itself inside the try when a Normal-context preview fails. Nothing
+			// The form disposes itself inside the try when a ResultsOnly preview fails. Nothing
 			// after this point may touch controls in that case.
 			if (IsDisposed)
 				return;
-			if (editingContext == NutEditingContext.Normal)
+			if (editingContext == NutEditingContext.ResultsOnly)
 			{
-				// In Normal context only the results show. The series and parameter bar are
+				// In ResultsOnly context only the results show. The series and parameter bar are
 				// reparented onto the form and the tabs are hidden. Layout is suspended so the
 				// move lays out once.
 				this.SuspendLayout(); // eResultSeries (a scrollpanel) must be

@@ -19,7 +19,7 @@ namespace Alrivio.Forms
 		protected NutGroup nutGroup = null;
 		protected INutWindowManager nutWindowManager = null;
 		protected IHelpProvider    hintSink = null;
-		protected NutEditingContext editingContext = null;
+		protected NutEditingContext editingContext;
 
 		public NutFormBase()
 		{

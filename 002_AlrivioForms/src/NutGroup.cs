@@ -156,7 +156,7 @@ NutDeleted;
             string cn = FormsUtils.NUTCLASSNAMES[(int)nt];
             List<string> names = new List<string>();
             foreach (NutGroupItem it in items)
-                if (it._class.Equals(cn)) names.Add(it.FullName);
+                if (nt == NutType.Any || it._class.Equals(cn)) names.Add(it.FullName);
             names.Sort();
             return names.ToArray();
         }

@@ -600,7 +600,7 @@ namespace Alrivio.Forms
 		/// <summary>
 		/// Update the form's widgets to reflect the nut
 		/// </summary>
-		public override void Execute(Alrivio.Data.NutEditingContext editingContext, Alrivio.Data.NutGroup group, Alrivio.Data.NutBase nut, Form mdi, Alrivio.Data.INutWindowManager nutWindowManager, IHelpProvider hintSink, AxArgumentSet seedParams, Hyperlink hy)
+		public override void Execute(NutEditingContext editingContext, NutGroup group, NutBase nut, Form mdi, INutWindowManager nutWindowManager, IHelpProvider hintSink, AxArgumentSet seedParams, Hyperlink hy)
 		{
 			outsourceNut = ((OutsourceNut)(nut));
 

@@ -30,7 +30,7 @@ namespace Alrivio.Forms {
 		public static OutsourceLoader Create(OutsourceNut source, bool learnMode, NutGroup nutGroup) {
 			if (source.Kind == OutsourceKind.Code) {
 				return new CodeOutsourceLoader(source, nutGroup);
-			} else if (source.FileFormat == OutsourceFileFormat.Text) {
+			} else if (source.FileFormat == OutsourceFileFormat.RecordPerLine) {
 				return new LineOutsourceLoader(source, learnMode, nutGroup);
 			} else if (source.FileFormat == OutsourceFileFormat.AxisXml) {
 				return new AxXmlOutsourceLoader(source, learnMode, nutGroup);

@@ -260,7 +260,7 @@ namespace Alrivio.Forms
                     stype = stype.Substring(0, k);
 
                 bool isref = false;
-                AxPrimitive pr = AxPrimitive.Text;
+                AxPrimitive pr = AxPrimitive.STRING;
                 // A type name containing "." is taken as a reference type. Its name stays in stype
                 // and the primitive stays Text. Otherwise stype is cleared.
                 if (stype.Contains("."))

@@ -199,7 +199,7 @@ namespace Alrivio.Forms
 			this.eNPages.Text = nPagesTotal.ToString() + " Pages";
 
 			// KLUDGE 2: stash result in parameter shed
-			AxParameter param   = new AxParameter("pages", "Number of pages", false, false, AxPrimitive.Integer, null, null);
+			AxParameter param   = new AxParameter("pages", "Number of pages", false, false, AxPrimitive.INT32, null, null);
 			param.SingleValue   = this.nPagesTotal;
 			this.paramShed.Add(param, false, true);
 
@@ -286,7 +286,7 @@ namespace Alrivio.Forms
 
 			// The page parameter is set before each page paints, so cells bound to it show that
 			// page's number.
-			AxParameter parami = new AxParameter("page", "Page number", false, false, AxPrimitive.Integer, null, null);
+			AxParameter parami = new AxParameter("page", "Page number", false, false, AxPrimitive.INT32, null, null);
 			this.paramShed.Add(parami, false, true);
 
 			int count=-1;
@@ -470,7 +470,7 @@ namespace Alrivio.Forms
 			Graphics g = e.Graphics;
 			int pt = 100; // what we generate at
 
-			AxParameter parami = new AxParameter("page", "Page number", false, false, AxPrimitive.Integer, null, null);
+			AxParameter parami = new AxParameter("page", "Page number", false, false, AxPrimitive.INT32, null, null);
 			this.paramShed.Add(parami, false, true);
 
 			parami.SingleValue = this.nextPageNo;

@@ -60,8 +60,8 @@ namespace Alrivio.Forms {
 			AcceptButton = eSearch;
 
 			eMode.Properties.Items.Clear();
-			// Only LongString fields offer partial matching; other fields offer Equals only.
-			if (typeRef.SearchFieldInfo.ExtPrimitive == AxPrimitive.LongString) {
+			// Only string fields offer partial matching; other fields offer Equals only.
+			if (typeRef.SearchFieldInfo.ExtPrimitive == AxPrimitive.STRING) {
 				eMode.Properties.Items.AddRange(new object[] {"Starts with", "Contains", "Equals"});
 			} else {
 				eMode.Properties.Items.Add("Equals");
@@ -76,10 +76,10 @@ namespace Alrivio.Forms {
 			return true;
 		}
 		private void eSearch_Click(object sender, System.EventArgs e) {
-			// Equals, and every non-LongString field, keeps mode Undefined.
-			AxRefSearchMode mode = AxRefSearchMode.Undefined;
-			if (typeRef.SearchFieldInfo.ExtPrimitive == AxPrimitive.LongString) {
-				if (eMode.SelectedIndex == 0) mode = AxRefSearchMode.BeginsWith;
+			// Equals, and every non-string field, keeps mode Equals.
+			AxRefSearchMode mode = AxRefSearchMode.Equals;
+			if (typeRef.SearchFieldInfo.ExtPrimitive == AxPrimitive.STRING) {
+				if (eMode.SelectedIndex == 0) mode = AxRefSearchMode.StartsWith;
 				else if (eMode.SelectedIndex == 1) mode = AxRefSearchMode.Contains;
 			}
 

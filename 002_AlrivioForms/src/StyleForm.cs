@@ -3,7 +3,6 @@ using System.Drawing;
 using System.Windows.Forms;
 
 using Alrivio.Util;
-using Alrivio.Util.Widgets;
 namespace Alrivio.Forms{
 	public partial class StyleForm : Form{
 		public CellBase ShowDialog(Form caller, CellBase seed, out bool asSelection){

@@ -613,8 +613,8 @@ namespace Alrivio.Forms
 					AxSequenceTableDef td = (AxSequenceTableDef) tabledef;
 					TableDef_SequencePopup f = new TableDef_SequencePopup();
 					f.BeginSetup(this, getPopupScreenPoint(eStartStep));
-					// Index 1 stands for Long. Every other primitive shows as index 0.
-					f.ePrimitive.SelectedIndex = td.Primitive == AxPrimitive.Long ? 1 : 0;
+					// Index 1 stands for Date. Every other primitive shows as index 0.
+					f.ePrimitive.SelectedIndex = td.Primitive == AxPrimitive.DATE ? 1 : 0;
 					f.eStart.Text = td.RangeStartExpr;
 					f.eEnd.Text = td.RangeEndExpr;
 					f.eStep.Value = td.StepValue;
@@ -925,9 +925,9 @@ namespace Alrivio.Forms
 				for (int i = f.AllColumnDefs.Count - 1; i >= 0; i--)
 				{
 					AxPrimitive prim = f.AllColumnDefs[i].ExtPrimitive;
-					if (prim == AxPrimitive.Text
-							|| prim == AxPrimitive.DateTime
-							|| prim == AxPrimitive.Bool)
+					if (prim == AxPrimitive.STRING
+							|| prim == AxPrimitive.DATETIME
+							|| prim == AxPrimitive.BOOL)
 					{
 						f.AllColumnDefs.RemoveAt(i);
 					}
@@ -941,17 +941,17 @@ namespace Alrivio.Forms
 				{
 					f.NumericColumnDefs.Add(info);
 				}
-				// Only numeric, TimeSpan and Currency columns are kept as summary values. Names
-				// ending in "^ver" are always excluded.
+				// Only numeric columns are kept as summary values (there is no TimeSpan or
+				// Currency primitive; money is DECIMAL). Names ending in "^ver" are always excluded.
 				for (int i = f.NumericColumnDefs.Count - 1; i >= 0; i--)
 				{
 					AxPrimitive prim = f.NumericColumnDefs[i].ExtPrimitive;
-					bool usable = prim == AxPrimitive.Int32 
-							|| prim == AxPrimitive.Int64 
-							|| prim == AxPrimitive.Double
-							|| prim == AxPrimitive.Float
-							|| prim == AxPrimitive.TimeSpan
-							|| prim == AxPrimitive.Currency;
+					bool usable = prim == AxPrimitive.INT32 
+							|| prim == AxPrimitive.INT64 
+							|| prim == AxPrimitive.DOUBLE
+							|| prim == AxPrimitive.DECIMAL
+							|| prim == AxPrimitive.INT16
+							|| prim == AxPrimitive.UINT8;
 					if (f.NumericColumnDefs[i].Name.EndsWith("^ver"))
 					{
 						usable = false;

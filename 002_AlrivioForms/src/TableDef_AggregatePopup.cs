@@ -399,7 +399,7 @@ namespace Alrivio.Forms {
 			if (colDef != null) {
 				// A date or date/time last grouping column uses the Day/Week/Month/Year list
 				// instead of a number span.
-				if (colDef.ExtPrimitive==Alrivio.Util.AxPrimitive._DATETIME || colDef.ExtPrimitive==Alrivio.Util.AxPrimitive._DATE) { 
+				if (colDef.ExtPrimitive==Alrivio.Util.AxPrimitive.DATETIME || colDef.ExtPrimitive==Alrivio.Util.AxPrimitive.DATE) { 
 					eNValues_Date.Visible = true;
 					eNValues_IntPanel.Visible = false;
 					return;
@@ -449,10 +449,10 @@ namespace Alrivio.Forms {
 			Alrivio.Util.AxPrimitive xp = colDef.ExtPrimitive;
 			// Setting SelectedIndex raises eIsRange_SelectedIndexChanged, which resets the range
 			// size and saves it.
-			if (xp == Alrivio.Util.AxPrimitive._DATETIME || xp == Alrivio.Util.AxPrimitive._DATE) { 
+			if (xp == Alrivio.Util.AxPrimitive.DATETIME || xp == Alrivio.Util.AxPrimitive.DATE) { 
 				eIsRange.SelectedIndex = 1;		// "range of"
 				}
-			if (xp == Alrivio.Util.AxPrimitive._INTEGER) { 
+			if (xp == Alrivio.Util.AxPrimitive.INT32) { 
 				eIsRange.SelectedIndex = 0;		// "unique"
 				}
 			} //EndSub
@@ -490,9 +490,9 @@ namespace Alrivio.Forms {
 			if ("SUM".Equals(agg))
 				outputDef.Aggregation = Alrivio.Data.AggregateKind.Sum;
 			else if ("MIN".Equals(agg))
-				outputDef.Aggregation = Alrivio.Data.AggregateKind.Minimum;
+				outputDef.Aggregation = Alrivio.Data.AggregateKind.Min;
 			else if ("MAX".Equals(agg))
-				outputDef.Aggregation = Alrivio.Data.AggregateKind.Maximum;
+				outputDef.Aggregation = Alrivio.Data.AggregateKind.Max;
 			else if ("AVE".Equals(agg))
 				outputDef.Aggregation = Alrivio.Data.AggregateKind.Average;
 			else if ("COU".Equals(agg))

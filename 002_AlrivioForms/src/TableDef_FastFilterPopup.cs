@@ -21,7 +21,7 @@ namespace Alrivio.Forms
 		internal DevExpress.XtraEditors.TextEdit ePrompt;
 		private System.ComponentModel.IContainer components;
 
-		AxPrimitive curPrimitive=AxPrimitive.AxNull;
+		AxPrimitive curPrimitive=AxPrimitive.NULL;
 		public TableDef_FastFilterPopup()
 		{
 			//
@@ -115,7 +115,7 @@ namespace Alrivio.Forms
 			// eFrom
 			// 
 			this.eFrom.ConstantValue = "";
-			this.eFrom.EntryType = Alrivio.Util.AxPrimitive.AxNull;
+			this.eFrom.EntryType = Alrivio.Util.AxPrimitive.NULL;
 			this.eFrom.Location = new System.Drawing.Point(136, 56);
 			this.eFrom.Name = "eFrom";
 			this.eFrom.SelectedParam = null;
@@ -126,7 +126,7 @@ namespace Alrivio.Forms
 			// eTo
 			// 
 			this.eTo.ConstantValue = "";
-			this.eTo.EntryType = Alrivio.Util.AxPrimitive.AxNull;
+			this.eTo.EntryType = Alrivio.Util.AxPrimitive.NULL;
 			this.eTo.Location = new System.Drawing.Point(136, 80);
 			this.eTo.Name = "eTo";
 			this.eTo.SelectedParam = null;
@@ -309,8 +309,8 @@ namespace Alrivio.Forms
 			// previous type.
 			if (f==null)
 			{
-				eFrom.EntryType=AxPrimitive.AxNull;
-				eTo.EntryType=AxPrimitive.AxNull;
+				eFrom.EntryType=AxPrimitive.NULL;
+				eTo.EntryType=AxPrimitive.NULL;
 			}	
 			else
 			{
@@ -325,7 +325,7 @@ namespace Alrivio.Forms
 		bool checkBoolRestriction() {
 			// Boolean columns allow only Equals. The reset is flagged as code-made so the nested
 			// SelectedIndexChanged does not write the step. The caller writes it afterwards.
-			if (curPrimitive==AxPrimitive.AxBoolean && eMainOperator.SelectedIndex>0)
+			if (curPrimitive==AxPrimitive.BOOL && eMainOperator.SelectedIndex>0)
 			{
 				changedInCode=true;
 				eMainOperator.SelectedIndex=0;

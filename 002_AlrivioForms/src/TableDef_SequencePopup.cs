@@ -225,7 +225,7 @@ namespace Alrivio.Forms
             AxSequenceTableDef tdef = (AxSequenceTableDef)panel.tabledef;
             // Index 1 is "Date". Any other index, including -1 for no selection, gives Int32.
             tdef.Primitive = this.ePrimitive.SelectedIndex == 1 ?
-                AxPrimitive.DateTime : AxPrimitive.Int32;
+                AxPrimitive.DATE : AxPrimitive.INT32;
 
             tdef.RangeStartExpr = this.eStart.Text;
             tdef.RangeEndExpr = this.eEnd.Text;

@@ -230,6 +230,9 @@ namespace Alrivio.Forms
             }
             foreach (NutType ntype in allowedNutTypes)
             {
+                // Any only picks an existing object of any type; there is nothing to create.
+                if (ntype == NutType.Any && whichLinkClicked == 1)
+                    continue;
                 // NUTDISPLAYNAMES is indexed by the enum value, so it needs an entry for every
                 // allowed type.
                 ToolStripMenuItem item =

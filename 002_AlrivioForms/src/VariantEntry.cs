@@ -41,13 +41,13 @@ namespace Alrivio.Forms
 			get {
 				return entryType;
 			}
-			// Dropping the old editor first and resetting the type means AxNull or AxBinary leave
+			// Dropping the old editor first and resetting the type means NULL or BLOB leave
 			// no editor at all. TypedValue then reads null and ignores writes.
 			set {
 				if (entryControl!=null)
 					this.Controls.Clear();
 				entryControl=null;
-				entryType=AxPrimitive.AxNull;
+				entryType=AxPrimitive.NULL;
 				createControl(value);
 			}
 		}
@@ -60,7 +60,7 @@ namespace Alrivio.Forms
 					return null;
 				if (entryControl is DevExpress.XtraEditors.DateEdit)
 				{
-					if (entryType==AxPrimitive.AxDate)
+					if (entryType==AxPrimitive.DATE)
 					{
 						// An empty date box reads as AxDate(0,0,0) or as a DateTime with zero
 						// ticks. The setter maps both back to empty, so a blank value survives a
@@ -133,19 +133,19 @@ namespace Alrivio.Forms
 		private void createControl(AxPrimitive t)
 		{
 			entryType=t;
-			if (t==AxPrimitive.AxBoolean)
+			if (t==AxPrimitive.BOOL)
 			{
 				entryControl=new DevExpress.XtraEditors.CheckEdit();
 				entryControl.Text="";
 				((DevExpress.XtraEditors.CheckEdit)entryControl).CheckedChanged+=new System.EventHandler(this.variantEntry_Changed); 
 			}
-			else if ((t==AxPrimitive.AxDateTime)||(t==AxPrimitive.AxDate))
+			else if ((t==AxPrimitive.DATETIME)||(t==AxPrimitive.DATE))
 			{
 				entryControl=new DevExpress.XtraEditors.DateEdit();
 				((DevExpress.XtraEditors.DateEdit)entryControl).EditValue=null;
 				((DevExpress.XtraEditors.DateEdit)entryControl).EditValueChanged+=new System.EventHandler(this.variantEntry_Changed); 
 			}
-			else if ((t==AxPrimitive.AxNull)||(t==AxPrimitive.AxBinary))
+			else if ((t==AxPrimitive.NULL)||(t==AxPrimitive.BLOB))
 			{
 				/// do nothing
 			}
