@@ -208,7 +208,7 @@ namespace Alrivio.Forms
 
         protected void addParamsFromFishnet(AxFishnet net, int depth)
         {
-            paramShed.Add(net.Params, true);
+            paramShed.Add(net.Params, true, false);
             foreach (AxTableDef tableDef in net.AllTables)
             {
                 AxFishnetTableDef testDef = tableDef as AxFishnetTableDef;
