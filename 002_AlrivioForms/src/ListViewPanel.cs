@@ -140,7 +140,7 @@ namespace Alrivio.Forms
 			get
 			{
 				if (controller == null) return Rectangle.Empty;
-				int height = controller.IsHeightReadable ? controller.Height : GetVisibleRect(false).Height;
+				int height = controller.IsHeightReadable ? controller.Height : GetVisibleRect(true).Height;
 				return new Rectangle(-scrollX, -scrollY, controller.Width, height);
 			}
 		}
@@ -156,16 +156,20 @@ namespace Alrivio.Forms
 
 		#region Scrolling
 		/// <summary>
-		/// The client area not covered by the list's own scroll bars. With includeScrollBars the
-		/// whole client area.
+		/// The client area not covered by the list's own scroll bars. Without includeHeader, the
+		/// part below the list header, which stays at the top while the rows scroll under it:
+		/// the rows (and the selection) are visible only there.
 		/// </summary>
-		public Rectangle GetVisibleRect(bool includeScrollBars)
+		public Rectangle GetVisibleRect(bool includeHeader)
 		{
 			Rectangle r = ClientRectangle;
-			if (!includeScrollBars)
+			if (vBar.Visible) r.Width -= vBar.Width;
+			if (hBar.Visible) r.Height -= hBar.Height;
+			if (!includeHeader && controller != null)
 			{
-				if (vBar.Visible) r.Width -= vBar.Width;
-				if (hBar.Visible) r.Height -= hBar.Height;
+				int header = Math.Min(controller.HeaderHeight, r.Height);
+				r.Y += header;
+				r.Height -= header;
 			}
 			return r;
 		}
@@ -221,7 +225,7 @@ namespace Alrivio.Forms
 					needV = height > client.Height - hBar.Height;
 				vBar.Visible = needV;
 				hBar.Visible = needH;
-				Rectangle visible = GetVisibleRect(false);
+				Rectangle visible = GetVisibleRect(true);
 				scrollX = Math.Max(0, Math.Min(scrollX, width - visible.Width));
 				scrollY = Math.Max(0, Math.Min(scrollY, height - visible.Height));
 				setBar(vBar, height, visible.Height, scrollY);
@@ -303,7 +307,7 @@ namespace Alrivio.Forms
 			{
 				using (SolidBrush background = new SolidBrush(BackColor))
 				{
-					controller.Paint(e.Graphics, ListRect, GetVisibleRect(false), null, background,
+					controller.Paint(e.Graphics, ListRect, GetVisibleRect(true), null, background,
 						showSelection, showMenuDot, 0, 0, 0, 0);
 				}
 				foreach (VScrollBar bar in nestedBars.Values)
