@@ -1708,6 +1708,11 @@ namespace Alrivio.Data
                     if (!narrowStep.Columns.Contains(columnName))
                         tab.Columns.RemoveAt(i);
                 }
+                // the chosen order, as in the step's result columns
+                int ordinal = 0;
+                foreach (string columnName in narrowStep.Columns)
+                    if (tab.Columns.Contains(columnName))
+                        tab.Columns[columnName].SetOrdinal(ordinal++);
             }
             else if (step is AxFilterTableStep)
             {

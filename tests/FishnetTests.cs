@@ -1,0 +1,350 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Data;
+using System.IO;
+using System.Reflection;
+using System.Windows.Forms;
+using Alrivio.Data;
+using Alrivio.Forms;
+using Alrivio.Util;
+using DevExpress.XtraEditors;
+using Xunit;
+
+namespace Alrivio.Tests
+{
+	/// <summary>
+	/// Data subsets designed in the fishnet window as a user does it: the start step and step menus
+	/// of TableDefPanel, the TableDef_* popups, the parameter list and the resolver; then saved as a
+	/// nut, reloaded and previewed. SHOP has cust(name, city, amount) and ord(cust, total). The
+	/// forms need a display (DISPLAY, e.g. Xvfb).
+	/// </summary>
+	public class FishnetTests : IDisposable
+	{
+		private readonly string dir;
+		private readonly AxLocalPond pond;
+		private readonly Form mdi;
+		private NutGroup group;
+
+		public FishnetTests()
+		{
+			dir = Path.Combine(Path.GetTempPath(), "fishnets" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(dir);
+			pond = new AxLocalPond(Path.Combine(dir, "SHOP.alrivio"), false);
+			AddType("cust", "name:string", "city:string", "amount:int32");
+			AddType("ord", "cust:int32", "total:int32");
+			int ann = Add("cust", "name", "Ann", "city", "Oslo", "amount", 10);
+			Add("cust", "name", "Bob", "city", "Rome", "amount", 20);
+			int cy = Add("cust", "name", "Cy", "city", "Oslo", "amount", 30);
+			Add("cust", "name", "Dee", "city", "Rome", "amount", 40);
+			Add("ord", "cust", ann, "total", 5);
+			Add("ord", "cust", ann, "total", 7);
+			Add("ord", "cust", cy, "total", 9);
+			group = new NutGroup(pond);
+			mdi = new Form();
+			mdi.IsMdiContainer = true;
+			mdi.Show();
+		}
+
+		public void Dispose()
+		{
+			foreach (Form f in OpenForms())
+				if (f is TransientToolFormBase) f.Dispose();
+			mdi.Dispose();
+			pond.Close();
+			try { Directory.Delete(dir, true); } catch { }
+		}
+
+		private void AddType(string name, params string[] fields)
+		{
+			AxProposedCompoundType pt = new AxProposedCompoundType();
+			pt.Name = name;
+			foreach (string f in fields)
+			{
+				string[] nt = f.Split(':');
+				pt.Properties.Add(new AxProperty(nt[0], nt[1], nt[0], "", 0, 50, false));
+			}
+			pond.AddType(pt);
+		}
+
+		private int Add(string type, params object[] values)
+		{
+			Hashtable fish = new Hashtable();
+			for (int i = 0; i < values.Length; i += 2) fish[values[i]] = values[i + 1];
+			Assert.Null(pond.SaveFishMulti(pond.GetLocalAxisType(type), new Hashtable[] { fish })[0]);
+			return (int)fish["key"];
+		}
+
+		#region driving the window
+
+		private static List<Form> OpenForms()
+		{
+			List<Form> l = new List<Form>();
+			foreach (Form f in Application.OpenForms) l.Add(f);
+			return l;
+		}
+
+		private static T Find<T>(Control parent, string name) where T : Control
+		{
+			foreach (Control c in parent.Controls)
+			{
+				if (c is T && (name == null || c.Name == name)) return (T)c;
+				T inner = Find<T>(c, name);
+				if (inner != null) return inner;
+			}
+			return null;
+		}
+
+		private static List<T> FindAll<T>(Control parent, List<T> found = null) where T : Control
+		{
+			found = found ?? new List<T>();
+			foreach (Control c in parent.Controls)
+			{
+				if (c is T) found.Add((T)c);
+				FindAll<T>(c, found);
+			}
+			return found;
+		}
+
+		private static object Field(object o, string name)
+		{
+			for (Type t = o.GetType(); t != null; t = t.BaseType)
+			{
+				FieldInfo fi = t.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
+				if (fi != null) return fi.GetValue(o);
+			}
+			throw new ArgumentException(name);
+		}
+
+		/// <summary>A mouse click on a label or link label, through its protected On... method.</summary>
+		private static void Click(Control c)
+		{
+			if (c is LinkLabel)
+			{
+				MethodInfo m = typeof(LinkLabel).GetMethod("OnLinkClicked", BindingFlags.Instance | BindingFlags.NonPublic);
+				m.Invoke(c, new object[] { new LinkLabelLinkClickedEventArgs(((LinkLabel)c).Links.Count > 0 ? ((LinkLabel)c).Links[0] : null) });
+			}
+			else
+				typeof(Control).GetMethod("OnClick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(c, new object[] { EventArgs.Empty });
+		}
+
+		/// <summary>
+		/// Runs open, which shows a context menu; picks the item with the given text from the menu
+		/// that menu() then returns, and closes the menu. Mono runs timers inside a menu's loop only
+		/// within a modal loop, hence the small dialog around it.
+		/// </summary>
+		private static void Pick(Func<ContextMenu> menu, string item, Action open)
+		{
+			using (Form host = new Form())
+			using (Timer t = new Timer())
+			{
+				t.Interval = 50;
+				t.Tick += delegate {
+					ContextMenu m = menu();
+					if (m == null) return;
+					t.Stop();
+					foreach (MenuItem mi in m.MenuItems)
+						if (mi.Text == item) mi.PerformClick();
+					typeof(ContextMenu).GetMethod("Hide", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(m, null);
+				};
+				host.ShowInTaskbar = false;
+				host.Shown += delegate {
+					t.Start();
+					open();
+					host.Close();
+				};
+				host.ShowDialog();
+			}
+		}
+
+		/// <summary>
+		/// Runs action; each modal form that opens meanwhile is handed to answer, which must close it
+		/// (without answer, its accept button is pressed).
+		/// Returns the texts of the MessageForms answered with their first button.
+		/// </summary>
+		private static List<string> Answer(Action action, Action<Form> answer = null)
+		{
+			List<string> texts = new List<string>();
+			using (Timer t = new Timer())
+			{
+				t.Interval = 100;
+				t.Tick += delegate {
+					foreach (Form f in OpenForms())
+					{
+						if (!f.Visible || !f.Modal) continue;
+						if (f is MessageForm)
+						{
+							texts.Add(Find<MemoEdit>(f, "eMessage").Text);
+							((IButtonControl)Find<Control>(f, "button0")).PerformClick();
+						}
+						else if (answer != null)
+							answer(f);
+						else
+							f.AcceptButton.PerformClick();
+						return;
+					}
+				};
+				t.Start();
+				action();
+			}
+			return texts;
+		}
+
+		private static T Popup<T>() where T : Form
+		{
+			T found = null;
+			foreach (Form f in OpenForms())
+				if (f is T && !f.IsDisposed) found = (T)f;
+			Assert.NotNull(found);
+			return found;
+		}
+
+		private FishnetForm form;
+
+		private List<TableDefPanel> Tables
+		{
+			get { return FindAll<TableDefPanel>(form); }
+		}
+
+		/// <summary>A new data subset opened for design, as the client's New command does; the
+		/// window starts by asking for the first table's start step.</summary>
+		private TableDefPanel NewFishnet(string startStep)
+		{
+			form = new FishnetForm();
+			Pick(() => Tables.Count == 0 ? null : (ContextMenu)Field(Tables[0], "eStartStepMenu"), startStep,
+				() => form.Execute(NutEditingContext.DesignFirst, group, new FishnetNut(), mdi, null, null, null, null));
+			return Tables[0];
+		}
+
+		private TableDefPanel AddTable(string startStep)
+		{
+			int n = Tables.Count;
+			Pick(() => Tables.Count == n ? null : (ContextMenu)Field(Tables[n], "eStartStepMenu"), startStep,
+				Find<Button>(form, "eAddTable").PerformClick);
+			return Tables[n];
+		}
+
+		private static List<TableStepPanel> Steps(TableDefPanel table)
+		{
+			return (List<TableStepPanel>)Field(table, "stepPanels");
+		}
+
+		/// <summary>Inserts a step of the given kind after step panel 'after' (null: after the start
+		/// step) and returns its popup.</summary>
+		private static Form InsertStep(TableDefPanel table, TableStepPanel after, string kind)
+		{
+			TableStepPanel at = after ?? (TableStepPanel)Field(table, "eStartStep");
+			Pick(() => (ContextMenu)Field(table, "eStepMenu"), kind, () => Click(Find<Label>(at, "eInsert")));
+			return LastPopup();
+		}
+
+		private static Form LastPopup()
+		{
+			Form last = null;
+			foreach (Form f in OpenForms())
+				if (f is TransientToolFormBase && f.Visible) last = f;
+			return last;
+		}
+
+		private static void SetText(Control popup, string name, string text)
+		{
+			Control c = Find<Control>(popup, name);
+			Assert.NotNull(c);
+			c.Text = text;
+		}
+
+		#endregion
+
+		/// <summary>Names the subset, saves it (into the only database offered) and closes it.</summary>
+		private void SaveAndClose(string name)
+		{
+			Find<TextBox>(form, "eName").Text = name;
+			bool saved = false;
+			Assert.Empty(Answer(() => saved = form.SaveNut()));
+			Assert.True(saved);
+			form.Close();
+		}
+
+		/// <summary>Opens the saved subset from a fresh group for its results, as the client's
+		/// Open command does, and returns the table of each list shown.</summary>
+		private List<DataTable> Preview(string name, Action<Form> answerResolver = null)
+		{
+			group = new NutGroup(pond);
+			NutBase nut = group.GetNut(pond.AxisID, name, typeof(FishnetNut));
+			form = (FishnetForm)FormsUtils.CreateNutForm(nut, NutEditingContext.ResultsOnly, group);
+			List<string> messages = Answer(() => form.Execute(NutEditingContext.ResultsOnly, group, nut, mdi, null, null, null, null), answerResolver);
+			Assert.Empty(messages);
+			List<DataTable> tables = new List<DataTable>();
+			foreach (ListEditPanel lep in FindAll<ListEditPanel>(form))
+				tables.Add(lep.Controller.DataTable);
+			return tables;
+		}
+
+		private static List<object> Column(DataTable t, string col)
+		{
+			List<object> l = new List<object>();
+			foreach (DataRow r in t.Select(null, ((AxDataTable)t).DefaultSortOrder)) l.Add(r[col]);
+			return l;
+		}
+
+		/// <summary>Sets the constant of a VariantOrParamEntry (eFrom, eTo).</summary>
+		private static void SetConstant(Form popup, string entry, string value)
+		{
+			Find<TextEdit>(Find<VariantEntry>(Find<Control>(popup, entry), null), null).Text = value;
+		}
+
+		private TableDefPanel TypedTable(TableDefPanel table, string type, string name)
+		{
+			Form typed = Popup<TableDef_TypedTablePopup>();
+			SetText(typed, "eAxisType", type);
+			typed.Close();
+			Find<TextBox>(table, "eName").Text = name;
+			return table;
+		}
+
+		[Fact]
+		public void StepsOfOneTableInsertedEditedAndDeletedPreviewAfterReload()
+		{
+			TableDefPanel cust = TypedTable(NewFishnet("Start with all records of a type"), "SHOP.cust", "cust");
+			Form calc = InsertStep(cust, null, "Calculated Column");
+			SetText(calc, "eFormula", "twice = #SHOP.cust.amount * 2");
+			Find<ComboBoxEdit>(calc, "ePrimitive").SelectedIndex = 3;		// int32
+			calc.Close();
+			// filters go before it: inserted after the start step
+			Form complex = InsertStep(cust, null, "Complex Filter");
+			SetText(complex, "eExpr", "#SHOP.cust.amount < 40");
+			complex.Close();
+			Form fast = InsertStep(cust, null, "Fast Filter");
+			SetText(fast, "eFilterProperty", "SHOP.cust.amount");
+			Find<ComboBoxEdit>(fast, "eMainOperator").SelectedIndex = 2;	// is in range
+			Find<ComboBoxEdit>(fast, "eLoOperator").SelectedIndex = 1;		// greater than
+			Find<ComboBoxEdit>(fast, "eHiOperator").SelectedIndex = 2;		// no upper limit
+			SetConstant(fast, "eFrom", "10");
+			fast.Close();
+			Form sort = InsertStep(cust, Steps(cust)[2], "Sort");
+			SetText(sort, "eSortColumns", "twice DESC");
+			sort.Close();
+			Form narrow = InsertStep(cust, Steps(cust)[3], "Choose Columns");
+			CheckedListBoxControl available = Find<CheckedListBoxControl>(narrow, "eAvailable");
+			available.SetItemChecked(available.FindStringExact("twice"), true);
+			available.SetItemChecked(available.FindStringExact("SHOP.cust.name"), true);
+			narrow.Close();
+			// a step added by mistake and deleted again
+			InsertStep(cust, Steps(cust)[4], "Sort").Close();
+			Click(Find<Label>(Steps(cust)[5], "eDelete"));
+			// a step edited again through its text
+			Click(Find<LinkLabel>(Steps(cust)[0], "eText"));
+			SetConstant(Popup<TableDef_FastFilterPopup>(), "eFrom", "15");
+			Popup<TableDef_FastFilterPopup>().Close();
+			Assert.Equal(new string[] { "2. Fast Filter: SHOP.cust.amount >15", "3. Complex Filter: #SHOP.cust.amount < 40",
+				"4. Calculated Column: twice = #SHOP.cust.amount * 2", "5. Sort by twice DESC", "6. Choose Columns: twice, SHOP.cust.name" },
+				Steps(cust).ConvertAll(p => p.StepText));
+			SaveAndClose("Customers");
+
+			DataTable shown = Assert.Single(Preview("Customers"));
+			Assert.Equal(new object[] { "twice", "SHOP.cust.name" }, new object[] { shown.Columns[0].ColumnName, shown.Columns[1].ColumnName });
+			Assert.Equal(new object[] { "Cy", "Bob" }, Column(shown, "SHOP.cust.name"));
+			Assert.Equal(new object[] { 60, 40 }, Column(shown, "twice"));
+		}
+	}
+}
