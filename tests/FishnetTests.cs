@@ -116,7 +116,8 @@ namespace Alrivio.Tests
 			throw new ArgumentException(name);
 		}
 
-		/// <summary>A mouse click on a label or link label, through its protected On... method.</summary>
+		/// <summary>A mouse click on a control, through its protected On... method (PerformClick does
+		/// nothing while a modal form is up).</summary>
 		private static void Click(Control c)
 		{
 			if (c is LinkLabel)
@@ -220,7 +221,7 @@ namespace Alrivio.Tests
 		{
 			int n = Tables.Count;
 			Pick(() => Tables.Count == n ? null : (ContextMenu)Field(Tables[n], "eStartStepMenu"), startStep,
-				Find<Button>(form, "eAddTable").PerformClick);
+				() => Click(Find<Button>(form, "eAddTable")));
 			return Tables[n];
 		}
 
@@ -280,10 +281,11 @@ namespace Alrivio.Tests
 			return tables;
 		}
 
-		private static List<object> Column(DataTable t, string col)
+		/// <summary>A column's values in the table's sort order, or in the given one.</summary>
+		private static List<object> Column(DataTable t, string col, string sort = null)
 		{
 			List<object> l = new List<object>();
-			foreach (DataRow r in t.Select(null, ((AxDataTable)t).DefaultSortOrder)) l.Add(r[col]);
+			foreach (DataRow r in t.Select(null, sort ?? ((AxDataTable)t).DefaultSortOrder)) l.Add(r[col]);
 			return l;
 		}
 
@@ -345,6 +347,66 @@ namespace Alrivio.Tests
 			Assert.Equal(new object[] { "twice", "SHOP.cust.name" }, new object[] { shown.Columns[0].ColumnName, shown.Columns[1].ColumnName });
 			Assert.Equal(new object[] { "Cy", "Bob" }, Column(shown, "SHOP.cust.name"));
 			Assert.Equal(new object[] { 60, 40 }, Column(shown, "twice"));
+		}
+
+		private static void FilterEquals(TableDefPanel table, string column, string value)
+		{
+			Form fast = InsertStep(table, Steps(table).Count == 0 ? null : Steps(table)[Steps(table).Count - 1], "Fast Filter");
+			SetText(fast, "eFilterProperty", column);
+			Find<ComboBoxEdit>(fast, "eMainOperator").SelectedIndex = 0;
+			SetConstant(fast, "eFrom", value);
+			fast.Close();
+		}
+
+		[Fact]
+		public void LinkJoinUnionAndSummaryAcrossTablesPreviewAfterReload()
+		{
+			TableDefPanel cust = TypedTable(NewFishnet("Start with all records of a type"), "SHOP.cust", "cust");
+			TypedTable(AddTable("Start with all records of a type"), "SHOP.ord", "ord");
+			Form link = InsertStep(cust, null, "Link Tables (master/detail)");
+			SetText(link, "eMyColumns", "SHOP.cust.key");
+			SetText(link, "eOtherTable", "ord");
+			SetText(link, "eOtherColumns", "SHOP.ord.cust");
+			link.Close();
+			TableDefPanel oslo = TypedTable(AddTable("Start with all records of a type"), "SHOP.cust", "oslo");
+			FilterEquals(oslo, "SHOP.cust.city", "Oslo");
+			TableDefPanel rome = TypedTable(AddTable("Start with all records of a type"), "SHOP.cust", "rome");
+			FilterEquals(rome, "SHOP.cust.city", "Rome");
+			Form union = InsertStep(oslo, Steps(oslo)[0], "Union of Tables");
+			SetText(union, "eOtherTable", "rome");
+			union.Close();
+			Form summary = InsertStep(oslo, Steps(oslo)[1], "Summary");
+			SetText(summary, "eGroupBy", "SHOP.cust.city");
+			Find<ComboBoxEdit>(summary, "eAggregation").SelectedIndex = 1;		// Sum
+			ComboBoxEdit input = Find<ComboBoxEdit>(summary, "eInputCol");
+			input.SelectedIndex = input.Properties.Items.IndexOf("SHOP.cust.amount");
+			Find<SimpleButton>(summary, "eAdd").PerformClick();
+			summary.Close();
+			SaveAndClose("Sales");
+
+			List<DataTable> shown = Preview("Sales");
+			Assert.Equal(2, shown.Count);
+			DataTable master = shown.Find(t => t.TableName == "cust");
+			Assert.Equal(4, master.Rows.Count);
+			DataRow ann = master.Select("[SHOP.cust.name] = 'Ann'")[0];
+			Assert.Equal(new object[] { 5, 7 }, Array.ConvertAll(ann.GetChildRows(master.ChildRelations[0]), r => r["SHOP.ord.total"]));
+			DataTable cities = shown.Find(t => t != master);
+			Assert.Equal(new object[] { "Oslo", "Rome" }, Column(cities, "SHOP.cust.city"));
+			Assert.Equal(new object[] { 40L, 60L }, Column(cities, "sumamount"));
+
+			cust = TypedTable(NewFishnet("Start with all records of a type"), "SHOP.cust", "cust");
+			TypedTable(AddTable("Start with all records of a type"), "SHOP.ord", "ord");
+			Form join = InsertStep(cust, null, "Join Tables");
+			SetText(join, "eMyColumns", "SHOP.cust.key");
+			SetText(join, "eOtherTable", "ord");
+			SetText(join, "eOtherColumns", "SHOP.ord.cust");
+			Find<CheckEdit>(join, "eExclude").Checked = true;
+			join.Close();
+			SaveAndClose("Bought");
+
+			DataTable joined = Assert.Single(Preview("Bought"));
+			Assert.Equal(new object[] { 5, 7, 9 }, Column(joined, "SHOP.ord.total", "[SHOP.ord.total]"));
+			Assert.Equal(new object[] { "Ann", "Ann", "Cy" }, Column(joined, "SHOP.cust.name", "[SHOP.ord.total]"));
 		}
 	}
 }

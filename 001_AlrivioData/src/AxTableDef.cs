@@ -58,20 +58,24 @@ namespace Alrivio.Data
         public abstract void StartSweep(AxPond pond, IFishnetLocator locator, IPreloadedDataLocator preloader, AxParameterShed paramShed, int recursionCount);
 
         /// <summary>Second phase of the sweep: run each step on the columns of the step before it
-        /// and set FinalColumns. Can be called again to sweep afresh.</summary>
+        /// and set FinalColumns. Can be called again to sweep afresh. linkFound is set when this
+        /// table or a table swept with it has a link step; the steps see only those links, not
+        /// the links of unrelated tables swept before.</summary>
         public void FinishSweep(ref bool linkFound, AxParameterShed paramShed)
         {
             // Set first, so a step that refers back to this table does not sweep it again.
             swept = true;
             autoTableNumber = 0;
+            bool tableLinkFound = false;
             List<AxFieldInfo> prior = BaseColumns;
             foreach (AxTableStep step in Steps)
             {
                 step.owner = this;
-                step.Sweep(prior, ref linkFound, paramShed);
+                step.Sweep(prior, ref tableLinkFound, paramShed);
                 prior = step.ResultColumns;
             }
             FinalColumns = prior;
+            linkFound |= tableLinkFound;
         }
 
         /// <summary>Sweep only the last step again, after a step was appended.</summary>
