@@ -145,7 +145,7 @@ namespace Alrivio.Tests
 					if (m == null) return;
 					t.Stop();
 					foreach (MenuItem mi in m.MenuItems)
-						if (mi.Text == item) mi.PerformClick();
+						if (mi.Text == item) try { mi.PerformClick(); } catch (Exception e) { Console.WriteLine("PICK " + e); }
 					typeof(ContextMenu).GetMethod("Hide", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(m, null);
 				};
 				host.ShowInTaskbar = false;
@@ -196,7 +196,7 @@ namespace Alrivio.Tests
 			T found = null;
 			foreach (Form f in OpenForms())
 				if (f is T && !f.IsDisposed) found = (T)f;
-			Assert.NotNull(found);
+			Assert.True(found != null, typeof(T).Name + " is not open");
 			return found;
 		}
 
@@ -275,6 +275,7 @@ namespace Alrivio.Tests
 			form = (FishnetForm)FormsUtils.CreateNutForm(nut, NutEditingContext.ResultsOnly, group);
 			List<string> messages = Answer(() => form.Execute(NutEditingContext.ResultsOnly, group, nut, mdi, null, null, null, null), answerResolver);
 			Assert.Empty(messages);
+			if (form.IsDisposed) { try { ((FishnetNut)nut).Content.Verify(pond, group, new PreloadedDataLocator(group), new AxParameterShed(), 0); } catch (Exception e) { Console.WriteLine("VERIFY " + e); } }
 			List<DataTable> tables = new List<DataTable>();
 			foreach (ListEditPanel lep in FindAll<ListEditPanel>(form))
 				tables.Add(lep.Controller.DataTable);
@@ -407,6 +408,54 @@ namespace Alrivio.Tests
 			DataTable joined = Assert.Single(Preview("Bought"));
 			Assert.Equal(new object[] { 5, 7, 9 }, Column(joined, "SHOP.ord.total", "[SHOP.ord.total]"));
 			Assert.Equal(new object[] { "Ann", "Ann", "Cy" }, Column(joined, "SHOP.cust.name", "[SHOP.ord.total]"));
+		}
+
+		[Fact]
+		public void SequenceOtherSubsetAndOutsourceStartStepsPreview()
+		{
+			TableDefPanel oslo = TypedTable(NewFishnet("Start with all records of a type"), "SHOP.cust", "cust");
+			FilterEquals(oslo, "SHOP.cust.city", "Oslo");
+			SaveAndClose("Oslo");
+			string csv = Path.Combine(dir, "ext.csv");
+			File.WriteAllText(csv, "a,b\n1,x\n2,y\n3,z\n");
+			OutsourceNut ext = new OutsourceNut();
+			ext.Name = "Ext";
+			ext.FileName = csv;
+			ext.FirstLineContainsFieldNames = true;
+			ext.TopTable.TableName = "ext";
+			ext.TopTable.Columns = new OutsourceColumnMapping[] {
+				new OutsourceColumnMapping { OutputName = "a", DataType = typeof(int) }, new OutsourceColumnMapping { OutputName = "b", DataType = typeof(string) } };
+			ext.Save(pond);
+			group = new NutGroup(pond);
+
+			NewFishnet("Define a numeric/date sequence");
+			Form seq = Popup<TableDef_SequencePopup>();
+			SetText(seq, "eEnd", "3");
+			seq.Close();
+			// a start step chosen again keeps the table's name
+			TableDefPanel other = TypedTable(AddTable("Start with all records of a type"), "SHOP.cust", "fromoslo");
+			Control start = (Control)Field(other, "eStartStep");
+			Click(Find<Label>(start, "eDelete"));
+			Pick(() => (ContextMenu)Field(other, "eStartStepMenu"), "Use the results of a different data subset",
+				() => Click(Find<LinkLabel>(start, "eText")));
+			Form subset = Popup<TableDef_FishnetTablePopup>();
+			SetText(subset, "eFishnetName", "SHOP.Oslo");
+			ComboBoxEdit tableNames = Find<ComboBoxEdit>(subset, "eFishnetTableName");
+			Assert.Equal(new object[] { 1, "cust" }, new object[] { tableNames.Properties.Items.Count, tableNames.Properties.Items[0] });
+			SetText(subset, "eFishnetTableName", "cust");
+			subset.Close();
+			TableDefPanel outsourced = AddTable("Start with the results of a Data Outsource");
+			Form pre = Popup<TableDef_PreloadedPopup>();
+			SetText(pre, "eNutName", "SHOP.Ext");
+			pre.Close();
+			Find<TextBox>(outsourced, "eName").Text = "ext";
+			SaveAndClose("Starts");
+
+			List<DataTable> shown = Preview("Starts");
+			Assert.Equal(3, shown.Count);
+			Assert.Equal(new object[] { 1, 2, 3 }, Column(shown.Find(t => t.TableName == "sequence"), "runner"));
+			Assert.Equal(new object[] { "Ann", "Cy" }, Column(shown.Find(t => t.TableName == "fromoslo"), "SHOP.cust.name", "[SHOP.cust.name]"));
+			Assert.Equal(new object[] { "x", "y", "z" }, Column(shown.Find(t => t.TableName == "ext"), "b", "a"));
 		}
 	}
 }

@@ -1611,6 +1611,8 @@ namespace Alrivio.Data
                 throw new Exception("Can't base a table on a source table that is consumed by another source table");
 
             basetd.Steps.AddRange(finaltd.Steps);
+            // the expanded table keeps the name it has in this net, which its users refer to
+            basetd.Name = finaltd.Name;
 
             finalnet.AllTables.Remove(finaltd);
             finalnet.AllTables.Add(basetd);

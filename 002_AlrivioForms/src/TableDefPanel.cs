@@ -1202,14 +1202,15 @@ namespace Alrivio.Forms
 		}
 
 		/// <summary>
-		/// The old steps move to the new definition in the same order, so the existing panels still
-		/// match. The row limit is always reset to 1000000000, and the start step is no longer
-		/// undefined.
+		/// The old steps and the name in the name box move to the new definition, so the existing
+		/// panels still match. The row limit is always reset to 1000000000, and the start step is no
+		/// longer undefined.
 		/// </summary>
 		protected void replaceTableDef(AxTableDef td)
 		{
 			hidingStartStep = false;
 			List<AxTableStep> steps = tabledef.Steps;
+			td.Name = eName.Text;
 			tabledef = td;
 			tabledef.MaxBaseRows = 1000000000;
 			foreach (AxTableStep step in steps)
