@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Data;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using Alrivio.Data;
@@ -16,7 +17,8 @@ namespace Alrivio.Tests
 	/// <summary>
 	/// Data subsets designed in the fishnet window as a user does it: the start step and step menus
 	/// of TableDefPanel, the TableDef_* popups, the parameter list and the resolver; then saved as a
-	/// nut, reloaded and previewed. SHOP has cust(name, city, amount) and ord(cust, total). The
+	/// nut, reloaded and previewed. SHOP has cust(name, city, amount) and ord(cust, a reference to
+	/// cust; total). The
 	/// forms need a display (DISPLAY, e.g. Xvfb).
 	/// </summary>
 	public class FishnetTests : IDisposable
@@ -32,7 +34,7 @@ namespace Alrivio.Tests
 			Directory.CreateDirectory(dir);
 			pond = new AxLocalPond(Path.Combine(dir, "SHOP.alrivio"), false);
 			AddType("cust", "name:string", "city:string", "amount:int32");
-			AddType("ord", "cust:int32", "total:int32");
+			AddType("ord", "cust:cust:ref", "total:int32");
 			int ann = Add("cust", "name", "Ann", "city", "Oslo", "amount", 10);
 			Add("cust", "name", "Bob", "city", "Rome", "amount", 20);
 			int cy = Add("cust", "name", "Cy", "city", "Oslo", "amount", 30);
@@ -62,7 +64,8 @@ namespace Alrivio.Tests
 			foreach (string f in fields)
 			{
 				string[] nt = f.Split(':');
-				pt.Properties.Add(new AxProperty(nt[0], nt[1], nt[0], "", 0, 50, false));
+				pt.Properties.Add(nt.Length == 3 ? new AxProperty(nt[0], nt[1], null, nt[0], "", true, false, 0, 0, false, 0, 0, false)
+					: new AxProperty(nt[0], nt[1], nt[0], "", 0, 50, false));
 			}
 			pond.AddType(pt);
 		}
@@ -166,24 +169,29 @@ namespace Alrivio.Tests
 		private static List<string> Answer(Action action, Action<Form> answer = null)
 		{
 			List<string> texts = new List<string>();
+			List<Form> answered = new List<Form>();
 			using (Timer t = new Timer())
 			{
 				t.Interval = 100;
 				t.Tick += delegate {
+					// the topmost modal form, each once: answering may open another
+					Form top = null;
 					foreach (Form f in OpenForms())
-					{
-						if (!f.Visible || !f.Modal) continue;
-						if (f is MessageForm)
+						if (f.Visible && f.Modal && !answered.Contains(f)) top = f;
+					if (top == null) return;
+					answered.Add(top);
+					// outside the tick, so that timers run in a dialog the answer opens
+					top.BeginInvoke((MethodInvoker)delegate {
+						if (top is MessageForm)
 						{
-							texts.Add(Find<MemoEdit>(f, "eMessage").Text);
-							((IButtonControl)Find<Control>(f, "button0")).PerformClick();
+							texts.Add(Find<MemoEdit>(top, "eMessage").Text);
+							((IButtonControl)Find<Control>(top, "button0")).PerformClick();
 						}
 						else if (answer != null)
-							answer(f);
+							answer(top);
 						else
-							f.AcceptButton.PerformClick();
-						return;
-					}
+							top.AcceptButton.PerformClick();
+					});
 				};
 				t.Start();
 				action();
@@ -456,6 +464,91 @@ namespace Alrivio.Tests
 			Assert.Equal(new object[] { 1, 2, 3 }, Column(shown.Find(t => t.TableName == "sequence"), "runner"));
 			Assert.Equal(new object[] { "Ann", "Cy" }, Column(shown.Find(t => t.TableName == "fromoslo"), "SHOP.cust.name", "[SHOP.cust.name]"));
 			Assert.Equal(new object[] { "x", "y", "z" }, Column(shown.Find(t => t.TableName == "ext"), "b", "a"));
+		}
+
+		/// <summary>Adds a parameter on the Name/Parameters page through ParamDefForm.</summary>
+		private void AddParameter(string name, string prompt, string type, bool multi)
+		{
+			Answer(() => Click(Find<Button>(Find<ParamListPanel>(form, null), "eAdd")), f => {
+				SetText(f, "ePrompt", prompt);
+				SetText(f, "eName", name);
+				ComboBoxEdit types = Find<ComboBoxEdit>(f, "eType");
+				for (int i = 0; i < types.Properties.Items.Count; i++)
+					if (((string)types.Properties.Items[i]).StartsWith(type)) types.SelectedIndex = i;
+				Find<CheckBox>(f, "eMulti").Checked = multi;
+				Find<Button>(f, "eOK").PerformClick();
+			});
+		}
+
+		/// <summary>Fills the resolver's entry for each prompt (text entries) and presses OK.</summary>
+		private static Action<Form> Resolve(params string[] promptsAndValues)
+		{
+			return f => {
+				for (int i = 0; i < promptsAndValues.Length; i += 2)
+					foreach (Label l in FindAll<Label>(f))
+						if (l.Text == promptsAndValues[i])
+							foreach (TextEdit e in FindAll<TextEdit>(f))
+								if (Math.Abs(e.Top - l.Top) < 6) e.Text = promptsAndValues[i + 1];
+				Find<Button>(f, "eOK").PerformClick();
+			};
+		}
+
+		[Fact]
+		public void ParametersDefinedAndResolvedFilterTheRows()
+		{
+			TableDefPanel cust = TypedTable(NewFishnet("Start with all records of a type"), "SHOP.cust", "cust");
+			AddParameter("min", "Lowest amount", "int32", false);
+			AddParameter("cities", "Cities", "string", true);
+			Assert.Equal(new string[] { "min", "cities" }, Array.ConvertAll(FindAll<ListView>(Find<ParamListPanel>(form, null)).ToArray()[0].Items.Cast<ListViewItem>().ToArray(), i => i.Text));
+			Form fast = InsertStep(cust, null, "Fast Filter");
+			SetText(fast, "eFilterProperty", "SHOP.cust.amount");
+			Find<ComboBoxEdit>(fast, "eMainOperator").SelectedIndex = 2;	// is in range
+			Find<ComboBoxEdit>(fast, "eLoOperator").SelectedIndex = 1;		// greater than
+			Find<ComboBoxEdit>(fast, "eHiOperator").SelectedIndex = 2;		// no upper limit
+			Find<ComboBoxEdit>(Find<VariantOrParamEntry>(fast, "eFrom"), "eParam").SelectedIndex = 1;	// min
+			fast.Close();
+			Form inFilter = InsertStep(cust, Steps(cust)[0], "Multi-valued Parameter Filter");
+			SetText(inFilter, "eFilterProperty", "SHOP.cust.city");
+			SetText(inFilter, "eParam", "cities");
+			inFilter.Close();
+			SaveAndClose("Chosen");
+
+			DataTable shown = Assert.Single(Preview("Chosen", Resolve("Lowest amount", "15", "Cities", "Oslo")));
+			Assert.Equal(new object[] { "Cy" }, Column(shown, "SHOP.cust.name"));
+			// the parameters entered again on the preview
+			Assert.Empty(Answer(() => Click(Find<LinkLabel>(form, "eEnterParams")), Resolve("Cities", "Oslo, Rome")));
+			shown = Assert.Single(FindAll<ListEditPanel>(form)).Controller.DataTable;
+			Assert.Equal(new object[] { "Bob", "Cy", "Dee" }, Column(shown, "SHOP.cust.name", "[SHOP.cust.name]"));
+		}
+
+		[Fact]
+		public void ReferenceParameterResolvedThroughSearch()
+		{
+			TableDefPanel ord = TypedTable(NewFishnet("Start with all records of a type"), "SHOP.ord", "ord");
+			AddParameter("who", "Customer", "SHOP.cust", false);
+			Form fast = InsertStep(ord, null, "Fast Filter");
+			SetText(fast, "eFilterProperty", "SHOP.ord.cust");
+			Find<ComboBoxEdit>(Find<VariantOrParamEntry>(fast, "eFrom"), "eParam").SelectedIndex = 1;	// who
+			fast.Close();
+			SaveAndClose("ByCustomer");
+
+			DataTable shown = Assert.Single(Preview("ByCustomer", f => {
+				if (f is ResolverForm)
+				{
+					Click(FindAll<Button>(f).Find(b => b.Text == "+"));
+					Find<Button>(f, "eOK").PerformClick();
+				}
+				else
+				{
+					Assert.IsType<SearchForm>(f);
+					ComboBoxEdit term = Find<ComboBoxEdit>(f, "eTerm");
+					term.Text = "Cy";
+					Find<SimpleButton>(f, "eSearch").PerformClick();
+					term.EditValue = term.Properties.Items[0];
+					Find<SimpleButton>(f, "eOK").PerformClick();
+				}
+			}));
+			Assert.Equal(new object[] { 9 }, Column(shown, "SHOP.ord.total"));
 		}
 	}
 }

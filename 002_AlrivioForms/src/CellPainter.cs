@@ -481,6 +481,7 @@ namespace Alrivio.Forms {
 			AxPond useLinkedPond;
 			AxCompoundType linkedType = mainPond.GetLinkedAxisType(param.RefAxisType, out useLinkedPond);
 			if (useLinkedPond != null && linkedType != null) {
+				targetPond = useLinkedPond;	// refreshed after the search form's Refresh Choices
 				try {
 					typeRef = useLinkedPond.GetCachedReferences(linkedType);
 				} catch (Exception ex) {

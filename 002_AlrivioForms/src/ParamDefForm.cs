@@ -262,9 +262,12 @@ namespace Alrivio.Forms
                 bool isref = false;
                 AxPrimitive pr = AxPrimitive.STRING;
                 // A type name containing "." is taken as a reference type. Its name stays in stype
-                // and the primitive stays Text. Otherwise stype is cleared.
+                // and the value is a record key, as in a reference field. Otherwise stype is cleared.
                 if (stype.Contains("."))
+                {
                     isref = true;
+                    pr = AxPrimitive.KEY;
+                }
                 else
                 {
                     pr = AxUtil.PrimitiveByName(stype);
