@@ -148,7 +148,7 @@ namespace Alrivio.Tests
 					if (m == null) return;
 					t.Stop();
 					foreach (MenuItem mi in m.MenuItems)
-						if (mi.Text == item) try { mi.PerformClick(); } catch (Exception e) { Console.WriteLine("PICK " + e); }
+						if (mi.Text == item) mi.PerformClick();
 					typeof(ContextMenu).GetMethod("Hide", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(m, null);
 				};
 				host.ShowInTaskbar = false;
@@ -283,7 +283,7 @@ namespace Alrivio.Tests
 			form = (FishnetForm)FormsUtils.CreateNutForm(nut, NutEditingContext.ResultsOnly, group);
 			List<string> messages = Answer(() => form.Execute(NutEditingContext.ResultsOnly, group, nut, mdi, null, null, null, null), answerResolver);
 			Assert.Empty(messages);
-			if (form.IsDisposed) { try { ((FishnetNut)nut).Content.Verify(pond, group, new PreloadedDataLocator(group), new AxParameterShed(), 0); } catch (Exception e) { Console.WriteLine("VERIFY " + e); } }
+			Assert.False(form.IsDisposed, "no results shown");
 			List<DataTable> tables = new List<DataTable>();
 			foreach (ListEditPanel lep in FindAll<ListEditPanel>(form))
 				tables.Add(lep.Controller.DataTable);
@@ -549,6 +549,62 @@ namespace Alrivio.Tests
 				}
 			}));
 			Assert.Equal(new object[] { 9 }, Column(shown, "SHOP.ord.total"));
+		}
+
+		[Fact]
+		public void CheckReportsAStepThatRefersToAMissingColumn()
+		{
+			TableDefPanel cust = TypedTable(NewFishnet("Start with all records of a type"), "SHOP.cust", "cust");
+			Form sort = InsertStep(cust, null, "Sort");
+			SetText(sort, "eSortColumns", "SHOP.cust.phone");
+			Button check = Find<Button>(form, "eCheck");
+			Assert.Equal(new string[] { "A sort-by column name is invalid" }, Answer(check.PerformClick));
+			SetText(sort, "eSortColumns", "SHOP.cust.city");
+			sort.Close();
+			Assert.Equal(new string[] { "No errors found." }, Answer(check.PerformClick));
+		}
+
+		private static void Key(Control c, Keys key)
+		{
+			typeof(Control).GetMethod("OnKeyDown", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(c, new object[] { new KeyEventArgs(key) });
+		}
+
+		/// <summary>Types a value into the first row's cell of the column, with the keyboard: Down
+		/// to the row, Right to the cell, Return to edit.</summary>
+		private static void EditFirstRow(ListEditPanel list, string col, string value)
+		{
+			Control view = (Control)Field(list, "eListView");
+			Application.DoEvents();	// laid out
+			Key(view, Keys.Down);
+			for (int i = 0; i < 20 && (list.Controller.SelectedCell == null || ((CellData)list.Controller.SelectedCell.CellDef).Col != col); i++)
+				Key(view, Keys.Right);
+			Key(view, Keys.Return);
+			FindAll<TextEdit>(view).Find(e => e.Visible).Text = value;
+			Assert.True(list.StopEditingDataCell(false));
+		}
+
+		private object Amount(string name)
+		{
+			DataTable t = pond.CatchFish("cust", 100, null).Tables["SHOP.cust"];
+			return t.Select("[SHOP.cust.name] = '" + name + "'")[0]["SHOP.cust.amount"];
+		}
+
+		[Fact]
+		public void EditsMadeInThePreviewAreSaved()
+		{
+			TableDefPanel cust = TypedTable(NewFishnet("Start with all records of a type"), "SHOP.cust", "cust");
+			FilterEquals(cust, "SHOP.cust.name", "Ann");
+			TabControl tabs = Find<TabControl>(form, "eTabs");
+			tabs.SelectedIndex = 2;		// Preview
+			ListEditPanel list = Assert.Single(FindAll<ListEditPanel>(form));
+			EditFirstRow(list, "SHOP.cust.amount", "11");
+			((ToolStripMenuItem)Field(list, "commitChangesMToolStripMenuItem")).PerformClick();
+			Assert.Equal(11, Amount("Ann"));
+
+			EditFirstRow(list, "SHOP.cust.amount", "12");
+			// leaving the preview asks to save; the first answer is Yes
+			Assert.Equal(new string[] { "There are uncommitted changes. Save now?" }, Answer(() => tabs.SelectedIndex = 1));
+			Assert.Equal(12, Amount("Ann"));
 		}
 	}
 }

@@ -287,14 +287,21 @@ namespace DevExpress.XtraEditors
         {
             internal bool AllDigits;
 
+            /// <summary>
+            /// Showing the text it already has raises no TextChanged to clear ChangingText, which
+            /// would then swallow the user's next change; it is cleared here instead.
+            /// </summary>
             protected override void UpdateEditText()
             {
-                if (!AllDigits) {
+                string before = Text;
+                if (!AllDigits)
                     base.UpdateEditText();
-                    return;
+                else {
+                    ChangingText = true;
+                    Text = Value.ToString(CultureInfo.CurrentCulture);
                 }
-                ChangingText = true;
-                Text = Value.ToString(CultureInfo.CurrentCulture);
+                if (Text == before)
+                    ChangingText = false;
             }
         }
 
