@@ -336,7 +336,7 @@ namespace Alrivio.Server
 			{
 				lock(con.ServedPond)
 				{
-					RightsEnforcer.CheckWriteRights(con.ServedPond, con, typeName, RightKind.NEW);
+					RightsEnforcer.CheckWriteRights(con.ServedPond, con, typeName, RightKind.Add);
 					AxPond pond = con.ServedPond.Pond;
 					AxCompoundType ct = pond.GetLocalAxisType(typeName);
 					Hashtable fish = pond.CreateFish(ct);
@@ -358,7 +358,7 @@ namespace Alrivio.Server
 			{
 				lock(con.ServedPond)
 				{
-					RightsEnforcer.CheckWriteRights(con.ServedPond, con, typeName, RightKind.DELETE);
+					RightsEnforcer.CheckWriteRights(con.ServedPond, con, typeName, RightKind.Delete);
 					AxPond pond = con.ServedPond.Pond;
 					AxCompoundType ct = pond.GetLocalAxisType(typeName);
 					pond.DeleteFish(ct, key);
@@ -380,7 +380,7 @@ namespace Alrivio.Server
 			{
 				lock(con.ServedPond)
 				{
-					RightsEnforcer.CheckWriteRights(con.ServedPond, con, typeName, RightKind.DELETE);
+					RightsEnforcer.CheckWriteRights(con.ServedPond, con, typeName, RightKind.Delete);
 					AxPond pond = con.ServedPond.Pond;
 					AxCompoundType ct = pond.GetLocalAxisType(typeName);
 					string[] undelKeys = pond.DeleteFishMulti(ct, keys);
@@ -427,7 +427,7 @@ namespace Alrivio.Server
 					throw new Exception("Security violation: can't save ^^root to server");
 				lock(con.ServedPond)
 				{
-					RightsEnforcer.CheckWriteRights(con.ServedPond, con, typeName, RightKind.MODIFY);
+					RightsEnforcer.CheckWriteRights(con.ServedPond, con, typeName, RightKind.Edit);
 					AxPond pond = con.ServedPond.Pond;
 					AxCompoundType ct = pond.GetLocalAxisType(typeName);
 					AxUtil.FishTimes_UTCToLocal(fish, pond.GetFieldInfo(ct));
@@ -468,7 +468,7 @@ namespace Alrivio.Server
 							fishes[i] = fish;
 						}
 					}
-					RightsEnforcer.CheckWriteRights(con.ServedPond, con, typeName, RightKind.MODIFY);
+					RightsEnforcer.CheckWriteRights(con.ServedPond, con, typeName, RightKind.Edit);
 					string[] result = pond.SaveFishMulti(ct, fishes);
 					con.ServedPond.ChangedSinceBackup = true;
 					checkSecurityChanged(con.ServedPond, typeName);
@@ -578,7 +578,7 @@ namespace Alrivio.Server
 			{
 				lock(con.ServedPond)
 				{
-					RightsEnforcer.CheckWriteRights(con.ServedPond, con, "^^root", RightKind.NEW);
+					RightsEnforcer.CheckWriteRights(con.ServedPond, con, "^^root", RightKind.Add);
 					AxPond pond = con.ServedPond.Pond;
 					con.ServedPond.ChangedSinceBackup = true;
 					return pond.AddType(t);
@@ -615,7 +615,7 @@ namespace Alrivio.Server
 			{
 				lock(con.ServedPond)
 				{
-					RightsEnforcer.CheckWriteRights(con.ServedPond, con, "^^root", RightKind.MODIFY);
+					RightsEnforcer.CheckWriteRights(con.ServedPond, con, "^^root", RightKind.Edit);
 					AxPond pond = con.ServedPond.Pond;
 					AxCompoundType ct = pond.GetLocalAxisType(typeName);
 					pond.ChangePropertyNames(ct, oldnames, newnames);
@@ -635,7 +635,7 @@ namespace Alrivio.Server
 			{
 				lock(con.ServedPond)
 				{
-					RightsEnforcer.CheckWriteRights(con.ServedPond, con, "^^root", RightKind.MODIFY);
+					RightsEnforcer.CheckWriteRights(con.ServedPond, con, "^^root", RightKind.Edit);
 					AxPond pond = con.ServedPond.Pond;
 					AxCompoundType ct = pond.GetLocalAxisType(oldTypeName);
 					con.ServedPond.ChangedSinceBackup = true;
@@ -655,7 +655,7 @@ namespace Alrivio.Server
 			{
 				lock(con.ServedPond)
 				{
-					RightsEnforcer.CheckWriteRights(con.ServedPond, con, "^^root", RightKind.DELETE);
+					RightsEnforcer.CheckWriteRights(con.ServedPond, con, "^^root", RightKind.Delete);
 					AxPond pond = con.ServedPond.Pond;
 					AxCompoundType ct = pond.GetLocalAxisType(typeName);
 					pond.DeleteType(ct);
@@ -675,7 +675,7 @@ namespace Alrivio.Server
 			{
 				lock(con.ServedPond)
 				{
-					RightsEnforcer.CheckWriteRights(con.ServedPond, con, "^^root", RightKind.MODIFY);
+					RightsEnforcer.CheckWriteRights(con.ServedPond, con, "^^root", RightKind.Edit);
 					AxPond pond = con.ServedPond.Pond;
 					AxCompoundType ct = pond.GetLocalAxisType(typeName);
 					pond.RenameType(ct, newName, newComment, newTypeData);

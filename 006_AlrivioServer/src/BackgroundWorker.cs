@@ -132,7 +132,7 @@ namespace Alrivio.Server
 					// if a backup is due may be eventually throttled, but we don't want this pond
 					// to be the trigger for that (because we don't backup every time we come through here)
 					FishnetBuilder fb = new FishnetBuilder(Globals.CONFIGPONDAXISID + ".file", 1, null);
-					fb.FilterEquals(0, Globals.CONFIGPONDAXISID + ".file.axisid", sp.Pond.AxisID, null);
+					fb.FilterEquals(0, Globals.CONFIGPONDAXISID + ".file.axisid", sp.AxisID, null);
 					AxDataSet ds = Globals.Ponds.ConfigPond.CatchFish(fb.Fishnet);
 					if (ds.Tables[0].Rows.Count > 0)
 					{

@@ -112,6 +112,9 @@ namespace Alrivio.Server
 				}
 
 				this.ConfigPond = null;
+				// Without the configuration there is nothing to serve, so the start fails with the
+				// load error rather than with a null reference in Refresh.
+				throw;
 			}
 
             this.Refresh();
@@ -408,7 +411,7 @@ namespace Alrivio.Server
                     b.Append("\r\n\r\nConnections: " + Globals.Connections.Count);
                     foreach (AxConnection con in Globals.Connections.Values)
                     {
-                        b.Append("\r\n" + con.IPAddress + " connected to " + con.ServedPond.AxisID + " as " + con.UserName);
+                        b.Append("\r\n" + con.IPAddress + " connected to " + con.ServedPond?.AxisID + " as " + con.UserName);
                     }
                 }
 
