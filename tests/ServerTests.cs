@@ -34,7 +34,7 @@ namespace Alrivio.Tests
 			Port = ((IPEndPoint)free.LocalEndpoint).Port;
 			free.Stop();
 			BackupDir = Path.Combine(Dir, "backup");
-			string bin = Path.GetDirectoryName(typeof(AxRemotePond).Assembly.Location);
+			string bin = AppDomain.CurrentDomain.BaseDirectory;
 
 			// the shipped configuration: control points at this test, SHOP is due for its backup
 			string config = Path.Combine(Dir, "ServerConfiguration.alrivio");

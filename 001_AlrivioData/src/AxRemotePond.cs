@@ -344,7 +344,15 @@ namespace Alrivio.Data
                 byte[] chunk = listener.SimpleLoadChunk(sesKey, offs, Math.Min(SIMPLELOAD_CHUNKSIZE, length - offs));
                 Array.Copy(chunk, 0, enc, offs, chunk.Length);
             }
-            return (AxDataTable)deserializeDecrypt(enc);
+            AxDataTable dt = (AxDataTable)deserializeDecrypt(enc);
+            // the server sends the columns' length restrictions as properties (see AxListener.SimpleLoadBegin)
+            foreach (DataColumn col in dt.Columns)
+            {
+                string maxLength = AxDataTable.GetColumnProperty(col, "maxlength");
+                if (maxLength.Length > 0)
+                    col.MaxLength = int.Parse(maxLength);
+            }
+            return dt;
         }
 
         public override long GetCounter(string name, bool increment, out string expr)

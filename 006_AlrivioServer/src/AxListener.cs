@@ -523,6 +523,16 @@ namespace Alrivio.Server
 					AxPond p = con.ServedPond.Pond;
 					dt = p.SimpleLoad(net, paramShed, null);
 				}
+				// Mono's System.Data can't write a column's length restriction in the binary format, so the
+				// lengths travel as column properties, which AxRemotePond turns back into MaxLength.
+				foreach (DataColumn col in dt.Columns)
+				{
+					if (col.MaxLength >= 0)
+					{
+						AxDataTable.SetColumnProperty(col, "maxlength", col.MaxLength.ToString());
+						col.MaxLength = -1;
+					}
+				}
                 dt.RemotingFormat = SerializationFormat.Binary;
 				con.SimpleLoadResult = serializeEncrypt(con, dt);
 			}

@@ -95,8 +95,15 @@ namespace Alrivio.Server
 				Globals.BackgroundThread.Abort();
 			}
 
-			// Tell the Service Control manager that this might take a while.
-			this.RequestAdditionalTime(40000);
+			// Tell the Service Control manager that this might take a while. (Mono's ServiceBase has no
+			// such manager to tell and throws NotImplementedException, which must not stop the closing.)
+			try
+			{
+				this.RequestAdditionalTime(40000);
+			}
+			catch (NotImplementedException)
+			{
+			}
 
 			// Stop listening for clients
 			ChannelServices.UnregisterChannel(channel1);
