@@ -5,7 +5,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
-using System.Text;
 using System.Threading;
 using Alrivio.Data;
 using Alrivio.Server;
@@ -88,7 +87,15 @@ namespace Alrivio.Tests
 
 			process = Process.Start(new ProcessStartInfo("mono-service",
 				"--no-daemon -d:" + Dir + " -l:" + Path.Combine(Dir, "server.lock") + " " + Path.Combine(bin, "Axisbase1Server.exe")) { UseShellExecute = false });
-			WaitFor(() => { using (TcpClient t = new TcpClient()) { t.Connect(IPAddress.Loopback, Port); return true; } });
+			try
+			{
+				WaitFor(() => { using (TcpClient t = new TcpClient()) { t.Connect(IPAddress.Loopback, Port); return true; } });
+			}
+			catch
+			{
+				Dispose();
+				throw;
+			}
 		}
 
 		private static void add(AxPond pond, string type, params object[] fields)
@@ -177,7 +184,7 @@ namespace Alrivio.Tests
 		}
 
 		[Fact]
-		public void LoginRefusesWrongPasswordAndSuperMustChangeTheInitialOne()
+		public void LoginRulesAndListingASecondDatabase()
 		{
 			Exception e = Assert.ThrowsAny<Exception>(() => server.Login("SHOP", "clerk", "Wrong1!"));
 			Assert.Contains("Invalid user or password", e.Message);
