@@ -336,7 +336,7 @@ namespace Alrivio.Server
 			{
 				lock(con.ServedPond)
 				{
-					RightsEnforcer.CheckWriteRights(con.ServedPond, con, typeName, RightKind.NEW);
+					RightsEnforcer.CheckWriteRights(con.ServedPond, con, typeName, RightKind.Add);
 					AxPond pond = con.ServedPond.Pond;
 					AxCompoundType ct = pond.GetLocalAxisType(typeName);
 					Hashtable fish = pond.CreateFish(ct);
@@ -358,7 +358,7 @@ namespace Alrivio.Server
 			{
 				lock(con.ServedPond)
 				{
-					RightsEnforcer.CheckWriteRights(con.ServedPond, con, typeName, RightKind.DELETE);
+					RightsEnforcer.CheckWriteRights(con.ServedPond, con, typeName, RightKind.Delete);
 					AxPond pond = con.ServedPond.Pond;
 					AxCompoundType ct = pond.GetLocalAxisType(typeName);
 					pond.DeleteFish(ct, key);
@@ -380,7 +380,7 @@ namespace Alrivio.Server
 			{
 				lock(con.ServedPond)
 				{
-					RightsEnforcer.CheckWriteRights(con.ServedPond, con, typeName, RightKind.DELETE);
+					RightsEnforcer.CheckWriteRights(con.ServedPond, con, typeName, RightKind.Delete);
 					AxPond pond = con.ServedPond.Pond;
 					AxCompoundType ct = pond.GetLocalAxisType(typeName);
 					string[] undelKeys = pond.DeleteFishMulti(ct, keys);
@@ -427,7 +427,7 @@ namespace Alrivio.Server
 					throw new Exception("Security violation: can't save ^^root to server");
 				lock(con.ServedPond)
 				{
-					RightsEnforcer.CheckWriteRights(con.ServedPond, con, typeName, RightKind.MODIFY);
+					RightsEnforcer.CheckWriteRights(con.ServedPond, con, typeName, RightKind.Edit);
 					AxPond pond = con.ServedPond.Pond;
 					AxCompoundType ct = pond.GetLocalAxisType(typeName);
 					AxUtil.FishTimes_UTCToLocal(fish, pond.GetFieldInfo(ct));
@@ -468,7 +468,7 @@ namespace Alrivio.Server
 							fishes[i] = fish;
 						}
 					}
-					RightsEnforcer.CheckWriteRights(con.ServedPond, con, typeName, RightKind.MODIFY);
+					RightsEnforcer.CheckWriteRights(con.ServedPond, con, typeName, RightKind.Edit);
 					string[] result = pond.SaveFishMulti(ct, fishes);
 					con.ServedPond.ChangedSinceBackup = true;
 					checkSecurityChanged(con.ServedPond, typeName);
@@ -522,6 +522,16 @@ namespace Alrivio.Server
 				{
 					AxPond p = con.ServedPond.Pond;
 					dt = p.SimpleLoad(net, paramShed, null);
+				}
+				// Mono's System.Data can't write a column's length restriction in the binary format, so the
+				// lengths travel as column properties, which AxRemotePond turns back into MaxLength.
+				foreach (DataColumn col in dt.Columns)
+				{
+					if (col.MaxLength >= 0)
+					{
+						AxDataTable.SetColumnProperty(col, "maxlength", col.MaxLength.ToString());
+						col.MaxLength = -1;
+					}
 				}
                 dt.RemotingFormat = SerializationFormat.Binary;
 				con.SimpleLoadResult = serializeEncrypt(con, dt);
@@ -578,7 +588,7 @@ namespace Alrivio.Server
 			{
 				lock(con.ServedPond)
 				{
-					RightsEnforcer.CheckWriteRights(con.ServedPond, con, "^^root", RightKind.NEW);
+					RightsEnforcer.CheckWriteRights(con.ServedPond, con, "^^root", RightKind.Add);
 					AxPond pond = con.ServedPond.Pond;
 					con.ServedPond.ChangedSinceBackup = true;
 					return pond.AddType(t);
@@ -615,7 +625,7 @@ namespace Alrivio.Server
 			{
 				lock(con.ServedPond)
 				{
-					RightsEnforcer.CheckWriteRights(con.ServedPond, con, "^^root", RightKind.MODIFY);
+					RightsEnforcer.CheckWriteRights(con.ServedPond, con, "^^root", RightKind.Edit);
 					AxPond pond = con.ServedPond.Pond;
 					AxCompoundType ct = pond.GetLocalAxisType(typeName);
 					pond.ChangePropertyNames(ct, oldnames, newnames);
@@ -635,7 +645,7 @@ namespace Alrivio.Server
 			{
 				lock(con.ServedPond)
 				{
-					RightsEnforcer.CheckWriteRights(con.ServedPond, con, "^^root", RightKind.MODIFY);
+					RightsEnforcer.CheckWriteRights(con.ServedPond, con, "^^root", RightKind.Edit);
 					AxPond pond = con.ServedPond.Pond;
 					AxCompoundType ct = pond.GetLocalAxisType(oldTypeName);
 					con.ServedPond.ChangedSinceBackup = true;
@@ -655,7 +665,7 @@ namespace Alrivio.Server
 			{
 				lock(con.ServedPond)
 				{
-					RightsEnforcer.CheckWriteRights(con.ServedPond, con, "^^root", RightKind.DELETE);
+					RightsEnforcer.CheckWriteRights(con.ServedPond, con, "^^root", RightKind.Delete);
 					AxPond pond = con.ServedPond.Pond;
 					AxCompoundType ct = pond.GetLocalAxisType(typeName);
 					pond.DeleteType(ct);
@@ -675,7 +685,7 @@ namespace Alrivio.Server
 			{
 				lock(con.ServedPond)
 				{
-					RightsEnforcer.CheckWriteRights(con.ServedPond, con, "^^root", RightKind.MODIFY);
+					RightsEnforcer.CheckWriteRights(con.ServedPond, con, "^^root", RightKind.Edit);
 					AxPond pond = con.ServedPond.Pond;
 					AxCompoundType ct = pond.GetLocalAxisType(typeName);
 					pond.RenameType(ct, newName, newComment, newTypeData);
