@@ -15,79 +15,39 @@ using Xunit;
 namespace Alrivio.Tests
 {
 	/// <summary>
-	/// Data subsets designed in the fishnet window as a user does it: the start step and step menus
-	/// of TableDefPanel, the TableDef_* popups, the parameter list and the resolver; then saved as a
-	/// nut, reloaded and previewed. SHOP has cust(name, city, amount) and ord(cust, a reference to
-	/// cust; total). The
-	/// forms need a display (DISPLAY, e.g. Xvfb).
+	/// The fishnet (data subset) window driven as a user drives it: the start step and step menus
+	/// of TableDefPanel, the TableDef_* popups, the parameter list, the resolver and the preview's
+	/// lists. The forms need a display (DISPLAY, e.g. Xvfb).
 	/// </summary>
-	public class FishnetTests : IDisposable
+	public abstract class FishnetWindow : IDisposable
 	{
-		private readonly string dir;
-		private readonly AxLocalPond pond;
-		private readonly Form mdi;
-		private NutGroup group;
+		protected AxPond pond;
+		protected NutGroup group;
+		protected readonly Form mdi;
 
-		public FishnetTests()
+		protected FishnetWindow()
 		{
-			dir = Path.Combine(Path.GetTempPath(), "fishnets" + Guid.NewGuid().ToString("N"));
-			Directory.CreateDirectory(dir);
-			pond = new AxLocalPond(Path.Combine(dir, "SHOP.alrivio"), false);
-			AddType("cust", "name:string", "city:string", "amount:int32");
-			AddType("ord", "cust:cust:ref", "total:int32");
-			int ann = Add("cust", "name", "Ann", "city", "Oslo", "amount", 10);
-			Add("cust", "name", "Bob", "city", "Rome", "amount", 20);
-			int cy = Add("cust", "name", "Cy", "city", "Oslo", "amount", 30);
-			Add("cust", "name", "Dee", "city", "Rome", "amount", 40);
-			Add("ord", "cust", ann, "total", 5);
-			Add("ord", "cust", ann, "total", 7);
-			Add("ord", "cust", cy, "total", 9);
-			group = new NutGroup(pond);
 			mdi = new Form();
 			mdi.IsMdiContainer = true;
 			mdi.Show();
 		}
 
-		public void Dispose()
+		public virtual void Dispose()
 		{
 			foreach (Form f in OpenForms())
 				if (f is TransientToolFormBase) f.Dispose();
-			mdi.Dispose();
+			Answer(mdi.Dispose);	// a failed test may leave changes, which the window asks to save
 			pond.Close();
-			try { Directory.Delete(dir, true); } catch { }
 		}
 
-		private void AddType(string name, params string[] fields)
-		{
-			AxProposedCompoundType pt = new AxProposedCompoundType();
-			pt.Name = name;
-			foreach (string f in fields)
-			{
-				string[] nt = f.Split(':');
-				pt.Properties.Add(nt.Length == 3 ? new AxProperty(nt[0], nt[1], null, nt[0], "", true, false, 0, 0, false, 0, 0, false)
-					: new AxProperty(nt[0], nt[1], nt[0], "", 0, 50, false));
-			}
-			pond.AddType(pt);
-		}
-
-		private int Add(string type, params object[] values)
-		{
-			Hashtable fish = new Hashtable();
-			for (int i = 0; i < values.Length; i += 2) fish[values[i]] = values[i + 1];
-			Assert.Null(pond.SaveFishMulti(pond.GetLocalAxisType(type), new Hashtable[] { fish })[0]);
-			return (int)fish["key"];
-		}
-
-		#region driving the window
-
-		private static List<Form> OpenForms()
+		protected static List<Form> OpenForms()
 		{
 			List<Form> l = new List<Form>();
 			foreach (Form f in Application.OpenForms) l.Add(f);
 			return l;
 		}
 
-		private static T Find<T>(Control parent, string name) where T : Control
+		protected static T Find<T>(Control parent, string name) where T : Control
 		{
 			foreach (Control c in parent.Controls)
 			{
@@ -98,7 +58,7 @@ namespace Alrivio.Tests
 			return null;
 		}
 
-		private static List<T> FindAll<T>(Control parent, List<T> found = null) where T : Control
+		protected static List<T> FindAll<T>(Control parent, List<T> found = null) where T : Control
 		{
 			found = found ?? new List<T>();
 			foreach (Control c in parent.Controls)
@@ -109,7 +69,7 @@ namespace Alrivio.Tests
 			return found;
 		}
 
-		private static object Field(object o, string name)
+		protected static object Field(object o, string name)
 		{
 			for (Type t = o.GetType(); t != null; t = t.BaseType)
 			{
@@ -121,7 +81,7 @@ namespace Alrivio.Tests
 
 		/// <summary>A mouse click on a control, through its protected On... method (PerformClick does
 		/// nothing while a modal form is up).</summary>
-		private static void Click(Control c)
+		protected static void Click(Control c)
 		{
 			if (c is LinkLabel)
 			{
@@ -137,7 +97,7 @@ namespace Alrivio.Tests
 		/// that menu() then returns, and closes the menu. Mono runs timers inside a menu's loop only
 		/// within a modal loop, hence the small dialog around it.
 		/// </summary>
-		private static void Pick(Func<ContextMenu> menu, string item, Action open)
+		protected static void Pick(Func<ContextMenu> menu, string item, Action open)
 		{
 			using (Form host = new Form())
 			using (Timer t = new Timer())
@@ -166,7 +126,7 @@ namespace Alrivio.Tests
 		/// (without answer, its accept button is pressed).
 		/// Returns the texts of the MessageForms answered with their first button.
 		/// </summary>
-		private static List<string> Answer(Action action, Action<Form> answer = null)
+		protected static List<string> Answer(Action action, Action<Form> answer = null)
 		{
 			List<string> texts = new List<string>();
 			List<Form> answered = new List<Form>();
@@ -199,7 +159,7 @@ namespace Alrivio.Tests
 			return texts;
 		}
 
-		private static T Popup<T>() where T : Form
+		protected static T Popup<T>() where T : Form
 		{
 			T found = null;
 			foreach (Form f in OpenForms())
@@ -208,16 +168,16 @@ namespace Alrivio.Tests
 			return found;
 		}
 
-		private FishnetForm form;
+		protected FishnetForm form;
 
-		private List<TableDefPanel> Tables
+		protected List<TableDefPanel> Tables
 		{
 			get { return FindAll<TableDefPanel>(form); }
 		}
 
 		/// <summary>A new data subset opened for design, as the client's New command does; the
 		/// window starts by asking for the first table's start step.</summary>
-		private TableDefPanel NewFishnet(string startStep)
+		protected TableDefPanel NewFishnet(string startStep)
 		{
 			form = new FishnetForm();
 			Pick(() => Tables.Count == 0 ? null : (ContextMenu)Field(Tables[0], "eStartStepMenu"), startStep,
@@ -225,7 +185,7 @@ namespace Alrivio.Tests
 			return Tables[0];
 		}
 
-		private TableDefPanel AddTable(string startStep)
+		protected TableDefPanel AddTable(string startStep)
 		{
 			int n = Tables.Count;
 			Pick(() => Tables.Count == n ? null : (ContextMenu)Field(Tables[n], "eStartStepMenu"), startStep,
@@ -233,21 +193,21 @@ namespace Alrivio.Tests
 			return Tables[n];
 		}
 
-		private static List<TableStepPanel> Steps(TableDefPanel table)
+		protected static List<TableStepPanel> Steps(TableDefPanel table)
 		{
 			return (List<TableStepPanel>)Field(table, "stepPanels");
 		}
 
 		/// <summary>Inserts a step of the given kind after step panel 'after' (null: after the start
 		/// step) and returns its popup.</summary>
-		private static Form InsertStep(TableDefPanel table, TableStepPanel after, string kind)
+		protected static Form InsertStep(TableDefPanel table, TableStepPanel after, string kind)
 		{
 			TableStepPanel at = after ?? (TableStepPanel)Field(table, "eStartStep");
 			Pick(() => (ContextMenu)Field(table, "eStepMenu"), kind, () => Click(Find<Label>(at, "eInsert")));
 			return LastPopup();
 		}
 
-		private static Form LastPopup()
+		protected static Form LastPopup()
 		{
 			Form last = null;
 			foreach (Form f in OpenForms())
@@ -255,17 +215,15 @@ namespace Alrivio.Tests
 			return last;
 		}
 
-		private static void SetText(Control popup, string name, string text)
+		protected static void SetText(Control popup, string name, string text)
 		{
 			Control c = Find<Control>(popup, name);
 			Assert.NotNull(c);
 			c.Text = text;
 		}
 
-		#endregion
-
 		/// <summary>Names the subset, saves it (into the only database offered) and closes it.</summary>
-		private void SaveAndClose(string name)
+		protected void SaveAndClose(string name)
 		{
 			Find<TextBox>(form, "eName").Text = name;
 			bool saved = false;
@@ -276,7 +234,7 @@ namespace Alrivio.Tests
 
 		/// <summary>Opens the saved subset from a fresh group for its results, as the client's
 		/// Open command does, and returns the table of each list shown.</summary>
-		private List<DataTable> Preview(string name, Action<Form> answerResolver = null)
+		protected List<DataTable> Preview(string name, Action<Form> answerResolver = null)
 		{
 			group = new NutGroup(pond);
 			NutBase nut = group.GetNut(pond.AxisID, name, typeof(FishnetNut));
@@ -291,7 +249,7 @@ namespace Alrivio.Tests
 		}
 
 		/// <summary>A column's values in the table's sort order, or in the given one.</summary>
-		private static List<object> Column(DataTable t, string col, string sort = null)
+		protected static List<object> Column(DataTable t, string col, string sort = null)
 		{
 			List<object> l = new List<object>();
 			foreach (DataRow r in t.Select(null, sort ?? ((AxDataTable)t).DefaultSortOrder)) l.Add(r[col]);
@@ -299,18 +257,132 @@ namespace Alrivio.Tests
 		}
 
 		/// <summary>Sets the constant of a VariantOrParamEntry (eFrom, eTo).</summary>
-		private static void SetConstant(Form popup, string entry, string value)
+		protected static void SetConstant(Form popup, string entry, string value)
 		{
 			Find<TextEdit>(Find<VariantEntry>(Find<Control>(popup, entry), null), null).Text = value;
 		}
 
-		private TableDefPanel TypedTable(TableDefPanel table, string type, string name)
+		protected TableDefPanel TypedTable(TableDefPanel table, string type, string name)
 		{
 			Form typed = Popup<TableDef_TypedTablePopup>();
 			SetText(typed, "eAxisType", type);
 			typed.Close();
 			Find<TextBox>(table, "eName").Text = name;
 			return table;
+		}
+
+		protected static void FilterEquals(TableDefPanel table, string column, string value)
+		{
+			Form fast = InsertStep(table, Steps(table).Count == 0 ? null : Steps(table)[Steps(table).Count - 1], "Fast Filter");
+			SetText(fast, "eFilterProperty", column);
+			Find<ComboBoxEdit>(fast, "eMainOperator").SelectedIndex = 0;
+			SetConstant(fast, "eFrom", value);
+			fast.Close();
+		}
+
+		/// <summary>Adds a parameter on the Name/Parameters page through ParamDefForm.</summary>
+		protected void AddParameter(string name, string prompt, string type, bool multi)
+		{
+			Answer(() => Click(Find<Button>(Find<ParamListPanel>(form, null), "eAdd")), f => {
+				SetText(f, "ePrompt", prompt);
+				SetText(f, "eName", name);
+				ComboBoxEdit types = Find<ComboBoxEdit>(f, "eType");
+				for (int i = 0; i < types.Properties.Items.Count; i++)
+					if (((string)types.Properties.Items[i]).StartsWith(type)) types.SelectedIndex = i;
+				Find<CheckBox>(f, "eMulti").Checked = multi;
+				Find<Button>(f, "eOK").PerformClick();
+			});
+		}
+
+		/// <summary>Fills the resolver's entry for each prompt (text entries) and presses OK.</summary>
+		protected static Action<Form> Resolve(params string[] promptsAndValues)
+		{
+			return f => {
+				for (int i = 0; i < promptsAndValues.Length; i += 2)
+					foreach (Label l in FindAll<Label>(f))
+						if (l.Text == promptsAndValues[i])
+							foreach (TextEdit e in FindAll<TextEdit>(f))
+								if (Math.Abs(e.Top - l.Top) < 6) e.Text = promptsAndValues[i + 1];
+				Find<Button>(f, "eOK").PerformClick();
+			};
+		}
+
+		protected static void Key(Control c, Keys key)
+		{
+			typeof(Control).GetMethod("OnKeyDown", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(c, new object[] { new KeyEventArgs(key) });
+		}
+
+		/// <summary>Types a value into the first row's cell of the column, with the keyboard: Home
+		/// to the row, Right to the cell, Return to edit.</summary>
+		protected static void EditFirstRow(ListEditPanel list, string col, string value)
+		{
+			Control view = (Control)Field(list, "eListView");
+			Application.DoEvents();	// laid out
+			Key(view, Keys.Home);
+			for (int i = 0; i < 20 && (list.Controller.SelectedCell == null || ((CellData)list.Controller.SelectedCell.CellDef).Col != col); i++)
+				Key(view, Keys.Right);
+			Key(view, Keys.Return);
+			FindAll<TextEdit>(view).Find(e => e.Visible).Text = value;
+			Assert.True(list.StopEditingDataCell(false));
+		}
+	}
+
+	/// <summary>
+	/// Data subsets designed in the window, saved as nuts, reloaded and previewed, on a database
+	/// file SHOP with cust(name, city, amount) and ord(cust, a reference to cust; total).
+	/// </summary>
+	public class FishnetTests : FishnetWindow
+	{
+		private readonly string dir;
+
+		public FishnetTests()
+		{
+			dir = Path.Combine(Path.GetTempPath(), "fishnets" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(dir);
+			pond = new AxLocalPond(Path.Combine(dir, "SHOP.alrivio"), false);
+			AddType("cust", "name:string", "city:string", "amount:int32");
+			AddType("ord", "cust:cust:ref", "total:int32");
+			int ann = Add("cust", "name", "Ann", "city", "Oslo", "amount", 10);
+			Add("cust", "name", "Bob", "city", "Rome", "amount", 20);
+			int cy = Add("cust", "name", "Cy", "city", "Oslo", "amount", 30);
+			Add("cust", "name", "Dee", "city", "Rome", "amount", 40);
+			Add("ord", "cust", ann, "total", 5);
+			Add("ord", "cust", ann, "total", 7);
+			Add("ord", "cust", cy, "total", 9);
+			group = new NutGroup(pond);
+		}
+
+		public override void Dispose()
+		{
+			base.Dispose();
+			try { Directory.Delete(dir, true); } catch { }
+		}
+
+		private void AddType(string name, params string[] fields)
+		{
+			AxProposedCompoundType pt = new AxProposedCompoundType();
+			pt.Name = name;
+			foreach (string f in fields)
+			{
+				string[] nt = f.Split(':');
+				pt.Properties.Add(nt.Length == 3 ? new AxProperty(nt[0], nt[1], null, nt[0], "", true, false, 0, 0, false, 0, 0, false)
+					: new AxProperty(nt[0], nt[1], nt[0], "", 0, 50, false));
+			}
+			pond.AddType(pt);
+		}
+
+		private int Add(string type, params object[] values)
+		{
+			Hashtable fish = new Hashtable();
+			for (int i = 0; i < values.Length; i += 2) fish[values[i]] = values[i + 1];
+			Assert.Null(pond.SaveFishMulti(pond.GetLocalAxisType(type), new Hashtable[] { fish })[0]);
+			return (int)fish["key"];
+		}
+
+		private object Amount(string name)
+		{
+			DataTable t = pond.CatchFish("cust", 100, null).Tables["SHOP.cust"];
+			return t.Select("[SHOP.cust.name] = '" + name + "'")[0]["SHOP.cust.amount"];
 		}
 
 		[Fact]
@@ -356,15 +428,6 @@ namespace Alrivio.Tests
 			Assert.Equal(new object[] { "twice", "SHOP.cust.name" }, new object[] { shown.Columns[0].ColumnName, shown.Columns[1].ColumnName });
 			Assert.Equal(new object[] { "Cy", "Bob" }, Column(shown, "SHOP.cust.name"));
 			Assert.Equal(new object[] { 60, 40 }, Column(shown, "twice"));
-		}
-
-		private static void FilterEquals(TableDefPanel table, string column, string value)
-		{
-			Form fast = InsertStep(table, Steps(table).Count == 0 ? null : Steps(table)[Steps(table).Count - 1], "Fast Filter");
-			SetText(fast, "eFilterProperty", column);
-			Find<ComboBoxEdit>(fast, "eMainOperator").SelectedIndex = 0;
-			SetConstant(fast, "eFrom", value);
-			fast.Close();
 		}
 
 		[Fact]
@@ -466,33 +529,6 @@ namespace Alrivio.Tests
 			Assert.Equal(new object[] { "x", "y", "z" }, Column(shown.Find(t => t.TableName == "ext"), "b", "a"));
 		}
 
-		/// <summary>Adds a parameter on the Name/Parameters page through ParamDefForm.</summary>
-		private void AddParameter(string name, string prompt, string type, bool multi)
-		{
-			Answer(() => Click(Find<Button>(Find<ParamListPanel>(form, null), "eAdd")), f => {
-				SetText(f, "ePrompt", prompt);
-				SetText(f, "eName", name);
-				ComboBoxEdit types = Find<ComboBoxEdit>(f, "eType");
-				for (int i = 0; i < types.Properties.Items.Count; i++)
-					if (((string)types.Properties.Items[i]).StartsWith(type)) types.SelectedIndex = i;
-				Find<CheckBox>(f, "eMulti").Checked = multi;
-				Find<Button>(f, "eOK").PerformClick();
-			});
-		}
-
-		/// <summary>Fills the resolver's entry for each prompt (text entries) and presses OK.</summary>
-		private static Action<Form> Resolve(params string[] promptsAndValues)
-		{
-			return f => {
-				for (int i = 0; i < promptsAndValues.Length; i += 2)
-					foreach (Label l in FindAll<Label>(f))
-						if (l.Text == promptsAndValues[i])
-							foreach (TextEdit e in FindAll<TextEdit>(f))
-								if (Math.Abs(e.Top - l.Top) < 6) e.Text = promptsAndValues[i + 1];
-				Find<Button>(f, "eOK").PerformClick();
-			};
-		}
-
 		[Fact]
 		public void ParametersDefinedAndResolvedFilterTheRows()
 		{
@@ -564,31 +600,6 @@ namespace Alrivio.Tests
 			Assert.Equal(new string[] { "No errors found." }, Answer(check.PerformClick));
 		}
 
-		private static void Key(Control c, Keys key)
-		{
-			typeof(Control).GetMethod("OnKeyDown", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(c, new object[] { new KeyEventArgs(key) });
-		}
-
-		/// <summary>Types a value into the first row's cell of the column, with the keyboard: Down
-		/// to the row, Right to the cell, Return to edit.</summary>
-		private static void EditFirstRow(ListEditPanel list, string col, string value)
-		{
-			Control view = (Control)Field(list, "eListView");
-			Application.DoEvents();	// laid out
-			Key(view, Keys.Down);
-			for (int i = 0; i < 20 && (list.Controller.SelectedCell == null || ((CellData)list.Controller.SelectedCell.CellDef).Col != col); i++)
-				Key(view, Keys.Right);
-			Key(view, Keys.Return);
-			FindAll<TextEdit>(view).Find(e => e.Visible).Text = value;
-			Assert.True(list.StopEditingDataCell(false));
-		}
-
-		private object Amount(string name)
-		{
-			DataTable t = pond.CatchFish("cust", 100, null).Tables["SHOP.cust"];
-			return t.Select("[SHOP.cust.name] = '" + name + "'")[0]["SHOP.cust.amount"];
-		}
-
 		[Fact]
 		public void EditsMadeInThePreviewAreSaved()
 		{
@@ -605,6 +616,46 @@ namespace Alrivio.Tests
 			// leaving the preview asks to save; the first answer is Yes
 			Assert.Equal(new string[] { "There are uncommitted changes. Save now?" }, Answer(() => tabs.SelectedIndex = 1));
 			Assert.Equal(12, Amount("Ann"));
+		}
+	}
+
+	/// <summary>
+	/// The same window on a database served by the server (006) through AxRemotePond, logged in as
+	/// super; SHOP there has item(name, note, sold) with items n000 to n149.
+	/// </summary>
+	public class ServedFishnetTests : FishnetWindow, IClassFixture<TestServer>
+	{
+		public ServedFishnetTests(TestServer server)
+		{
+			pond = server.Login("SHOP", "super", "Super1!");
+			group = new NutGroup(pond);
+		}
+
+		[Fact]
+		public void SubsetWithStepsAndAParameterPreviewsAndSavesEdits()
+		{
+			TableDefPanel items = TypedTable(NewFishnet("Start with all records of a type"), "SHOP.item", "item");
+			AddParameter("prefix", "Name starts with", "string", false);
+			Form fast = InsertStep(items, null, "Fast Filter");
+			SetText(fast, "eFilterProperty", "SHOP.item.name");
+			Find<ComboBoxEdit>(fast, "eMainOperator").SelectedIndex = 1;	// starts with
+			Find<ComboBoxEdit>(Find<VariantOrParamEntry>(fast, "eFrom"), "eParam").SelectedIndex = 1;	// prefix
+			fast.Close();
+			Form complex = InsertStep(items, Steps(items)[0], "Complex Filter");
+			SetText(complex, "eExpr", "#SHOP.item.name <> \"n015\"");
+			complex.Close();
+			Form sort = InsertStep(items, Steps(items)[1], "Sort");
+			SetText(sort, "eSortColumns", "SHOP.item.name DESC");
+			sort.Close();
+			SaveAndClose("Items");
+
+			DataTable shown = Assert.Single(Preview("Items", Resolve("Name starts with", "n01")));
+			Assert.Equal(new object[] { "n019", "n018", "n017", "n016", "n014", "n013", "n012", "n011", "n010" }, Column(shown, "SHOP.item.name"));
+			ListEditPanel list = Assert.Single(FindAll<ListEditPanel>(form));
+			EditFirstRow(list, "SHOP.item.note", "changed");	// long texts: the cells have scroll bars
+			Assert.Empty(Answer(((ToolStripMenuItem)Field(list, "commitChangesMToolStripMenuItem")).PerformClick));
+			DataTable saved = pond.CatchFish("item", 1000, null).Tables["SHOP.item"];
+			Assert.Equal("changed", saved.Select("[SHOP.item.name] = 'n019'")[0]["SHOP.item.note"]);
 		}
 	}
 }

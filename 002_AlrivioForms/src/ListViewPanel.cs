@@ -302,7 +302,11 @@ namespace Alrivio.Forms
 			if (controller == null) return;
 			// The first paint lays the list out, so only then is its height known.
 			bool wasLaidOut = controller.IsHeightReadable;
-			paintedBars = new List<VScrollBar>();
+			// A nested bar first shown while painting can make Mono paint the list again inside
+			// this paint; that inner paint gathers its own bars and leaves these for this one.
+			List<VScrollBar> outerBars = paintedBars;
+			List<VScrollBar> painted = new List<VScrollBar>();
+			paintedBars = painted;
 			try
 			{
 				using (SolidBrush background = new SolidBrush(BackColor))
@@ -310,14 +314,14 @@ namespace Alrivio.Forms
 					controller.Paint(e.Graphics, ListRect, GetVisibleRect(true), null, background,
 						showSelection, showMenuDot, 0, 0, 0, 0);
 				}
-				foreach (VScrollBar bar in nestedBars.Values)
+				foreach (VScrollBar bar in new List<VScrollBar>(nestedBars.Values))
 				{
-					if (!paintedBars.Contains(bar)) bar.Visible = false;
+					if (!painted.Contains(bar)) bar.Visible = false;
 				}
 			}
 			finally
 			{
-				paintedBars = null;
+				paintedBars = outerBars;
 			}
 			if (!wasLaidOut && controller.IsHeightReadable)
 			{
