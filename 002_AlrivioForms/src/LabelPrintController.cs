@@ -158,6 +158,10 @@ namespace Alrivio.Forms
 				{
 					using (PrintPreviewDialog ppd = new PrintPreviewDialog())
 					{
+						// Mono's print dialog leaves a print controller of its own on the document,
+						// which its preview then keeps and prints through; with a plain one the
+						// preview puts in its own.
+						doc.PrintController = new StandardPrintController();
 						ppd.Document = doc;
 						ppd.ShowDialog();
 					}
@@ -206,6 +210,14 @@ namespace Alrivio.Forms
 				// With dpi at 100 the scale is 1, so label coordinates are used as they are.
 				float s = 100f / dpi;
 				m.Scale(s, s);
+				// Mono's printer graphics places text in points whatever the page unit, while lines
+				// and clips follow the unit; so there the labels are drawn in points, hundredths of
+				// an inch times 0.72 (text then prints at 72% of its size).
+				if (Type.GetType("Mono.Runtime") != null && !((PrintDocument)sender).PrintController.IsPreview)
+				{
+					g.PageUnit = GraphicsUnit.Point;
+					m.Scale(0.72f, 0.72f);
+				}
 				g.Transform = m;
 				Rectangle r = new Rectangle(
 					(int)((labelNut.LeftMargin + xrow * (labelNut.HorzSpacing + labelNut.LabelWidth)) / s),

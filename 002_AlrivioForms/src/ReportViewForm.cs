@@ -482,6 +482,15 @@ namespace Alrivio.Forms
 
 			xform.Scale(scaleFactor, scaleFactor);
 
+			// Mono's printer graphics places text in points whatever the page unit, while lines and
+			// clips follow the unit; so there the page is drawn in points, hundredths of an inch
+			// times 0.72 (text then prints at 72% of its size).
+			if (Type.GetType("Mono.Runtime") != null && !((PrintDocument) sender).PrintController.IsPreview)
+			{
+				g.PageUnit = GraphicsUnit.Point;
+				xform.Scale(0.72F, 0.72F);
+			}
+
 			g.Transform = xform;
 
 			// wanted 'page bounds' for paper size, but it returns smallest size possible. grr!
@@ -528,7 +537,10 @@ namespace Alrivio.Forms
 		private void ReportViewForm_SizeChanged(object sender, System.EventArgs e)
 		{
 			// A new size changes how many pages fit across and may need the scroll position
-			// clamped.
+			// clamped. The form is also resized while InitializeComponent scales it to the
+			// screen's font, before Execute has given it a report.
+			if (this.reportNut == null)
+				return;
 			setupScrollRange();
 		}
 
