@@ -694,11 +694,12 @@ namespace Alrivio.Forms {
     }
 
     private void ePreviewList_ItemCheck(object sender, System.Windows.Forms.ItemCheckEventArgs e) {
-      System.Windows.Forms.Application.DoEvents();
       if (this.changedInCode) {
         return;
       }
-      this.setupStock();
+      // The list takes the item's new check state only after this event, so the labels are
+      // counted once it has.
+      this.BeginInvoke(new MethodInvoker(this.setupStock));
     }
 
     private void eStartRow_ValueChanged(object sender, System.EventArgs e) {
