@@ -374,6 +374,11 @@ namespace Alrivio.Forms
 			this.suppressPaint = true; // we are dispatching, so that OutsourceForm can capture the Enter key. Bit of a hack but OK
 			try
 			{
+				// The report's own parameters are asked for here, as on a slate; the nested lists
+				// ask only for those their data uses. Cancelling keeps the pages as they are.
+				if (!this.topDataManager.ReResolve())
+					return;
+
 				// A false result closes the form.
 				if (!init2(false)) // parameters no longer in args; come from UI now
 				{
