@@ -224,6 +224,13 @@ namespace Alrivio.Forms
 							else
 								dr[posMap[anyField]] = dt;
 						}
+						else if (((map.DataType == typeof(Decimal)) || (map.DataType == typeof(Double))) && (fields[anyField].Length > 0))
+						{
+							// The nut's decimal point is read as the invariant culture's '.', so
+							// "3,5" with ',' as decimal point gives 3.5.
+							dr[posMap[anyField]] = System.Convert.ChangeType(fields[anyField].Replace(source.DecimalPoint, '.'),
+								map.DataType, CultureInfo.InvariantCulture);
+						}
 						else
 						{
 							try

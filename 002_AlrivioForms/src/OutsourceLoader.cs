@@ -95,7 +95,7 @@ namespace Alrivio.Forms {
 			// Int64 as well, so a column narrows from decimal to Int64 but never widens back.
 			if (pm.CanBeDecimal) {
 				decimal td;
-				if (!decimal.TryParse(s, out td)) {
+				if (!decimal.TryParse(s.Replace(source.DecimalPoint, '.'), NumberStyles.Number, CultureInfo.InvariantCulture, out td)) {
 					pm.CanBeDecimal = false;
 					pm.CanBeInt64 = false;
 				}

@@ -1,0 +1,253 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Data;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Windows.Forms;
+using Alrivio.Data;
+using Alrivio.Forms;
+using Alrivio.Util;
+using Xunit;
+
+namespace Alrivio.Tests
+{
+	/// <summary>
+	/// Outsources (delimited text, axisbase1 XML, MS DataSet XML, code) and bulk operations with
+	/// every step kind, on a database BULK with cust(name, email, city, amount). Mail goes to a
+	/// local SMTP server (Debian's python3-aiosmtpd). The forms need a display (DISPLAY, e.g. Xvfb).
+	/// </summary>
+	public class BulkOpTests : IDisposable
+	{
+		private readonly string dir;
+		private readonly AxLocalPond pond;
+		private readonly NutGroup group;
+		private Form mdi;
+
+		public BulkOpTests()
+		{
+			dir = Path.Combine(Path.GetTempPath(), "bulkop" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(dir);
+			pond = new AxLocalPond(Path.Combine(dir, "BULK.alrivio"), false);
+			AxProposedCompoundType pt = new AxProposedCompoundType();
+			pt.Name = "cust";
+			foreach (string f in new[] { "name:string", "email:string", "city:string", "amount:int32" })
+				pt.Properties.Add(new AxProperty(f.Split(':')[0], f.Split(':')[1], f.Split(':')[0], "", 0, 50, false));
+			pond.AddType(pt);
+			group = new NutGroup(pond);
+		}
+
+		public void Dispose()
+		{
+			if (mdi != null)
+				mdi.Dispose();
+			pond.Close();
+			try { Directory.Delete(dir, true); } catch { }
+		}
+
+		private string Write(string name, string text)
+		{
+			string path = Path.Combine(dir, name);
+			File.WriteAllText(path, text);
+			return path;
+		}
+
+		private void AddCustomer(string name, string email, string city, int amount)
+		{
+			Hashtable fish = new Hashtable { { "name", name }, { "email", email }, { "city", city }, { "amount", amount } };
+			Assert.Null(pond.SaveFishMulti(pond.GetLocalAxisType("cust"), new Hashtable[] { fish })[0]);
+		}
+
+		private List<object[]> Customers()
+		{
+			DataTable t = pond.CatchFish("cust", 100, null).Tables["BULK.cust"];
+			return t.Rows.Cast<DataRow>().OrderBy(r => (string)r["BULK.cust.name"])
+				.Select(r => new object[] { r["BULK.cust.name"], r["BULK.cust.email"], r["BULK.cust.city"], r["BULK.cust.amount"] }).ToList();
+		}
+
+		private static object[][] Rows(DataTable t)
+		{
+			return t.Rows.Cast<DataRow>().Select(r => r.ItemArray).ToArray();
+		}
+
+		private static T Find<T>(Control parent, string name) where T : Control
+		{
+			foreach (Control c in parent.Controls)
+			{
+				if (c is T && (name == null || c.Name == name)) return (T)c;
+				T inner = Find<T>(c, name);
+				if (inner != null) return inner;
+			}
+			return null;
+		}
+
+		/// <summary>
+		/// Runs action while a timer hands each modal form that opens to answer, and returns the
+		/// texts of the MessageForms met (answered with their first button unless answer says
+		/// otherwise).
+		/// </summary>
+		private static List<string> Answering(Action action, Func<Form, bool> answer = null)
+		{
+			List<string> texts = new List<string>();
+			using (Timer t = new Timer())
+			{
+				t.Interval = 100;
+				t.Tick += delegate {
+					foreach (Form f in Application.OpenForms.Cast<Form>().ToList())
+					{
+						if (!f.Visible || !f.Modal) continue;
+						if (answer != null && answer(f)) return;
+						if (f is MessageForm)
+						{
+							texts.Add(Find<DevExpress.XtraEditors.MemoEdit>(f, "eMessage").Text);
+							((IButtonControl)Find<Control>(f, "button0")).PerformClick();
+							return;
+						}
+					}
+				};
+				t.Start();
+				action();
+			}
+			return texts;
+		}
+
+		private CodeNut SaveCode(string name, string source)
+		{
+			CodeNut code = new CodeNut();
+			code.Name = name;
+			code.SourceCode = source;
+			code.Save(pond);
+			return code;
+		}
+
+		private OutsourceNut SaveOutsource(OutsourceNut nut, string name)
+		{
+			nut.Name = name;
+			nut.Save(pond);
+			return nut;
+		}
+
+		private AxDataSet DataSourceData(string nutName, string table)
+		{
+			NutDataSource ds = new NutDataSource(NutDataSourceKind.Outsource, table, new NutBase.UsedNut("BULK." + nutName));
+			return DataManager.CreateFromDataSource(ds, null, new AxParameterShed(), null, new NutGroup(pond)).GetData();
+		}
+
+		// ----- outsources
+
+		[Fact]
+		public void DelimitedTextTestImportedInItsWindowFeedsAListDataSource()
+		{
+			string file = Write("prices.txt", "name;price;born;member\n'Ann; A';3,5;24.12.1990;true\n\nBob;12;1.2.1985;false\nCy;7,25;3.3.2000\n");
+			mdi = new Form { IsMdiContainer = true };
+			mdi.Show();
+			SaveOutsource(new OutsourceNut(), "Prices");
+			NutGroup opened = new NutGroup(pond);
+			OutsourceNut nut = (OutsourceNut)opened.GetNut("BULK", "Prices", typeof(OutsourceNut));
+			OutsourceForm form = new OutsourceForm();
+			form.Execute(NutEditingContext.DesignFirst, opened, nut, mdi, null, null, null, null);
+			Find<TextBox>(form, "eFilename").Text = file;
+			Find<TextBox>(form, "eDelimiter").Text = ";";
+			Find<TextBox>(form, "eQualifier").Text = "'";
+			Find<TextBox>(form, "eDecimalPoint").Text = ",";
+			Find<ComboBox>(form, "eDateTimeFormat").Text = "d.M.yyyy";
+			Find<CheckBox>(form, "eFirstLine").Checked = true;
+			Find<CheckBox>(form, "eLenient").Checked = true;
+
+			List<string> said = Answering(Find<Button>(form, "eRunFileImport").PerformClick);
+			Assert.Equal(new[] { "Import test is complete." }, said);
+			Assert.True(form.SaveNut());
+			form.Dispose();
+
+			AxDataTable t = (AxDataTable)DataSourceData("Prices", "table").Tables["table"];
+			Assert.Equal(new[] { typeof(string), typeof(decimal), typeof(DateTime), typeof(bool) }, t.Columns.Cast<DataColumn>().Select(c => c.DataType));
+			Assert.Equal(new[] { "name", "price", "born", "member" }, t.Columns.Cast<DataColumn>().Select(c => c.ColumnName));
+			Assert.Equal(new object[] { "Ann; A", 3.5m, new DateTime(1990, 12, 24), true }, t.Rows[0].ItemArray);
+			Assert.Equal(new object[] { "Bob", 12m, new DateTime(1985, 2, 1), false }, t.Rows[1].ItemArray);
+			Assert.Equal(new object[] { "Cy", 7.25m, new DateTime(2000, 3, 3) }, t.Rows[2].ItemArray.Take(3));
+		}
+
+		[Fact]
+		public void DelimitedTextRefusesAShortLineUnlessLenient()
+		{
+			OutsourceNut nut = new OutsourceNut { FileName = Write("short.csv", "a,b\n1,2\n3\n"), FirstLineContainsFieldNames = true };
+			nut.TopTable.TableName = "t";
+			Exception e = Assert.ThrowsAny<Exception>(() => OutsourceLoader.Create(nut, true, null).Load(true));
+			Assert.Contains("wrong number of fields", e.Message);
+			nut.Lenient = true;
+			Assert.Equal(2, OutsourceLoader.Create(nut, true, null).Load(true).Tables["t"].Rows.Count);
+		}
+
+		[Fact]
+		public void AxisXmlOutsourceReadsNestedTablesAndFeedsAFishnet()
+		{
+			OutsourceNut nut = new OutsourceNut { FileFormat = OutsourceFileFormat.AxisXml };
+			nut.FileName = Write("orders.xml", "<axisbase1>" +
+				"<Record RecordType=\"cust\"><key>1</key><name>Ann</name>" +
+				"<Record RecordType=\"ord\"><cust ReferenceParent=\"true\"/><total>5.5</total></Record>" +
+				"<Record RecordType=\"ord\"><cust ReferenceParent=\"true\"/><total>7</total></Record></Record>" +
+				"<Record RecordType=\"cust\"><key>2</key><name>Bob</name></Record></axisbase1>");
+			nut.TopTable.TableName = "cust";
+			OutsourceLoader.Create(nut, true, group).Load(true);	// the test import
+			SaveOutsource(nut, "Orders");
+
+			AxDataSet ds = DataSourceData("Orders", "cust");
+			Assert.Equal(new[] { new object[] { 1L, "Ann" }, new object[] { 2L, "Bob" } }, Rows(ds.Tables["cust"]));
+			Assert.Equal(new[] { new object[] { 1L, 5.5m }, new object[] { 1L, 7m } }, Rows(ds.Tables["ord"]));
+			Assert.Equal(2, ds.Tables["cust"].Rows[0].GetChildRows(ds.Relations[0]).Length);
+
+			AxFishnet net = new AxFishnet();
+			AxPreloadedTableDef ptd = new AxPreloadedTableDef(net);
+			ptd.Name = "ord";
+			ptd.PreloadedDataName = "BULK.Orders";
+			ptd.Steps.Add(new AxComplexFilterTableStep(ptd) { Expression = "#total > 6" });
+			net.AllTables.Add(ptd);
+			NutGroup opened = new NutGroup(pond);
+			AxDataSet caught = pond.CatchFish(net, net.Params, opened, new PreloadedDataLocator(opened), null, null);
+			Assert.Equal(new[] { new object[] { 1L, 7m } }, Rows(caught.Tables["ord"]));
+		}
+
+		[Fact]
+		public void MsXmlOutsourceReadsDataSetXmlWithNestedTable()
+		{
+			DataSet src = new DataSet("shop");
+			DataTable c = src.Tables.Add("cust");
+			c.Columns.Add("key", typeof(int));
+			c.Columns.Add("name", typeof(string));
+			DataTable o = src.Tables.Add("ord");
+			o.Columns.Add("cust", typeof(int));
+			o.Columns.Add("total", typeof(decimal));
+			src.Relations.Add(c.Columns["key"], o.Columns["cust"]).Nested = true;
+			c.Rows.Add(1, "Ann");
+			o.Rows.Add(1, 5.5m);
+			string file = Path.Combine(dir, "shop.xml");
+			src.WriteXml(file, XmlWriteMode.WriteSchema);
+			OutsourceNut nut = new OutsourceNut { FileFormat = OutsourceFileFormat.MsXml, FileName = file };
+			nut.TopTable.TableName = "cust";
+			OutsourceLoader.Create(nut, true, group).Load(true);
+			SaveOutsource(nut, "Shop");
+
+			AxDataSet ds = DataSourceData("Shop", "cust");
+			Assert.Equal(new[] { new object[] { 1, "Ann" } }, Rows(ds.Tables["cust"]));
+			Assert.Equal(new[] { new object[] { 1, 5.5m } }, Rows(ds.Tables["ord"]));
+		}
+
+		[Fact]
+		public void CodeOutsourceRunsTheCodeNutMethod()
+		{
+			SaveCode("Lib", "using System.Data; using Alrivio.Util; namespace Src { public class Make { " +
+				"public static AxDataSet Table(string name) { AxDataSet ds = new AxDataSet(); AxDataTable t = new AxDataTable(name); " +
+				"t.Columns.Add(\"n\", typeof(int)); t.Rows.Add(1); t.Rows.Add(2); ds.Tables.Add(t); return ds; } } }");
+			OutsourceNut nut = new OutsourceNut { Kind = OutsourceKind.Code, CodeNut = new NutBase.UsedNut("BULK.Lib"), CodeMethod = "Src.Make.Table" };
+			SaveOutsource(nut, "Gen");
+
+			AxDataSet ds = null;
+			List<string> said = Answering(() => ds = DataSourceData("Gen", "Gen"));
+			Assert.Contains("Do you trust the author?", said.Single());
+			Assert.Equal(new[] { new object[] { 1 }, new object[] { 2 } }, Rows(ds.Tables["Gen"]));
+		}
+	}
+}
