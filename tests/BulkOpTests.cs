@@ -249,5 +249,235 @@ namespace Alrivio.Tests
 			Assert.Contains("Do you trust the author?", said.Single());
 			Assert.Equal(new[] { new object[] { 1 }, new object[] { 2 } }, Rows(ds.Tables["Gen"]));
 		}
+
+		// ----- bulk operations
+
+		private BulkOpController Controller(NutDataSource source)
+		{
+			BulkOpNut op = new BulkOpNut();
+			op.DataSource = source;
+			return new BulkOpController(op, new AxParameterShed(), null, new NutGroup(pond));
+		}
+
+		private static readonly NutDataSource AllCustomers = new NutDataSource(NutDataSourceKind.AllOfOneType, "BULK.cust", (NutBase.UsedNut)null);
+
+		private static BulkOpStep Step(BulkOpStepKind kind, string table = "BULK.cust", string column = null, string read = null, string write = null, string arg = null)
+		{
+			return new BulkOpStep { Kind = kind, AffectedTableName = table, AffectedColumnName = column, ReadFileName = read, WriteFileName = write, StringArg1 = arg };
+		}
+
+		private void SeedCustomers()
+		{
+			AddCustomer("  Ann ", "ann@example.org", "Oslo", 10);
+			AddCustomer("Bob", "bob@example.org", "Rome", 20);
+		}
+
+		[Fact]
+		public void MassageStepsChangeTheRowsThatExportStepsWriteAsTextXmlAndMsXml()
+		{
+			SeedCustomers();
+			BulkOpController c = Controller(AllCustomers);
+			c.DoOperation(null, Step(BulkOpStepKind.Massage, column: "BULK.cust.name"), null);
+			BulkOpStep truncate = Step(BulkOpStepKind.Massage, column: "BULK.cust.city");
+			truncate.MassageKind = MassageKind.Truncate;
+			truncate.IntArg1 = 2;
+			c.DoOperation(null, truncate, null);
+			foreach (string format in new[] { "txt", "xml", "ms-xml" })
+				c.DoOperation(null, Step(BulkOpStepKind.Export, write: Path.Combine(dir, format + ".out"), arg: format), null);
+
+			string[] text = File.ReadAllLines(Path.Combine(dir, "txt.out"));
+			Assert.Contains("BULK.cust.name,BULK.cust.email,BULK.cust.city,BULK.cust.amount", text[0]);
+			Assert.Contains(",Ann,ann@example.org,Os,10", text[1]);
+			Assert.Contains(",Bob,bob@example.org,Ro,20", text[2]);
+			DataSet xml = new DataSet();
+			xml.ReadXml(Path.Combine(dir, "xml.out"));
+			Assert.Equal(new[] { "Ann", "Bob" }, xml.Tables["Record"].Rows.Cast<DataRow>().Select(r => r["name"]));
+			Assert.Equal("BULK.cust", xml.Tables["Record"].Rows[0]["RecordType"]);
+			DataSet msxml = new DataSet();
+			msxml.ReadXml(Path.Combine(dir, "ms-xml.out"));
+			Assert.Equal(new[] { "Os", "Ro" }, msxml.Tables["BULK.cust"].Rows.Cast<DataRow>().Select(r => r["BULK.cust.city"]));
+		}
+
+		[Fact]
+		public void MailmergeStepFillsTextRtfHtmlAndXmlTemplates()
+		{
+			SeedCustomers();
+			BulkOpController c = Controller(AllCustomers);
+			c.DoOperation(null, Step(BulkOpStepKind.Massage, column: "BULK.cust.name"), null);
+			string loop = "$loop BULK.cust$#BULK.cust.name#:#BULK.cust.amount#;$endloop$";
+			string[][] templates = {
+				new[] { "t.txt", "Customers " + loop, "Customers Ann:10;Bob:20;" },
+				new[] { "t.rtf", @"{\rtf1 {\b Customers}\par " + loop + "}", @"{\rtf1 {\b Customers}\par Ann:10;Bob:20;}" },
+				new[] { "t.html", "<ul>$loop BULK.cust$<li>#BULK.cust.name#</li>$endloop$</ul>", "<ul><li>Ann</li><li>Bob</li></ul>" },
+				new[] { "t.xml", "<list>" + loop + "</list>", "<list>Ann:10;Bob:20;</list>" } };
+			foreach (string[] t in templates)
+			{
+				string output = Path.Combine(dir, "out-" + t[0]);
+				c.DoOperation(null, Step(BulkOpStepKind.Mailmerge, read: Write(t[0], t[1]), write: output), null);
+				Assert.Equal(t[2], File.ReadAllText(output));
+			}
+		}
+
+		[Fact]
+		public void CreateModifyAndDeleteStepsWriteMappedColumnsToRecords()
+		{
+			OutsourceNut nut = new OutsourceNut { FirstLineContainsFieldNames = true };
+			nut.FileName = Write("new.csv", "name,mail,town,amount\nAnn,ann@example.org,Oslo,10\nBob,bob@example.org,Rome,20\n");
+			nut.TopTable.TableName = "new";
+			OutsourceLoader.Create(nut, true, null).Load(true);
+			SaveOutsource(nut, "NewCustomers");
+			BulkOpStep create = Step(BulkOpStepKind.CreateFish, table: "new");
+			create.TypeName = "BULK.cust";
+			create.ColumnMap = new List<BulkOpMapping> { new BulkOpMapping("name", "name"), new BulkOpMapping("mail", "email"),
+				new BulkOpMapping("town", "city"), new BulkOpMapping("amount", "amount") };
+			Controller(new NutDataSource(NutDataSourceKind.Outsource, "new", new NutBase.UsedNut("BULK.NewCustomers"))).DoOperation(null, create, null);
+			Assert.Equal(new[] { new object[] { "Ann", "ann@example.org", "Oslo", 10 }, new object[] { "Bob", "bob@example.org", "Rome", 20 } }, Customers());
+
+			BulkOpController c = Controller(AllCustomers);
+			BulkOpStep truncate = Step(BulkOpStepKind.Massage, column: "BULK.cust.city");
+			truncate.MassageKind = MassageKind.Truncate;
+			truncate.IntArg1 = 1;
+			c.DoOperation(null, truncate, null);
+			BulkOpStep modify = Step(BulkOpStepKind.ModifyFish);
+			modify.TypeName = "BULK.cust";
+			modify.ColumnMap = new List<BulkOpMapping> { new BulkOpMapping("BULK.cust.key", "key"), new BulkOpMapping("BULK.cust.city", "city") };
+			c.DoOperation(null, modify, null);
+			Assert.Equal(new[] { "O", "R" }, Customers().Select(r => r[2]));
+
+			FishnetNut inRome = new FishnetNut();
+			inRome.Name = "InRome";
+			FishnetBuilder b = new FishnetBuilder("BULK.cust");
+			b.FilterEquals(0, "BULK.cust.city", "R", null);
+			inRome.Content = b.Fishnet;
+			inRome.Save(pond);
+			BulkOpStep delete = Step(BulkOpStepKind.DeleteFish);
+			delete.TypeName = "BULK.cust";
+			Controller(new NutDataSource(NutDataSourceKind.Fishnet, "BULK.cust", new NutBase.UsedNut("BULK.InRome"))).DoOperation(null, delete, null);
+			Assert.Equal(new[] { "Ann" }, Customers().Select(r => r[0]));
+		}
+
+		/// <summary>
+		/// Starts Debian's aiosmtpd on a free loopback port, writing the mails it receives into
+		/// a Maildir folder, runs action with the port and returns the texts of the mails.
+		/// </summary>
+		private List<string> Mails(Action<int> action)
+		{
+			TcpListener free = new TcpListener(IPAddress.Loopback, 0);
+			free.Start();
+			int port = ((IPEndPoint)free.LocalEndpoint).Port;
+			free.Stop();
+			string maildir = Path.Combine(dir, "mail");
+			ProcessStartInfo psi = new ProcessStartInfo("/usr/bin/python3",
+				"-m aiosmtpd -n -l 127.0.0.1:" + port + " -c aiosmtpd.handlers.Mailbox " + maildir) { UseShellExecute = false };
+			using (Process server = Process.Start(psi))
+			{
+				try
+				{
+					for (int i = 0; ; i++)
+					{
+						try { new TcpClient("127.0.0.1", port).Close(); break; }
+						catch (SocketException) { if (i == 100) throw; System.Threading.Thread.Sleep(100); }
+					}
+					action(port);
+				}
+				finally
+				{
+					server.Kill();
+				}
+			}
+			return Directory.GetFiles(Path.Combine(maildir, "new")).Select(File.ReadAllText).OrderBy(m => m).ToList();
+		}
+
+		[Fact]
+		public void EmailStepSendsOneMergedMailPerRowThroughTheServerInTheFormsSettings()
+		{
+			SeedCustomers();
+			string oldDataHome = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
+			Environment.SetEnvironmentVariable("XDG_DATA_HOME", dir);
+			try
+			{
+				List<string> said = null;
+				List<string> mails = Mails(port => {
+					File.WriteAllText(Path.Combine(dir, "AxisbaseEmail.ini"), "from=shop@example.org\nsmtp=127.0.0.1:" + port + "\n");
+					BulkOpController c = Controller(AllCustomers);
+					c.DoOperation(null, Step(BulkOpStepKind.Massage, column: "BULK.cust.name"), null);
+					BulkOpStep mail = Step(BulkOpStepKind.Email, column: "BULK.cust.email", read: Write("mail.txt", "Hello #BULK.cust.name#\nDear #BULK.cust.name#, you owe #BULK.cust.amount#.\n"));
+					bool clicked = false;
+					said = Answering(() => c.DoOperation(null, mail, null), f => {
+						if (!(f is BulkEmailForm) || clicked) return false;
+						clicked = true;
+						f.BeginInvoke((Action)Find<Button>(f, "eSend").PerformClick);
+						return true;
+					});
+				});
+
+				Assert.Equal(new[] { "2 emails sent." }, said);
+				Assert.Equal(2, mails.Count);
+				Assert.Contains("Subject: Hello Ann", mails[0]);
+				Assert.Contains("To: ann@example.org", mails[0]);
+				Assert.Contains("From: shop@example.org", mails[0]);
+				Assert.Contains("Dear Ann, you owe 10.", mails[0]);
+				Assert.Contains("Subject: Hello Bob", mails[1]);
+				Assert.Contains("Dear Bob, you owe 20.", mails[1]);
+			}
+			finally
+			{
+				Environment.SetEnvironmentVariable("XDG_DATA_HOME", oldDataHome);
+			}
+		}
+
+		[Fact]
+		public void UserDefinedStepCallsTheCodeNutMethodWithPondParametersAndData()
+		{
+			SeedCustomers();
+			SaveCode("Steps", "using System.IO; using Alrivio.Data; using Alrivio.Util; namespace Ops { public class Count { " +
+				"public static void Rows(AxPond p, AxParameterShed s, AxDataSet d) { File.WriteAllText(@\"" + Path.Combine(dir, "count.txt") +
+				"\", p.AxisID + \" \" + d.Tables[\"BULK.cust\"].Rows.Count); } } }");
+			BulkOpStep step = Step(BulkOpStepKind.UserDefined, table: null, arg: "Ops.Count.Rows");
+			step.OtherNut = "BULK.Steps";
+
+			List<string> said = Answering(() => Controller(AllCustomers).DoOperation(null, step, null));
+			Assert.Contains("Do you trust the author?", said.Single());
+			Assert.Equal("BULK 2", File.ReadAllText(Path.Combine(dir, "count.txt")));
+		}
+
+		[Fact]
+		public void BulkOpWindowRunsAllStepsPausingForReviewAndRunsSelectedStepsInDraggedOrder()
+		{
+			SeedCustomers();
+			BulkOpNut op = new BulkOpNut();
+			op.Name = "Tidy";
+			op.DataSource = AllCustomers;
+			string export = Path.Combine(dir, "export.txt");
+			op.Steps.Add(Step(BulkOpStepKind.Massage, column: "BULK.cust.name"));
+			op.Steps.Add(Step(BulkOpStepKind.UserReview));
+			op.Steps.Add(Step(BulkOpStepKind.Export, write: export, arg: "txt"));
+			op.Save(pond);
+			NutGroup opened = new NutGroup(pond);
+			mdi = new Form { IsMdiContainer = true };
+			mdi.Show();
+			BulkOpForm form = new BulkOpForm();
+			form.Execute(NutEditingContext.ResultsFirst, opened, opened.GetNut("BULK", "Tidy", typeof(BulkOpNut)), mdi, null, null, null, null);
+
+			Find<Button>(form, "eRunAll").PerformClick();
+			Assert.False(File.Exists(export));
+			Assert.True(Find<Panel>(form, "ePausedForPreviewPanel").Visible);
+			Assert.Equal("ePreviewPage", Find<TabControl>(form, "eTabs").SelectedTab.Name);
+			List<string> said = Answering(Find<Button>(form, "eContinue").PerformClick);
+			Assert.Equal(new[] { "Processing complete" }, said);
+			Assert.Contains(",Ann,", File.ReadAllText(export));
+
+			ListView steps = Find<ListView>(form, "eStepList");
+			foreach (ListViewItem item in steps.Items)
+				item.Selected = item.Index == 2;
+			typeof(Control).GetMethod("OnDragDrop", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(steps,
+				new object[] { new DragEventArgs(new DataObject(typeof(DragAndDropListView).FullName, steps), 0, 0, 0, DragDropEffects.Move, DragDropEffects.Move) });
+			BulkOpNut reordered = (BulkOpNut)form.Nut;
+			Assert.Equal(new[] { BulkOpStepKind.Export, BulkOpStepKind.Massage, BulkOpStepKind.UserReview }, reordered.Steps.Select(st => st.Kind).ToArray());
+			File.Delete(export);
+			Assert.Equal(new[] { "Processing complete" }, Answering(Find<Button>(form, "eRunSelected").PerformClick));
+			Assert.True(File.Exists(export));
+			form.Dispose();
+		}
 	}
 }

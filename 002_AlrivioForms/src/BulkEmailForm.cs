@@ -337,20 +337,25 @@ namespace Alrivio.Forms {
 			return itsOK;
 		}
 		/// <summary>
-		/// The first line up to CRLF becomes the subject and the rest stays as the body.
-		/// "Hi\r\nText" gives subject "Hi" and body "Text". With no CRLF the subject is empty and
-		/// the body is unchanged.
+		/// The first line up to CRLF or LF becomes the subject and the rest stays as the body.
+		/// "Hi\r\nText" gives subject "Hi" and body "Text". With no line break the subject is empty
+		/// and the body is unchanged.
 		/// </summary>
 		string splitSubject(ref string whole) {
-			int ix = whole.IndexOf("\r\n");
+			int ix = whole.IndexOf("\n");
 			if(ix<0)
 				return "";
-			string subj = whole.Substring(0,ix);
-			whole = whole.Substring(ix+2);
+			string subj = whole.Substring(0,ix).TrimEnd('\r');
+			whole = whole.Substring(ix+1);
 			return subj;
 		}
+		/// <summary>
+		/// The server box takes "host" or "host:port"; SmtpClient itself does not read a port from
+		/// the host name.
+		/// </summary>
 		private SmtpClient createSmtpClient() {
-			SmtpClient sc = new SmtpClient(eHost.Text);
+			string[] hostPort = eHost.Text.Split(':');
+			SmtpClient sc = hostPort.Length==2 ? new SmtpClient(hostPort[0],int.Parse(hostPort[1])) : new SmtpClient(eHost.Text);
 			if(eDoLogin.Checked)
 				sc.Credentials = new System.Net.NetworkCredential(eUser.Text,ePassword.Text);
 			sc.EnableSsl = eSSL.Checked;
