@@ -14,6 +14,7 @@ namespace Alrivio.Tests
 	/// The band and cell model as the nuts and the band editors use it; the slate and code
 	/// editors. The forms need a display (DISPLAY, e.g. Xvfb).
 	/// </summary>
+	[Collection("WinForms")]
 	public class BandCellTests : IDisposable
 	{
 		private readonly string dir;

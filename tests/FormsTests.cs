@@ -12,7 +12,9 @@ using Xunit;
 
 namespace Alrivio.Tests
 {
-	/// <summary>Forms and controls of Alrivio.Forms, shown on the X display of the test run.</summary>
+	/// <summary>Forms and controls of Alrivio.Forms, shown on the X display of the test run. Test
+	/// classes that open windows share the WinForms collection, so they do not run at once.</summary>
+	[Collection("WinForms")]
 	public class FormsTests : IDisposable
 	{
 		string dir;
