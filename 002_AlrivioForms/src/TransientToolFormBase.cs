@@ -8,7 +8,7 @@ namespace Alrivio.Forms
 	/// Base of the small editing popups. The caller opens one with BeginSetup, fills its controls,
 	/// then calls EndSetup to show it. There is no OK or Cancel: every edit is written straight
 	/// into the caller's object. The popup closes on Escape or when another window takes the focus,
-	/// unless that window is a dialog the popup itself opened.
+	/// unless that window is a dialog (e.g. one the popup itself opened).
 	/// </summary>
 	public class TransientToolFormBase : System.Windows.Forms.Form
 	{
@@ -67,15 +67,21 @@ namespace Alrivio.Forms
 		{
 			base.OnDeactivate(e);
 			// Closing is left until the deactivation is over. By then a dialog opened from the
-			// popup (e.g. a message or a chooser) is shown and owned by it, and keeps it open.
+			// popup (e.g. a message or a chooser) is shown, and keeps the popup open.
 			if (this.IsHandleCreated)
-				this.BeginInvoke(new MethodInvoker(this.closeUnlessOwningDialog));
+				this.BeginInvoke(new MethodInvoker(this.closeUnlessInDialog));
 		}
 
-		private void closeUnlessOwningDialog()
+		private void closeUnlessInDialog()
 		{
-			if (!this.IsDisposed && this.OwnedForms.Length == 0)
-				this.Close();
+			if (this.IsDisposed || this.OwnedForms.Length > 0)
+				return;
+			foreach (Form f in Application.OpenForms)
+			{
+				if (f.Modal && f.Visible)
+					return;
+			}
+			this.Close();
 		}
 	}
 }
