@@ -79,7 +79,8 @@ namespace Alrivio.Application
 			database.DropDownItems.Add(new ToolStripSeparator());
 			database.DropDownItems.Add("E&xit", null, delegate { Close(); });
 			ToolStripMenuItem newNut = new ToolStripMenuItem("&New");
-			for (int i = 0; i < FormsUtils.NUTDISPLAYNAMES.Length; i++)
+			// NutType.Any, the last, is no type of its own.
+			for (int i = 0; i < (int)NutType.Any; i++)
 			{
 				ToolStripItem item = newNut.DropDownItems.Add(FormsUtils.NUTDISPLAYNAMES[i], CommonResources.Instance.NutImages.Images[i], new EventHandler(nutNew_Click));
 				item.Tag = (NutType)i;
@@ -122,7 +123,7 @@ namespace Alrivio.Application
 			eNuts.BeginUpdate();
 			eNuts.Nodes.Clear();
 			NutGroupItem[] all = group.GetAll();
-			for (int i = 0; i < FormsUtils.NUTCLASSNAMES.Length; i++)
+			for (int i = 0; i < (int)NutType.Any; i++)
 			{
 				TreeNode typeNode = eNuts.Nodes.Add(FormsUtils.NUTDISPLAYNAMES[i]);
 				typeNode.Tag = (NutType)i;
