@@ -687,7 +687,9 @@ namespace Alrivio.Forms
 			if (useFileTabPage != (outsourceNut.Kind == OutsourceKind.File))
 				outsourceNut.SetDirty();
 
-			if (emptyToNull(eTableName.Text) == null)
+			// Only a text file gets the default name; the XML formats leave it empty so that Test
+			// Import asks which record type of the file to use and fills it in.
+			if ((emptyToNull(eTableName.Text) == null) && (eFileFormat.SelectedIndex == 0))
 			{
 				eTableName.Text = "table";
 			}
