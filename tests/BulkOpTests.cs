@@ -138,29 +138,39 @@ namespace Alrivio.Tests
 
 		// ----- outsources
 
+		/// <summary>
+		/// Opens a saved, empty outsource in its window, lets fill set the widgets, runs Test Import
+		/// (answer handles any dialog it opens) and saves the outsource; returns the messages shown.
+		/// </summary>
+		private List<string> TestImportInWindow(string name, Action<OutsourceForm> fill, Func<Form, bool> answer = null)
+		{
+			SaveOutsource(new OutsourceNut(), name);
+			NutGroup opened = new NutGroup(pond);
+			mdi = mdi ?? new Form { IsMdiContainer = true };
+			mdi.Show();
+			OutsourceForm form = new OutsourceForm();
+			form.Execute(NutEditingContext.DesignFirst, opened, opened.GetNut("BULK", name, typeof(OutsourceNut)), mdi, null, null, null, null);
+			fill(form);
+			List<string> said = Answering(Find<Button>(form, "eRunFileImport").PerformClick, answer);
+			Assert.True(form.SaveNut());
+			form.Dispose();
+			return said;
+		}
+
 		[Fact]
 		public void DelimitedTextTestImportedInItsWindowFeedsAListDataSource()
 		{
 			string file = Write("prices.txt", "name;price;born;member\n'Ann; A';3,5;24.12.1990;true\n\nBob;12;1.2.1985;false\nCy;7,25;3.3.2000\n");
-			mdi = new Form { IsMdiContainer = true };
-			mdi.Show();
-			SaveOutsource(new OutsourceNut(), "Prices");
-			NutGroup opened = new NutGroup(pond);
-			OutsourceNut nut = (OutsourceNut)opened.GetNut("BULK", "Prices", typeof(OutsourceNut));
-			OutsourceForm form = new OutsourceForm();
-			form.Execute(NutEditingContext.DesignFirst, opened, nut, mdi, null, null, null, null);
-			Find<TextBox>(form, "eFilename").Text = file;
-			Find<TextBox>(form, "eDelimiter").Text = ";";
-			Find<TextBox>(form, "eQualifier").Text = "'";
-			Find<TextBox>(form, "eDecimalPoint").Text = ",";
-			Find<ComboBox>(form, "eDateTimeFormat").Text = "d.M.yyyy";
-			Find<CheckBox>(form, "eFirstLine").Checked = true;
-			Find<CheckBox>(form, "eLenient").Checked = true;
-
-			List<string> said = Answering(Find<Button>(form, "eRunFileImport").PerformClick);
+			List<string> said = TestImportInWindow("Prices", form => {
+				Find<TextBox>(form, "eFilename").Text = file;
+				Find<TextBox>(form, "eDelimiter").Text = ";";
+				Find<TextBox>(form, "eQualifier").Text = "'";
+				Find<TextBox>(form, "eDecimalPoint").Text = ",";
+				Find<ComboBox>(form, "eDateTimeFormat").Text = "d.M.yyyy";
+				Find<CheckBox>(form, "eFirstLine").Checked = true;
+				Find<CheckBox>(form, "eLenient").Checked = true;
+			});
 			Assert.Equal(new[] { "Import test is complete." }, said);
-			Assert.True(form.SaveNut());
-			form.Dispose();
 
 			AxDataTable t = (AxDataTable)DataSourceData("Prices", "table").Tables["table"];
 			Assert.Equal(new[] { typeof(string), typeof(decimal), typeof(DateTime), typeof(bool) }, t.Columns.Cast<DataColumn>().Select(c => c.DataType));
@@ -182,17 +192,26 @@ namespace Alrivio.Tests
 		}
 
 		[Fact]
-		public void AxisXmlOutsourceReadsNestedTablesAndFeedsAFishnet()
+		public void AxisXmlOutsourceTestImportedInItsWindowReadsNestedTablesAndFeedsAFishnet()
 		{
-			OutsourceNut nut = new OutsourceNut { FileFormat = OutsourceFileFormat.AxisXml };
-			nut.FileName = Write("orders.xml", "<axisbase1>" +
+			string file = Write("orders.xml", "<axisbase1>" +
 				"<Record RecordType=\"cust\"><key>1</key><name>Ann</name>" +
 				"<Record RecordType=\"ord\"><cust ReferenceParent=\"true\"/><total>5.5</total></Record>" +
 				"<Record RecordType=\"ord\"><cust ReferenceParent=\"true\"/><total>7</total></Record></Record>" +
 				"<Record RecordType=\"cust\"><key>2</key><name>Bob</name></Record></axisbase1>");
-			nut.TopTable.TableName = "cust";
-			OutsourceLoader.Create(nut, true, group).Load(true);	// the test import
-			SaveOutsource(nut, "Orders");
+			List<string> types = null;
+			List<string> said = TestImportInWindow("Orders", form => {
+				Find<TextBox>(form, "eFilename").Text = file;
+				Find<ComboBox>(form, "eFileFormat").SelectedIndex = 1;
+			}, f => {
+				if (!(f is SelectForm)) return false;
+				types = Find<ListBox>(f, "eChoices").Items.Cast<string>().ToList();
+				Find<ListBox>(f, "eChoices").SelectedItem = "cust";
+				Find<Button>(f, "eOK").PerformClick();
+				return true;
+			});
+			Assert.Equal(new[] { "cust", "ord" }, types);	// the window asks which record type of the file to read
+			Assert.Equal(new[] { "Import test is complete." }, said);
 
 			AxDataSet ds = DataSourceData("Orders", "cust");
 			Assert.Equal(new[] { new object[] { 1L, "Ann" }, new object[] { 2L, "Bob" } }, Rows(ds.Tables["cust"]));
@@ -233,6 +252,7 @@ namespace Alrivio.Tests
 			AxDataSet ds = DataSourceData("Shop", "cust");
 			Assert.Equal(new[] { new object[] { 1, "Ann" } }, Rows(ds.Tables["cust"]));
 			Assert.Equal(new[] { new object[] { 1, 5.5m } }, Rows(ds.Tables["ord"]));
+			Assert.Single(ds.Tables["cust"].Rows[0].GetChildRows(ds.Relations[0]));
 		}
 
 		[Fact]

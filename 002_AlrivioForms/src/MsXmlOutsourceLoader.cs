@@ -85,6 +85,14 @@ namespace Alrivio.Forms
 				atab.AcceptChanges();
 				result.Tables.Add(atab);
 			}
+			// The relations of nested elements are copied too, so child rows stay reachable from
+			// their parents.
+			foreach (DataRelation rel in ds.Relations)
+			{
+				result.Relations.Add(rel.RelationName,
+					result.Tables[rel.ParentTable.TableName].Columns[rel.ParentColumns[0].ColumnName],
+					result.Tables[rel.ChildTable.TableName].Columns[rel.ChildColumns[0].ColumnName]);
+			}
 			return result;
 		}
 	}
