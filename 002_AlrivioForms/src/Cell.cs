@@ -92,7 +92,8 @@ namespace Alrivio.Forms {
 			
 			c.ForeColor = CellDef.FontColor;
 			c.Width = CellDef.Width;
-			c.Height = CellDef.MinLines * c.Font.Height;
+			// One pixel more than the lines: Mono's Label leaves out a line that only just fits.
+			c.Height = CellDef.MinLines * c.Font.Height + 1;
 			if (DesignControl is Label) {
 				((Label)DesignControl).TextAlign = CellDef.Alignment;
 			}
