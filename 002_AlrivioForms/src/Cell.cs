@@ -493,6 +493,8 @@ namespace Alrivio.Forms {
 		}
 		
 		public override void ShowControl(Control parent, IListEditPanelOwner callbackObj, Rectangle cellRect) {
+			// A nest without a list to show got no panel in InitData, so it shows nothing.
+			if (panel == null) return;
 			// Callback handlers are wired only on the first show, so the first callbackObj
 			// receives all later events.
 			if (!everShown) {

@@ -108,8 +108,9 @@ namespace Alrivio.Forms
                     }
                 }
 
+                // A nest without a list has no data manager to add.
                 foreach (CellController cc in bandController.Cells)
-                    if (cc is TopListCellController)
+                    if (cc is TopListCellController && ((TopListCellController)cc).ChildDataManager != null)
                         topDataManager.AddChildManager(((TopListCellController)cc).ChildDataManager);
 
                 bool haveParams = (paramShed.Count > 0);
