@@ -59,7 +59,9 @@ namespace Alrivio.Application
 			eNuts.NodeMouseDoubleClick += new TreeNodeMouseClickEventHandler(eNuts_NodeMouseDoubleClick);
 			eTypes = new ListView();
 			eTypes.Dock = DockStyle.Fill;
-			eTypes.View = View.List;
+			eTypes.View = View.Details;
+			eTypes.HeaderStyle = ColumnHeaderStyle.None;
+			eTypes.Columns.Add("", 230);
 			eTypes.MultiSelect = false;
 			eTypes.HideSelection = false;
 			eTypes.DoubleClick += new EventHandler(typeBrowse_Click);
@@ -388,9 +390,12 @@ namespace Alrivio.Application
 		{
 			NutDataSource source = new NutDataSource(NutDataSourceKind.AllOfOneType, typeName, (NutBase.UsedNut)null);
 			AxDataSet ds = DataManager.CreateFromDataSource(source, null, new AxParameterShed(), null, group).GetData();
-			ListNut list = new ListBuilder((AxDataTable)ds.Tables[typeName], source, true, true, NutDataSourceKind.AllOfOneType).Result;
-			list.Name = typeName;
-			return OpenNut(list, null, NutEditingContext.ResultsOnly, null, null);
+			ListNut built = new ListBuilder((AxDataTable)ds.Tables[typeName], source, true, true, NutDataSourceKind.AllOfOneType).Result;
+			built.Name = typeName;
+			built.Comment = "";
+			// A clone is not marked as changed, so closing the window does not offer to save the
+			// automatic list.
+			return OpenNut(built.Clone(), null, NutEditingContext.ResultsOnly, null, null);
 		}
 
 		public AxCompoundType AddType(string name, string comment, List<AxProperty> properties)
