@@ -186,7 +186,9 @@ namespace Alrivio.Application
 			{
 				// The InputBox's own controls are used so that a password is not shown.
 				box.Text = caption;
-				box.Controls["ePrompt"].Text = prompt;
+				Control label = box.Controls["ePrompt"];
+				label.Text = prompt;
+				box.Width = Math.Max(box.Width, label.Left + label.PreferredSize.Width + 24);
 				TextBox text = (TextBox)box.Controls["eText"];
 				text.UseSystemPasswordChar = secret;
 				if (box.ShowDialog() != DialogResult.OK)
