@@ -46,6 +46,10 @@ namespace Alrivio.Application
 				MessageForm.HelpProvider = w;
 				System.Windows.Forms.Application.Run(w);
 			}
+			catch (Exception e)
+			{
+				MessageForm.ShowOK(e.Message, null, e);
+			}
 			finally
 			{
 				ClosePond(pond);
