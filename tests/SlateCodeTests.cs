@@ -300,6 +300,20 @@ namespace Shop {
 		}
 
 		[Fact]
+		public void CSharpFormulaInACellIsCompiledWithTheRowsValues()
+		{
+			ListNut list = new ListNut();
+			list.Repeater = new Band();
+			list.Repeater.Cells.Add(new CellData { Col = "SHOP.item.qty", DisplayExpr = "<% intex(\"#SHOP.item.qty\") * 10 %>" });
+			list.DataSource = new NutDataSource(NutDataSourceKind.AllOfOneType, "SHOP.item", (NutBase.UsedNut)null);
+
+			OpenNutWindow(list, null, NutEditingContext.ResultsOnly, null, null);
+
+			ListController rows = Find<ListEditPanel>(opened[0]).Controller;
+			Assert.Equal("20", ((DataCellController)rows.GetCellController("SHOP.item.qty")).Painter.GetText(rows.DataTable.Rows[0]));
+		}
+
+		[Fact]
 		public void UserDefinedWindowClassOpensThroughCreateNutForm()
 		{
 			TrustedCode();

@@ -20,11 +20,11 @@ public class ExprCS {
     private static void staticInit() {
         if (binPath == null) {
             binPath = AppDomain.CurrentDomain.BaseDirectory;
-            if (!binPath.EndsWith("\\")) {
-                binPath += "\\";
+            if (!binPath.EndsWith(System.IO.Path.DirectorySeparatorChar.ToString())) {
+                binPath += System.IO.Path.DirectorySeparatorChar;
             }
-            if (System.IO.File.Exists(binPath + @"bin\Alrivio.Util.dll")) {
-                binPath += @"bin\";
+            if (System.IO.File.Exists(System.IO.Path.Combine(binPath, "bin", "Alrivio.Util.dll"))) {
+                binPath += "bin" + System.IO.Path.DirectorySeparatorChar;
             }
         }
     }
@@ -58,8 +58,8 @@ private bool boolex(string s) {object o = Evaluate(s); if (o is bool) return (bo
 
         cp.GenerateInMemory = true;
         cp.GenerateExecutable = false;
-        cp.ReferencedAssemblies.Add("system.dll");
-        cp.ReferencedAssemblies.Add("system.data.dll");
+        cp.ReferencedAssemblies.Add("System.dll");
+        cp.ReferencedAssemblies.Add("System.Data.dll");
         cp.ReferencedAssemblies.Add(binPath + "Alrivio.Data.dll");
         cp.ReferencedAssemblies.Add(binPath + "Alrivio.Util.dll");
 
