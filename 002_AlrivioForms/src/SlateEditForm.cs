@@ -228,6 +228,8 @@ namespace Alrivio.Forms
 			this.eTabs.Controls.Add(this.eLayoutPage);
 			this.eTabs.Dock = DockStyle.Fill;
 			this.eTabs.Name = "eTabs";
+			// Sized as in the finished form, so the anchored controls on the pages keep their margins.
+			this.eTabs.Size = new Size(536, 380);
 			this.eTabs.TabIndex = 0;
 			// 
 			// eGeneralPage
@@ -240,6 +242,7 @@ namespace Alrivio.Forms
 			this.eGeneralPage.Controls.Add(this.eName);
 			this.eGeneralPage.Controls.Add(this.label1);
 			this.eGeneralPage.Name = "eGeneralPage";
+			this.eGeneralPage.Size = new Size(528, 354);
 			this.eGeneralPage.Text = "General";
 			// 
 			// label1
@@ -332,6 +335,8 @@ namespace Alrivio.Forms
 			// 
 			// SlateEditForm
 			// 
+			this.AutoScaleDimensions = new SizeF(6F, 13F);
+			this.AutoScaleMode = AutoScaleMode.Font;
 			this.ClientSize = new Size(536, 380);
 			this.Controls.Add(this.eTabs);
 			this.Name = "SlateEditForm";
