@@ -129,10 +129,14 @@ namespace Axis.Launchpad
             catch (Exception)
                 {
                 // Not installed (InvalidOperationException), or no service manager to ask, as
-                // under Mono (NotImplementedException): report it as stopped.
-                status = ServiceControllerStatus.Stopped;
+                // under Mono (NotImplementedException): report it as stopped, unless Mono's
+                // service host runs it.
+                status = MonoServiceRunning() ? ServiceControllerStatus.Running : ServiceControllerStatus.Stopped;
                 known = false;
-                eStatus.Text = "Service status: the " + SERVICENAME + " service is not installed or cannot be queried on this computer.";
+                if (status == ServiceControllerStatus.Running)
+                    eStatus.Text = "Service status: Running (under mono-service)";
+                else
+                    eStatus.Text = "Service status: the " + SERVICENAME + " service is not installed or cannot be queried on this computer.";
                 }
 
             eStart.Enabled = known && status == ServiceControllerStatus.Stopped;
@@ -143,6 +147,24 @@ namespace Axis.Launchpad
                 lastKnownStatus = status;
                 if (StatusChanged != null)
                     StatusChanged(this, EventArgs.Empty);
+                }
+            }
+
+        /// <summary>
+        /// Under Mono the server runs in mono-service, which keeps the server's process id in its
+        /// lock file, by default Axisbase1Server.exe.lock in the temporary folder.
+        /// </summary>
+        private static bool MonoServiceRunning()
+            {
+            try
+                {
+                string lockFile = System.IO.Path.Combine(System.IO.Path.GetTempPath(), SERVICENAME + ".exe.lock");
+                int pid = int.Parse(System.IO.File.ReadAllText(lockFile).Trim());
+                return !System.Diagnostics.Process.GetProcessById(pid).HasExited;
+                }
+            catch (Exception)
+                {
+                return false;
                 }
             }
 
