@@ -46,6 +46,10 @@ namespace Alrivio.Application
 				MessageForm.HelpProvider = w;
 				System.Windows.Forms.Application.Run(w);
 			}
+			catch (Exception e)
+			{
+				MessageForm.ShowOK(e.Message, null, e);
+			}
 			finally
 			{
 				ClosePond(pond);
@@ -186,7 +190,9 @@ namespace Alrivio.Application
 			{
 				// The InputBox's own controls are used so that a password is not shown.
 				box.Text = caption;
-				box.Controls["ePrompt"].Text = prompt;
+				Control label = box.Controls["ePrompt"];
+				label.Text = prompt;
+				box.Width = Math.Max(box.Width, label.Left + label.PreferredSize.Width + 24);
 				TextBox text = (TextBox)box.Controls["eText"];
 				text.UseSystemPasswordChar = secret;
 				if (box.ShowDialog() != DialogResult.OK)
