@@ -1,0 +1,217 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Data;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using Alrivio.Data;
+using Alrivio.Forms;
+using Alrivio.Util;
+using Xunit;
+
+namespace Alrivio.Tests
+{
+	/// <summary>
+	/// Lists of records (issue 9): a ListForm on SHOP (cust: name, city, amount; ord: cust → cust,
+	/// total) browses, edits and commits records through its ListEditPanel and ListController.
+	/// </summary>
+	[Collection("WinForms")]
+	public class ListTests : IDisposable, INutWindowManager
+	{
+		string dir;
+		AxLocalPond pond;
+		NutGroup group;
+		Form mdi;
+		Exception failure;
+		List<string> messages = new List<string>();
+		List<NutBase> opened = new List<NutBase>();
+
+		public ListTests()
+		{
+			dir = Path.Combine(Path.GetTempPath(), "alrivio_lists_" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(dir);
+			pond = new AxLocalPond(Path.Combine(dir, "shop.alrivio"), false);
+			AddType("cust", "name:string", "city:string", "amount:int32");
+			Add("cust", "name", "Ann", "city", "Oslo", "amount", 10);
+			Add("cust", "name", "Bob", "city", "Rome", "amount", 20);
+			Add("cust", "name", "Cy", "city", "Oslo", "amount", 30);
+			group = new NutGroup(pond);
+			mdi = new Form();
+			mdi.IsMdiContainer = true;
+			mdi.Show();
+		}
+
+		public void Dispose()
+		{
+			foreach (Form f in Application.OpenForms.Cast<Form>().ToList()) f.Dispose();
+			if (!pond.Closed) pond.Close();
+			try { Directory.Delete(dir, true); } catch { }
+		}
+
+		void INutWindowManager.OpenNutWindow(NutBase nut, Form dependentMaster, NutEditingContext editingContext, AxArgumentSet seedParams, Hyperlink hy)
+		{
+			opened.Add(nut);
+		}
+
+		void AddType(string name, params string[] fields)
+		{
+			AxProposedCompoundType pt = new AxProposedCompoundType();
+			pt.Name = name;
+			foreach (string f in fields)
+			{
+				string[] nt = f.Split(':');
+				pt.Properties.Add(new AxProperty(nt[0], nt[1], nt[0], "", 0, 50, false));
+			}
+			pond.AddType(pt);
+		}
+
+		int Add(string type, params object[] values)
+		{
+			Hashtable fish = new Hashtable();
+			for (int i = 0; i < values.Length; i += 2) fish[values[i]] = values[i + 1];
+			Assert.Null(pond.SaveFishMulti(pond.GetLocalAxisType(type), new Hashtable[] { fish })[0]);
+			return (int)fish["key"];
+		}
+
+		/// <summary>The values of a column of the stored records, in key order.</summary>
+		List<object> Stored(string type, string col)
+		{
+			DataTable t = pond.CatchFish(type, int.MaxValue, null).Tables[pond.AxisID + "." + type];
+			return t.Select(null, pond.AxisID + "." + type + ".key").Select(r => r[pond.AxisID + "." + type + "." + col]).ToList();
+		}
+
+		/// <summary>Browses all records of the type, as the client's "Browse all records" does.</summary>
+		ListForm Browse(string type)
+		{
+			NutDataSource source = new NutDataSource(NutDataSourceKind.AllOfOneType, type, (NutBase.UsedNut)null);
+			AxDataSet ds = DataManager.CreateFromDataSource(source, null, new AxParameterShed(), null, group).GetData();
+			ListNut list = new ListBuilder((AxDataTable)ds.Tables[type], source, true, true, NutDataSourceKind.AllOfOneType).Result;
+			ListForm form = new ListForm();
+			form.Execute(NutEditingContext.ResultsOnly, group, list, mdi, this, null, null, null);
+			Application.DoEvents();
+			return form;
+		}
+
+		static T Field<T>(object o, string name)
+		{
+			return (T)o.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(o);
+		}
+
+		static void Menu(ListEditPanel lep, string item)
+		{
+			Field<ToolStripMenuItem>(lep, item).PerformClick();
+			Application.DoEvents();
+		}
+
+		static void Key(ListEditPanel lep, Keys key)
+		{
+			ListViewPanel lv = Field<ListViewPanel>(lep, "eListView");
+			typeof(Control).GetMethod("OnKeyDown", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(lv, new object[] { new KeyEventArgs(key) });
+			Application.DoEvents();
+		}
+
+		/// <summary>Opens the editor on the selected cell, types text and leaves it.</summary>
+		static void Type(ListEditPanel lep, string text)
+		{
+			Key(lep, Keys.Return);
+			DataCellController dcc = (DataCellController)lep.Controller.SelectedCell;
+			dcc.Painter.Control.Text = text;
+			Key(lep, Keys.Escape);
+		}
+
+		static List<object> Shown(ListController lc, string col)
+		{
+			return lc.DataTable.Select(null, null, DataViewRowState.CurrentRows).Select(r => r[col]).ToList();
+		}
+
+		[Fact]
+		public void AddChangeDeleteUndoAndCommitRows()
+		{
+			ListEditPanel lep = Field<ListEditPanel>(Browse("SHOP.cust"), "mainEditPanel");
+			ListController lc = lep.Controller;
+			Assert.Equal("Ann", lc.SelectedRow["SHOP.cust.name"]);
+			Type(lep, "Anne");
+			Key(lep, Keys.Insert);
+			((DataCellController)lc.SelectedCell).Painter.Control.Text = "Dee";
+			Key(lep, Keys.Escape);
+			Assert.True(lep.HasChanges);
+			Assert.Equal(new object[] { "Anne", "Bob", "Cy", "Dee" }, Shown(lc, "SHOP.cust.name"));
+			Key(lep, Keys.Home);
+			Key(lep, Keys.Down);
+			Assert.Equal("Bob", lc.SelectedRow["SHOP.cust.name"]);
+			Key(lep, Keys.Delete);
+			Key(lep, Keys.M);
+			Assert.False(lep.HasChanges);
+			Assert.Equal(new object[] { "Anne", "Cy", "Dee" }, Stored("cust", "name"));
+
+			Key(lep, Keys.Home);
+			Type(lep, "Al");
+			Key(lep, Keys.Down);
+			Type(lep, "Cyd");
+			Key(lep, Keys.U);
+			Assert.Equal(new object[] { "Al", "Cy", "Dee" }, Shown(lc, "SHOP.cust.name"));
+			Key(lep, Keys.U | Keys.Shift);
+			Assert.Equal(new object[] { "Anne", "Cy", "Dee" }, Shown(lc, "SHOP.cust.name"));
+			Assert.False(lep.HasChanges);
+		}
+
+		/// <summary>The rows as the list shows them, read by walking down from the first and back.</summary>
+		static List<object> Listed(ListEditPanel lep, string col)
+		{
+			List<object> values = new List<object>();
+			Key(lep, Keys.Home);
+			DataRow last = null;
+			while (lep.Controller.SelectedRow != null && lep.Controller.SelectedRow != last)
+			{
+				last = lep.Controller.SelectedRow;
+				values.Add(last["SHOP.cust." + col]);
+				Key(lep, Keys.Down);
+			}
+			Key(lep, Keys.Home);
+			return values;
+		}
+
+		static void Wait(int ms)
+		{
+			DateTime end = DateTime.Now.AddMilliseconds(ms);
+			while (DateTime.Now < end) { Application.DoEvents(); System.Threading.Thread.Sleep(20); }
+		}
+
+		[Fact]
+		public void SortReverseAndFilterByValues()
+		{
+			ListEditPanel lep = Field<ListEditPanel>(Browse("SHOP.cust"), "mainEditPanel");
+			Key(lep, Keys.Right);
+			Key(lep, Keys.S);		// sort on city
+			Assert.Equal(new object[] { "Oslo", "Oslo", "Rome" }, Listed(lep, "city"));
+			Key(lep, Keys.Right);		// a new layout selects the first cell
+			Key(lep, Keys.Right);
+			Key(lep, Keys.R);		// then reverse sort on amount
+			Assert.Equal(new object[] { "Cy", "Ann", "Bob" }, Listed(lep, "name"));
+			Key(lep, Keys.Right);
+			Key(lep, Keys.T);		// only Oslo (the first row's)
+			Assert.Equal(new object[] { "Cy", "Ann" }, Listed(lep, "name"));
+			Key(lep, Keys.D0);		// remove filters and sorting
+			Assert.Equal(new object[] { "Ann", "Bob", "Cy" }, Listed(lep, "name"));
+			Key(lep, Keys.Right);
+			Key(lep, Keys.F);		// choose values of city
+			ListView values = Field<ListView>(lep.Controls.OfType<ListFilterBar>().Single(), "eList");
+			values.Items[1].Selected = true;
+			Wait(700);
+			Assert.Equal(new object[] { "Bob" }, Listed(lep, "name"));
+		}
+
+		[Fact]
+		public void BrowseAllRecordsOfAType()
+		{
+			ListForm form = Browse("SHOP.cust");
+			Assert.False(form.IsDisposed);
+			ListEditPanel lep = Field<ListEditPanel>(form, "mainEditPanel");
+			ListController lc = lep.Controller;
+			Assert.Equal(3, lc.DataTable.Rows.Count);
+		}
+	}
+}
