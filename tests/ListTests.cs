@@ -174,6 +174,48 @@ namespace Alrivio.Tests
 			return values;
 		}
 
+		Queue<Action<Form>> answers = new Queue<Action<Form>>();
+		Form answered;
+
+		/// <summary>
+		/// Acts on the dialogs that open from now on, one action each in turn, as a user would; a
+		/// failure closes the dialog and is thrown by Done.
+		/// </summary>
+		void Answer(params Action<Form>[] acts)
+		{
+			foreach (Action<Form> a in acts) answers.Enqueue(a);
+			Timer timer = new Timer();
+			timer.Interval = 50;
+			timer.Tick += (s, e) => {
+				Form f = Application.OpenForms.Cast<Form>().LastOrDefault(x => x.Visible && x.Modal);
+				if (f == null || f == answered) return;
+				answered = f;
+				Action<Form> act = answers.Dequeue();
+				if (answers.Count == 0) { timer.Stop(); timer.Dispose(); }
+				try { act(f); }
+				catch (Exception ex) { failure = ex; f.Close(); }
+			};
+			timer.Start();
+		}
+
+		void Done()
+		{
+			Assert.Empty(answers);
+			if (failure != null) throw new Exception("in a dialog: " + failure.Message, failure);
+		}
+
+		/// <summary>Reads a MessageForm and presses its first button.</summary>
+		void Ok(Form f)
+		{
+			messages.Add(FindIn<Control>(f, "eMessage").Text);
+			((IButtonControl)FindIn<Control>(f, "button0")).PerformClick();
+		}
+
+		static T FindIn<T>(Control parent, string name) where T : Control
+		{
+			return (T)parent.Controls.Find(name, true).Single();
+		}
+
 		static void Wait(int ms)
 		{
 			DateTime end = DateTime.Now.AddMilliseconds(ms);
@@ -202,6 +244,57 @@ namespace Alrivio.Tests
 			values.Items[1].Selected = true;
 			Wait(700);
 			Assert.Equal(new object[] { "Bob" }, Listed(lep, "name"));
+		}
+
+		[Fact]
+		public void MassageColumnResizeCellAndZoomEdit()
+		{
+			ListEditPanel lep = Field<ListEditPanel>(Browse("SHOP.cust"), "mainEditPanel");
+			ListController lc = lep.Controller;
+			Type(lep, "  Ann ");
+			Answer(Ok);
+			Menu(lep, "trimSpacesToolStripMenuItem");
+			Assert.Equal(new object[] { "Ann", "Bob", "Cy" }, Shown(lc, "SHOP.cust.name"));
+
+			Key(lep, Keys.Right);		// city
+			Answer(f => { FindIn<TextBox>(f, "eText").Text = "3"; FindIn<Button>(f, "eOK").PerformClick(); }, Ok);
+			Menu(lep, "truncateToolStripMenuItem");
+			Answer(f => {
+				FindIn<Control>(f, "eFindWhat").Text = "o";
+				FindIn<Control>(f, "eReplace").Text = "0";
+				FindIn<Button>(f, "eOK").PerformClick();
+			}, Ok);
+			Key(lep, Keys.Right);		// a new layout selects the first cell
+			Menu(lep, "findReplaceToolStripMenuItem");
+			Assert.Equal(new object[] { "0sl", "R0m", "0sl" }, Shown(lc, "SHOP.cust.city"));
+			Answer(f => {
+				FindIn<Control>(f, "eFindWhat").Text = "0";
+				FindIn<Control>(f, "eReplace").Text = "#SHOP.cust.amount / 10";
+				FindIn<CheckBox>(f, "eFormula").Checked = true;
+				FindIn<Button>(f, "eOK").PerformClick();
+			}, Ok);
+			Key(lep, Keys.Right);		// a new layout selects the first cell
+			Menu(lep, "findReplaceToolStripMenuItem");
+			Assert.Equal(new object[] { "1sl", "R2m", "3sl" }, Shown(lc, "SHOP.cust.city"));
+
+			Answer(f => { FindIn<Control>(f, "eText").Text = "Ann\r\nof Oslo"; FindIn<Button>(f, "eOK").PerformClick(); });
+			Key(lep, Keys.Z);		// zoom-edit the name
+			Key(lep, Keys.Escape);
+			Assert.Equal("Ann\r\nof Oslo", Shown(lc, "SHOP.cust.name")[0]);
+
+			CellBase name = lc.SelectedCell.CellDef;
+			int width = name.Width, lines = name.MinLines;
+			Answer(f => {
+				MethodInfo cmdKey = typeof(ResizeCellForm).GetMethod("ProcessCmdKey", BindingFlags.Instance | BindingFlags.NonPublic);
+				Message msg = new Message();
+				cmdKey.Invoke(f, new object[] { msg, Keys.Right });
+				cmdKey.Invoke(f, new object[] { msg, Keys.Down });
+				FindIn<Button>(f, "eOK").PerformClick();
+			});
+			Key(lep, Keys.Right | Keys.Control);
+			Done();
+			Assert.Equal(new object[] { width + 20, lines + 1 }, new object[] { name.Width, name.MinLines });
+			Assert.Equal(new[] { "1 row(s) changed.", "3 row(s) changed.", "3 row(s) changed.", "3 row(s) changed." }, messages);
 		}
 
 		[Fact]
