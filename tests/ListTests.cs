@@ -97,7 +97,11 @@ namespace Alrivio.Tests
 
 		static T Field<T>(object o, string name)
 		{
-			return (T)o.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(o);
+			for (Type t = o.GetType(); ; t = t.BaseType)
+			{
+				FieldInfo fi = t.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
+				if (fi != null) return (T)fi.GetValue(o);
+			}
 		}
 
 		static void Menu(ListEditPanel lep, string item)
@@ -295,6 +299,37 @@ namespace Alrivio.Tests
 			Done();
 			Assert.Equal(new object[] { width + 20, lines + 1 }, new object[] { name.Width, name.MinLines });
 			Assert.Equal(new[] { "1 row(s) changed.", "3 row(s) changed.", "3 row(s) changed.", "3 row(s) changed." }, messages);
+		}
+
+		[Fact]
+		public void ExportAndCopySelectedRows()
+		{
+			ListEditPanel lep = Field<ListEditPanel>(Browse("SHOP.cust"), "mainEditPanel");
+			Key(lep, Keys.Down | Keys.Shift);
+			Assert.Equal(2, lep.Controller.SelectedRowCount);
+			string file = Path.Combine(dir, "two.xml");
+			Answer(f => SaveAs(f, file));
+			Key(lep, Keys.E);
+			Done();
+			System.Xml.XmlDocument xml = new System.Xml.XmlDocument();
+			xml.Load(file);
+			Assert.Equal(new[] { "Ann", "Bob" }, xml.SelectNodes("/axisbase1/Record[@RecordType='SHOP.cust']/name").Cast<System.Xml.XmlNode>().Select(n => n.InnerText));
+
+			Key(lep, Keys.C);
+			IDataObject data = Clipboard.GetDataObject();
+			string[] csv = ((string)data.GetData(DataFormats.UnicodeText)).Split(new[] { "\r\n" }, StringSplitOptions.None);
+			Assert.Equal(new[] { ",name,city,amount", ",Ann,Oslo,10", ",Bob,Rome,20", "" }, csv.Select(l => l.Substring(Math.Max(0, l.IndexOf(",", l.IndexOf(",") + 1)))).ToArray());
+			string html = new StreamReader((Stream)data.GetData(DataFormats.Html)).ReadToEnd();
+			Assert.Contains("<table border=1><tr><th>key</th>", html);
+			Assert.Contains("<td>Bob</td><td>Rome</td><td>20</td></tr>", html);
+		}
+
+		/// <summary>Types the path into Mono's file dialog and presses its Save button.</summary>
+		static void SaveAs(Form dialog, string path)
+		{
+			FileDialog fd = Field<FileDialog>(dialog, "owner");
+			Field<ComboBox>(fd, "fileNameComboBox").Text = path;
+			Field<Button>(fd, "openSaveButton").PerformClick();
 		}
 
 		[Fact]
