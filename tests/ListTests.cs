@@ -227,6 +227,28 @@ namespace Alrivio.Tests
 		}
 
 		[Fact]
+		public void CommitRefusesAVersionConflictAndShowsItsError()
+		{
+			ListEditPanel first = Field<ListEditPanel>(Browse("SHOP.cust"), "mainEditPanel");
+			ListEditPanel second = Field<ListEditPanel>(Browse("SHOP.cust"), "mainEditPanel");
+			Type(second, "Anna");
+			Key(second, Keys.M);
+			Type(first, "Annie");
+			Key(first, Keys.Down);
+			Type(first, "Bobby");
+			List<string> errors = null;
+			Answer(f => {
+				errors = FindIn<ListView>(f, "eList").Items.Cast<ListViewItem>().Select(i => i.SubItems[1].Text).ToList();
+				f.Close();
+			});
+			Key(first, Keys.M);
+			Done();
+			Assert.Equal(new[] { "Record has been changed by another user since it was loaded, so it can't be saved" }, errors);
+			Assert.Equal(new object[] { "Anna", "Bobby", "Cy" }, Stored("cust", "name"));
+			Assert.True(first.HasChanges);
+		}
+
+		[Fact]
 		public void SortReverseAndFilterByValues()
 		{
 			ListEditPanel lep = Field<ListEditPanel>(Browse("SHOP.cust"), "mainEditPanel");

@@ -162,7 +162,8 @@ namespace Alrivio.Data
 
         /// <summary>Write the changes of a data set loaded by CatchFish back to the records of
         /// every keyed type in each table: added rows are created, changed rows saved (checking
-        /// ^ver) and deleted rows deleted. Saved rows are accepted.</summary>
+        /// ^ver) and deleted rows deleted. Saved rows are accepted; a row that can't be saved (a
+        /// ^ver out of date, no right) keeps its changes and gets the reason as its RowError.</summary>
         public void SaveFish(AxDataSet ds, IProgressVisualizer progress)
         {
             int total = 0;
@@ -181,6 +182,8 @@ namespace Alrivio.Data
                         progress.ShowProgress((double)done / total, "Saving", null);
                     if (row.RowState != DataRowState.Added && row.RowState != DataRowState.Modified && row.RowState != DataRowState.Deleted)
                         continue;
+                    try
+                    {
                     foreach (string typeName in typeNames)
                     {
                         AxPond pond;
@@ -211,12 +214,29 @@ namespace Alrivio.Data
                             fish["key"] = newFish["key"];
                             fish["^ver"] = newFish["^ver"];
                         }
-                        pond.SaveFish(t, fish);
+                        try
+                        {
+                            pond.SaveFish(t, fish);
+                        }
+                        catch
+                        {
+                            // a record created for a save that failed is taken out again
+                            if (row.RowState == DataRowState.Added)
+                                pond.DeleteFish(t, (int)fish["key"]);
+                            throw;
+                        }
                         row[prefix + "key"] = fish["key"];
                         if (tab.Columns.Contains(prefix + "^ver"))
                             row[prefix + "^ver"] = fish["^ver"];
                     }
+                    row.ClearErrors();
                     row.AcceptChanges();
+                    }
+                    catch (Exception e)
+                    {
+                        // the row keeps its changes and the reason, for the caller to show
+                        row.RowError = e.Message;
+                    }
                 }
             }
         }
