@@ -27,7 +27,6 @@ namespace Alrivio.Tests
 		Form mdi;
 		Exception failure;
 		List<string> messages = new List<string>();
-		List<NutBase> opened = new List<NutBase>();
 
 		public ListTests()
 		{
@@ -51,9 +50,14 @@ namespace Alrivio.Tests
 			try { Directory.Delete(dir, true); } catch { }
 		}
 
+		List<NutFormBase> opened = new List<NutFormBase>();
+
+		/// <summary>Opens the nut in its window, as the client's main window does.</summary>
 		void INutWindowManager.OpenNutWindow(NutBase nut, Form dependentMaster, NutEditingContext editingContext, AxArgumentSet seedParams, Hyperlink hy)
 		{
-			opened.Add(nut);
+			NutFormBase f = FormsUtils.CreateNutForm(nut, editingContext, group);
+			f.Execute(editingContext, group, nut, mdi, this, null, seedParams, hy);
+			opened.Add(f);
 		}
 
 		void AddType(string name, params string[] fields)
@@ -85,6 +89,11 @@ namespace Alrivio.Tests
 
 		/// <summary>Browses all records of the type, as the client's "Browse all records" does.</summary>
 		ListForm Browse(string type)
+		{
+			return Browse(group, type);
+		}
+
+		ListForm Browse(NutGroup group, string type)
 		{
 			NutDataSource source = new NutDataSource(NutDataSourceKind.AllOfOneType, type, (NutBase.UsedNut)null);
 			AxDataSet ds = DataManager.CreateFromDataSource(source, null, new AxParameterShed(), null, group).GetData();
@@ -352,6 +361,78 @@ namespace Alrivio.Tests
 			FileDialog fd = Field<FileDialog>(dialog, "owner");
 			Field<ComboBox>(fd, "fileNameComboBox").Text = path;
 			Field<Button>(fd, "openSaveButton").PerformClick();
+		}
+
+		[Fact]
+		public void ServedDatabaseGrantsEditButNotAddOrDeleteToARole()
+		{
+			using (TestServer server = new TestServer())
+			{
+				AxRemotePond clerk = server.Login("SHOP", "clerk", "Clerk1!");
+				ListEditPanel lep = Field<ListEditPanel>(Browse(new NutGroup(clerk), "SHOP.item"), "mainEditPanel");
+				ListController lc = lep.Controller;
+				Assert.Equal(150, lc.DataTable.Rows.Count);
+				Assert.False(Field<ToolStripMenuItem>(lep, "newRecordNToolStripMenuItem").Available);
+				Assert.False(Field<ToolStripMenuItem>(lep, "deleteSelectedRowsDelToolStripMenuItem").Available);
+				Key(lep, Keys.Insert);
+				Key(lep, Keys.Delete);
+				Assert.False(lep.HasChanges);
+				Type(lep, "n000 edited");
+				Key(lep, Keys.M);
+				Assert.False(lep.HasChanges);
+				clerk.Close();
+
+				AxRemotePond super = server.Login("SHOP", "super", "Super1!");
+				Assert.Equal(1, super.CatchFish("item", int.MaxValue, null).Tables[0].Select("[SHOP.item.name] = 'n000 edited'").Length);
+				lep = Field<ListEditPanel>(Browse(new NutGroup(super), "SHOP.item"), "mainEditPanel");
+				Assert.True(Field<ToolStripMenuItem>(lep, "newRecordNToolStripMenuItem").Available);
+				Key(lep, Keys.Delete);
+				Key(lep, Keys.M);
+				Assert.Equal(149, super.CatchFish("item", int.MaxValue, null).Tables[0].Rows.Count);
+				super.Close();
+			}
+		}
+
+		[Fact]
+		public void HyperlinksOpenTheLinkedListBesideOrInItsOwnWindow()
+		{
+			AddType("ord", "custname:string", "total:int32");
+			Add("ord", "custname", "Ann", "total", 5);
+			Add("ord", "custname", "Ann", "total", 7);
+			Add("ord", "custname", "Cy", "total", 9);
+			FishnetNut ordersOf = new FishnetNut();
+			ordersOf.Name = "OrdersOf";
+			FishnetBuilder fb = new FishnetBuilder("SHOP.ord");
+			fb.FilterEquals(0, "SHOP.ord.custname", null, "who");
+			fb.Fishnet.Params.Add(new AxParameter("who", "Customer", false, false, AxPrimitive.STRING, null, null), false, true);
+			ordersOf.Content = fb.Fishnet;
+			ordersOf.Save(pond);
+			NutDataSource source = new NutDataSource(NutDataSourceKind.Fishnet, "SHOP.ord", new NutBase.UsedNut("SHOP.OrdersOf"));
+			ListNut orders = new ListBuilder(source, true, true, NutDataSourceKind.Fishnet).Result;
+			orders.DataSource.TableName = "SHOP.ord";
+			orders.Repeater.Cells.Add(new CellData { Col = "SHOP.ord.total", GridX = 2, GridY = 2 });
+			orders.Name = "Orders";
+			orders.Save(pond);
+			group = new NutGroup(pond);
+
+			ListForm form = Browse("SHOP.cust");
+			ListNut customers = Field<ListNut>(form, "listNut");
+			Hyperlink hy = new Hyperlink();
+			hy.Target = new NutBase.UsedNut("SHOP.Orders");
+			hy.Args = new System.Collections.Specialized.NameValueCollection { { "who", "#SHOP.cust.name" } };
+			hy.LinkMode = CellLinkMode.Crowd;
+			customers.Repeater.Cells.OfType<CellData>().First().Hyperlink = hy;
+			ListEditPanel lep = Field<ListEditPanel>(form, "mainEditPanel");
+			Key(lep, Keys.G);
+			ListEditPanel crowd = Field<PanelSeries>(form, "eResultSeries").Panels.OfType<ListEditPanel>().Last();
+			Assert.NotSame(lep, crowd);
+			Assert.Equal(new object[] { 5, 7 }, crowd.Controller.DataTable.Select(null, "SHOP.ord.total").Select(r => r["SHOP.ord.total"]));
+
+			hy.LinkMode = CellLinkMode.Link;
+			Key(lep, Keys.End);
+			Key(lep, Keys.G);
+			ListForm own = (ListForm)opened.Single();
+			Assert.Equal(new object[] { 9 }, Field<ListEditPanel>(own, "mainEditPanel").Controller.DataTable.Select().Select(r => r["SHOP.ord.total"]));
 		}
 
 		[Fact]
