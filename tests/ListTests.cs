@@ -436,6 +436,33 @@ namespace Alrivio.Tests
 		}
 
 		[Fact]
+		public void ReferenceIsPickedThroughTheSearchForm()
+		{
+			AxProposedCompoundType pt = new AxProposedCompoundType();
+			pt.Name = "visit";
+			pt.Properties.Add(new AxProperty("who", "cust", null, "who", "", true, false, 0, 0, false, 0, 0, false));
+			pond.AddType(pt);
+			Add("visit", "who", 0);
+			ListEditPanel lep = Field<ListEditPanel>(Browse("SHOP.visit"), "mainEditPanel");
+			Key(lep, Keys.Return);
+			Control combo = ((DataCellController)lep.Controller.SelectedCell).Painter.Control;
+			Answer(f => {
+				FindIn<Control>(f, "eTerm").Text = "B";
+				FindIn<DevExpress.XtraEditors.SimpleButton>(f, "eSearch").PerformClick();
+				DevExpress.XtraEditors.ComboBoxEdit term = FindIn<DevExpress.XtraEditors.ComboBoxEdit>(f, "eTerm");
+				Assert.Equal(1, term.Properties.Items.Count);
+				Assert.Equal("Bob", term.Properties.Items[0].ToString());
+				term.SelectedIndex = 0;
+				FindIn<DevExpress.XtraEditors.SimpleButton>(f, "eOK").PerformClick();
+			});
+			typeof(Control).GetMethod("OnKeyDown", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(combo, new object[] { new KeyEventArgs(Keys.Return) });
+			Done();
+			Key(lep, Keys.Escape);
+			Key(lep, Keys.M);
+			Assert.Equal(new object[] { Stored("cust", "key")[1] }, Stored("visit", "who"));
+		}
+
+		[Fact]
 		public void BrowseAllRecordsOfAType()
 		{
 			ListForm form = Browse("SHOP.cust");
