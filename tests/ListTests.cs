@@ -470,6 +470,12 @@ namespace Alrivio.Tests
 			ListEditPanel lep = Field<ListEditPanel>(form, "mainEditPanel");
 			ListController lc = lep.Controller;
 			Assert.Equal(3, lc.DataTable.Rows.Count);
+			ListViewPanel lv = Field<ListViewPanel>(lep, "eListView");
+			Rectangle bob = lc.GetSelectedCellRect(lv.ListRect, false, false);
+			bob.Offset(lv.Width / 3, bob.Height + 2);		// the city of the second row
+			typeof(Control).GetMethod("OnMouseDown", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(lv,
+				new object[] { new MouseEventArgs(MouseButtons.Left, 1, bob.X, bob.Y, 0) });
+			Assert.Equal("Bob", lc.SelectedRow["SHOP.cust.name"]);
 		}
 	}
 }

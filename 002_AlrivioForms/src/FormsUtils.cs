@@ -109,9 +109,9 @@ namespace Alrivio.Forms
 
 		public static bool ShiftKeyIsDown()
 		{
-			// The high-order bit of GetKeyState means the key is down; after the ushort cast that
-			// bit is 0x8000, and this test reads 0x80 of that value.
-			return (((ushort)GetKeyState((int)Keys.ShiftKey) & 0x80) != 0); 
+			// Control.ModifierKeys reads the Shift key wherever WinForms runs; user32's GetKeyState
+			// is not there under Mono.
+			return (Control.ModifierKeys & Keys.Shift) != 0;
 		}
 
 		// can return null if user cancels, or if ponds aren't linked!
