@@ -25,6 +25,7 @@ namespace Alrivio.Tests
 		AxLocalPond pond;
 		NutGroup group;
 		Form mdi;
+		Timer watchdog;
 		Exception failure;
 		List<string> messages = new List<string>();
 
@@ -41,10 +42,22 @@ namespace Alrivio.Tests
 			mdi = new Form();
 			mdi.IsMdiContainer = true;
 			mdi.Show();
+			// a dialog left unanswered is closed after a while, so the test fails instead of waiting
+			watchdog = new Timer();
+			watchdog.Interval = 30000;
+			watchdog.Tick += (s, e) => {
+				foreach (Form f in Application.OpenForms.Cast<Form>().Where(x => x.Visible && x.Modal).ToList())
+				{
+					failure = new Exception("unanswered dialog " + f.GetType().Name + " " + f.Text);
+					f.Close();
+				}
+			};
+			watchdog.Start();
 		}
 
 		public void Dispose()
 		{
+			watchdog.Dispose();
 			foreach (Form f in Application.OpenForms.Cast<Form>().ToList()) f.Dispose();
 			if (!pond.Closed) pond.Close();
 			try { Directory.Delete(dir, true); } catch { }
@@ -121,7 +134,11 @@ namespace Alrivio.Tests
 
 		static void Key(ListEditPanel lep, Keys key)
 		{
-			ListViewPanel lv = Field<ListViewPanel>(lep, "eListView");
+			Key(Field<ListViewPanel>(lep, "eListView"), key);
+		}
+
+		static void Key(Control lv, Keys key)
+		{
 			typeof(Control).GetMethod("OnKeyDown", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(lv, new object[] { new KeyEventArgs(key) });
 			Application.DoEvents();
 		}
@@ -460,6 +477,63 @@ namespace Alrivio.Tests
 			Key(lep, Keys.Escape);
 			Key(lep, Keys.M);
 			Assert.Equal(new object[] { Stored("cust", "key")[1] }, Stored("visit", "who"));
+		}
+
+		/// <summary>Picks the choice in a SelectForm and presses OK.</summary>
+		static Action<Form> Choose(string choice)
+		{
+			return f => {
+				ListBox choices = FindIn<ListBox>(f, "eChoices");
+				choices.SelectedItem = choice;
+				FindIn<Button>(f, "eOK").PerformClick();
+			};
+		}
+
+		static void Enter(Control c)
+		{
+			typeof(Control).GetMethod("OnEnter", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(c, new object[] { EventArgs.Empty });
+		}
+
+		[Fact]
+		public void DesignAListOnAllRecordsOfATypeSaveAndRunIt()
+		{
+			ListNut nut = new ListNut();
+			nut.Name = "Customers";
+			ListForm form = new ListForm();
+			form.Execute(NutEditingContext.DesignFirst, group, nut, mdi, this, null, null, null);
+			NutDataSourcePanel source = FindIn<NutDataSourcePanel>(form, "eDataSource");
+			source.SimulateUserClick2();		// Select Existing
+			Answer(Choose("SHOP.cust"));
+			Field<ContextMenuStrip>(source, "eMenu").Items[0].PerformClick();		// All Records
+			Done();
+			TabControl tabs = FindIn<TabControl>(form, "eTabs");
+			Answer(Ok);		// auto-create the layout
+			tabs.SelectedTab = FindIn<TabPage>(form, "eLayoutPage");
+			Done();
+			Assert.Equal(new[] { "SHOP.cust.name", "SHOP.cust.city", "SHOP.cust.amount" }, nut.Repeater.Cells.OfType<CellData>().Select(c => c.Col));
+			Assert.Equal(3, nut.Header.Cells.OfType<CellPrompt>().Count());
+
+			BandEditPanel repeater = FindIn<BandEditPanel>(form, "eRepeater");
+			Enter(repeater);
+			repeater.SelX1 = repeater.SelX2 = 3;
+			repeater.SelY1 = repeater.SelY2 = 2;
+			Key(repeater, Keys.Delete);		// the city cell
+			Answer(f => {
+				FindIn<ListBox>(f, "eColumns").SelectedItem = "SHOP.cust.city";
+				FindIn<Button>(f, "eInsertData").PerformClick();
+			});
+			Field<MenuItem>(form, "menuInsertData").PerformClick();
+			Done();
+			Assert.Equal(new[] { "SHOP.cust.name", "SHOP.cust.amount", "SHOP.cust.city" }, nut.Repeater.Cells.OfType<CellData>().Select(c => c.Col));
+			Answer(Choose("SHOP"));		// the database to save the new list in
+			Assert.True(form.SaveNut());
+			Done();
+
+			ListNut saved = (ListNut)new NutGroup(pond).GetNut(pond.AxisID, "Customers", typeof(ListNut));
+			Assert.Equal(NutDataSourceKind.AllOfOneType, saved.DataSource.Kind);
+			Assert.Equal(3, saved.Repeater.Cells.Count);
+			tabs.SelectedTab = FindIn<TabPage>(form, "eResultsPage");
+			Assert.Equal(3, Field<ListEditPanel>(form, "mainEditPanel").Controller.DataTable.Rows.Count);
 		}
 
 		[Fact]
