@@ -536,6 +536,93 @@ namespace Alrivio.Tests
 			Assert.Equal(3, Field<ListEditPanel>(form, "mainEditPanel").Controller.DataTable.Rows.Count);
 		}
 
+		/// <summary>A list of cust in design, its auto layout made, with its repeater band entered.</summary>
+		BandEditPanel DesignRepeater(out ListForm form, out ListNut nut)
+		{
+			NutDataSource source = new NutDataSource(NutDataSourceKind.AllOfOneType, "SHOP.cust", (NutBase.UsedNut)null);
+			AxDataSet ds = DataManager.CreateFromDataSource(source, null, new AxParameterShed(), null, group).GetData();
+			nut = new ListBuilder((AxDataTable)ds.Tables["SHOP.cust"], source, true, true, NutDataSourceKind.AllOfOneType).Result;
+			form = new ListForm();
+			form.Execute(NutEditingContext.DesignFirst, group, nut, mdi, this, null, null, null);
+			FindIn<TabControl>(form, "eTabs").SelectedTab = FindIn<TabPage>(form, "eLayoutPage");
+			BandEditPanel repeater = FindIn<BandEditPanel>(form, "eRepeater");
+			Enter(repeater);
+			return repeater;
+		}
+
+		static void Select(BandEditPanel band, int x1, int x2, int y)
+		{
+			band.SelX1 = x1;
+			band.SelX2 = x2;
+			band.SelY1 = band.SelY2 = y;
+		}
+
+		[Fact]
+		public void DesignCommandsChangeTheSelectedCells()
+		{
+			ListForm form;
+			ListNut nut;
+			BandEditPanel band = DesignRepeater(out form, out nut);
+			CellData name = (CellData)nut.Repeater.Cells[0], city = (CellData)nut.Repeater.Cells[1];
+			int width = name.Width;
+			Select(band, 2, 2, 2);
+			Key(band, Keys.Control | Keys.Right);
+			Key(band, Keys.Control | Keys.Right);
+			Key(band, Keys.Control | Keys.Left);
+			Key(band, Keys.Control | Keys.Down);
+			Key(band, Keys.Control | Keys.Down);
+			Key(band, Keys.Control | Keys.Up);
+			Key(band, Keys.R);
+			Assert.Equal(new object[] { width + 20, 2, ContentAlignment.TopRight }, new object[] { name.Width, name.MinLines, name.Alignment });
+
+			Select(band, 5, 6, 2);		// two empty squares right of amount
+			Answer(f => { FindIn<TextBox>(f, "eText").Text = "Note"; FindIn<Button>(f, "eOK").PerformClick(); });
+			Field<MenuItem>(form, "menuInsertText").PerformClick();
+			CellStaticText note = nut.Repeater.Cells.OfType<CellStaticText>().Single();
+			Assert.Equal(new object[] { "Note", 5, 2 }, new object[] { note.Text, note.GridX, note.SpanX });
+			Key(band, Keys.OemQuestion);		// split
+			Assert.Equal(1, note.SpanX);
+			Select(band, 5, 6, 2);
+			Key(band, Keys.Space);		// merge
+			Assert.Equal(2, note.SpanX);
+
+			string bmp = Path.Combine(dir, "dot.bmp");
+			using (Bitmap b = new Bitmap(30, 20)) b.Save(bmp, System.Drawing.Imaging.ImageFormat.Bmp);
+			Select(band, 7, 7, 2);
+			Answer(f => SaveAs(f, bmp));
+			Field<MenuItem>(form, "menuInsertImage").PerformClick();
+			Done();
+			Assert.Equal(new Size(30, 20), nut.Repeater.Cells.OfType<CellStaticImage>().Single().Image.Size);
+
+			Select(band, 2, 3, 2);		// name and city
+			Answer(f => {
+				FontDialog fd = Field<FontDialog>(f, "owner");
+				ListBox styles = Field<ListBox>(fd, "fontstyleListBox");
+				styles.SelectedIndex = styles.Items.Cast<object>().ToList().FindIndex(i => i.ToString() == "Bold");
+				Field<Button>(fd, "okButton").PerformClick();
+			});
+			Key(band, Keys.F);
+			Answer(f => {
+				FindIn<DevExpress.XtraEditors.ColorEdit>(f, "eFillColor").Color = Color.Yellow;
+				FindIn<DevExpress.XtraEditors.SpinEdit>(f, "eAllWidth").Value = 2;
+				FindIn<DevExpress.XtraEditors.ColorEdit>(f, "eAllColor").Color = Color.Blue;
+				FindIn<Button>(f, "eOK").PerformClick();
+			});
+			Key(band, Keys.B);
+			Answer(f => {
+				FindIn<NumericUpDown>(f, "eMin").Value = 3;
+				FindIn<NumericUpDown>(f, "eMax").Value = 6;
+				FindIn<Button>(f, "eOK").PerformClick();
+			});
+			Field<MenuItem>(form, "menuGrow").PerformClick();
+			Done();
+			Assert.True(name.Font.Bold && city.Font.Bold);
+			Assert.Equal(new object[] { Color.Yellow, Color.Yellow, 2, 2, 2, Color.Blue.ToArgb(), Color.Blue.ToArgb() },
+				new object[] { name.FillColor, city.FillColor, name.TopInset, name.LeftInset, city.RightInset, name.LeftColor.ToArgb(), city.RightColor.ToArgb() });
+			Assert.Equal(new[] { 3, 6, 3, 6 }, new[] { name.MinLines, name.MaxLines, city.MinLines, city.MaxLines });
+			Assert.True(nut.IsDirty);
+		}
+
 		[Fact]
 		public void BrowseAllRecordsOfAType()
 		{
