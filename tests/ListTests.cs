@@ -623,6 +623,87 @@ namespace Alrivio.Tests
 			Assert.True(nut.IsDirty);
 		}
 
+		/// <summary>Enters the value of the (first) parameter in the ResolverForm and presses OK.</summary>
+		static Action<Form> Resolve(string value)
+		{
+			return f => {
+				ResolverPanel rp = FindIn<ResolverPanel>(f, "eRPanel");
+				rp.Controls.Cast<Control>().First(c => !(c is Label) && !(c is CheckBox)).Text = value;
+				FindIn<Button>(f, "eOK").PerformClick();
+			};
+		}
+
+		[Fact]
+		public void ListOnADataSubsetNestsDetailsAndShowsParameters()
+		{
+			AddType("ord", "custname:string", "total:int32");
+			Add("ord", "custname", "Ann", "total", 5);
+			Add("ord", "custname", "Ann", "total", 7);
+			Add("ord", "custname", "Bob", "total", 9);
+			FishnetNut custOrders = new FishnetNut();
+			custOrders.Name = "CustOrders";
+			FishnetBuilder fb = new FishnetBuilder("SHOP.cust");
+			fb.FilterEquals(0, "SHOP.cust.city", null, "town");
+			fb.Fishnet.Params.Add(new AxParameter("town", "Town", false, false, AxPrimitive.STRING, null, null), false, true);
+			fb.Link(0, "SHOP.cust.name", fb.AddTypedTable("SHOP.ord", int.MaxValue), "SHOP.ord.custname");
+			custOrders.Content = fb.Fishnet;
+			custOrders.Save(pond);
+			group = new NutGroup(pond);
+
+			ListNut nut = new ListNut();
+			nut.Name = "CustomerOrders";
+			ListForm form = new ListForm();
+			form.Execute(NutEditingContext.DesignFirst, group, nut, mdi, this, null, null, null);
+			NutDataSourcePanel source = FindIn<NutDataSourcePanel>(form, "eDataSource");
+			source.SimulateUserClick2();		// Select Existing
+			Answer(f => { FindIn<ListBox>(f, "eNuts").SelectedIndex = 0; FindIn<Button>(f, "eOK").PerformClick(); }, Choose("SHOP.cust"));
+			Field<ContextMenuStrip>(source, "eMenu").Items[1].PerformClick();		// Data Subset
+			Done();
+			Assert.Equal("SHOP.CustOrders", nut.DataSource.UsedNut.FullName);
+			Answer(Ok, Resolve("Oslo"));		// auto-create the layout
+			FindIn<TabControl>(form, "eTabs").SelectedTab = FindIn<TabPage>(form, "eLayoutPage");
+			Done();
+			CellNest nest = nut.Repeater.Cells.OfType<CellNest>().Single();
+			ListNut nested = (ListNut)nest.Hyperlink.Target.Resolve(group, nut);
+			Assert.Equal(new[] { "SHOP.ord.total" }, nested.Repeater.Cells.OfType<CellData>().Select(c => c.Col).Where(c => c.EndsWith("total")));
+
+			BandEditPanel band = FindIn<BandEditPanel>(form, "eHeader");
+			Enter(band);
+			Select(band, 8, 8, 1);
+			Answer(Choose("town"));
+			Field<MenuItem>(form, "menuInsertParam").PerformClick();
+			Done();
+			Assert.Equal("town", nut.Header.Cells.OfType<CellParam>().Single().ParamName);
+
+			FindIn<TabControl>(form, "eTabs").SelectedTab = FindIn<TabPage>(form, "eResultsPage");
+			ListController lc = Field<ListEditPanel>(form, "mainEditPanel").Controller;
+			Assert.Equal(new object[] { "Ann", "Cy" }, lc.DataTable.Select(null, "SHOP.cust.name").Select(r => r["SHOP.cust.name"]));
+			Assert.Equal(new object[] { 5, 7 }, lc.DataTable.Select("[SHOP.cust.name] = 'Ann'")[0].GetChildRows(lc.DataTable.ChildRelations[0]).Select(r => r["SHOP.ord.total"]).OrderBy(t => t));
+			Answer(Resolve("Rome"));
+			typeof(ListForm).GetMethod("eEnterParams_Click", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(form, new object[] { null, null });
+			Done();
+			lc = Field<ListEditPanel>(form, "mainEditPanel").Controller;
+			Assert.Equal(new object[] { "Bob" }, lc.DataTable.Select().Select(r => r["SHOP.cust.name"]));
+
+			// a new nested list, made from the cell's hyperlink popup, opens in design on the list's subset
+			FindIn<TabControl>(form, "eTabs").SelectedTab = FindIn<TabPage>(form, "eLayoutPage");
+			band = FindIn<BandEditPanel>(form, "eRepeater");
+			Enter(band);
+			Select(band, 9, 9, 2);
+			Field<MenuItem>(form, "menuInsertNest").PerformClick();
+			HyperlinkPopup popup = Application.OpenForms.OfType<HyperlinkPopup>().Single();
+			UsedNutPanel target = FindIn<UsedNutPanel>(popup, "eTarget");
+			target.SimulateUserClick1();		// Create
+			Answer(Choose("SHOP.cust"));		// the new list's table
+			Field<ContextMenuStrip>(target, "eMenu").Items.Cast<ToolStripItem>().Single(i => i.Text == "List").PerformClick();
+			Done();
+			popup.Close();
+			CellNest inserted = nut.Repeater.Cells.OfType<CellNest>().Single(c => c.GridX == 9);
+			ListNut newList = (ListNut)inserted.Hyperlink.Target.Resolve(group, nut);
+			Assert.Equal("SHOP.CustOrders", newList.DataSource.UsedNut.FullName);
+			Assert.Same(newList, ((ListForm)opened.Single()).Nut);
+		}
+
 		[Fact]
 		public void BrowseAllRecordsOfAType()
 		{
