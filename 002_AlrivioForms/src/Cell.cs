@@ -92,7 +92,8 @@ namespace Alrivio.Forms {
 			
 			c.ForeColor = CellDef.FontColor;
 			c.Width = CellDef.Width;
-			c.Height = CellDef.MinLines * c.Font.Height;
+			// One pixel more than the lines: Mono's Label leaves out a line that only just fits.
+			c.Height = CellDef.MinLines * c.Font.Height + 1;
 			if (DesignControl is Label) {
 				((Label)DesignControl).TextAlign = CellDef.Alignment;
 			}
@@ -492,6 +493,8 @@ namespace Alrivio.Forms {
 		}
 		
 		public override void ShowControl(Control parent, IListEditPanelOwner callbackObj, Rectangle cellRect) {
+			// A nest without a list to show got no panel in InitData, so it shows nothing.
+			if (panel == null) return;
 			// Callback handlers are wired only on the first show, so the first callbackObj
 			// receives all later events.
 			if (!everShown) {

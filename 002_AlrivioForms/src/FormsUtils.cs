@@ -109,8 +109,7 @@ namespace Alrivio.Forms
 
 		public static bool ShiftKeyIsDown()
 		{
-			// Control.ModifierKeys reads the Shift key wherever WinForms runs; user32's GetKeyState
-			// is not there under Mono.
+			// Read through WinForms, which also works where user32's GetKeyState is missing (Mono).
 			return (Control.ModifierKeys & Keys.Shift) != 0;
 		}
 
