@@ -262,9 +262,11 @@ namespace Alrivio.Tests
 			Assert.Equal(new object[] { "Ann", "Cy", "Dee", "Eve" }, Column(again, "SHOP.cust.name", "SHOP.cust.name"));
 			Assert.Equal(11, again.Select("[SHOP.cust.name] = 'Ann'")[0]["SHOP.cust.amount"]);
 
-			stale.Tables["SHOP.cust"].Select("[SHOP.cust.name] = 'Ann'")[0]["SHOP.cust.amount"] = 12;
-			Exception e = Assert.ThrowsAny<Exception>(() => pond.SaveFish(stale, null));
-			Assert.Contains("changed by another user", e.Message);
+			DataRow staleAnn = stale.Tables["SHOP.cust"].Select("[SHOP.cust.name] = 'Ann'")[0];
+			staleAnn["SHOP.cust.amount"] = 12;
+			pond.SaveFish(stale, null);
+			Assert.Equal(DataRowState.Modified, staleAnn.RowState);
+			Assert.Contains("changed by another user", staleAnn.RowError);
 		}
 
 		[Fact]
