@@ -164,6 +164,8 @@ namespace Alrivio.Tests
 			ListController lc = lep.Controller;
 			Assert.Equal("Ann", lc.SelectedRow["SHOP.cust.name"]);
 			Type(lep, "Anne");
+			ListViewPanel lv = Field<ListViewPanel>(lep, "eListView");
+			Assert.True(lv.Focused && lv.ShowSelection, "the keys go to the list again after an edit, and it shows the selected cell");
 			Key(lep, Keys.Insert);
 			((DataCellController)lc.SelectedCell).Painter.Control.Text = "Dee";
 			Key(lep, Keys.Escape);

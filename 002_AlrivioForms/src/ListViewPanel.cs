@@ -11,9 +11,11 @@ namespace Alrivio.Forms
 	/// The scrolling surface a ListController paints on. It keeps the scroll position of the whole
 	/// list, with its own scroll bars, and one small scroll bar for every cell (in every row) whose
 	/// nested content is taller than the cell. Mouse and key input is passed on as events, with the
-	/// cells under the mouse in HoverCells; editor controls are placed on it by the owner.
+	/// cells under the mouse in HoverCells; editor controls are placed on it by the owner. It is a
+	/// plain control, not a container: focusing it after an edit must not hand the focus on to the
+	/// editor it last held.
 	/// </summary>
-	public class ListViewPanel : System.Windows.Forms.UserControl, INestedScrollBarProvider
+	public class ListViewPanel : System.Windows.Forms.Control, INestedScrollBarProvider
 	{
 		private System.ComponentModel.IContainer components = null;
 		private System.Windows.Forms.VScrollBar vBar;
@@ -375,9 +377,14 @@ namespace Alrivio.Forms
 		#endregion
 
 		#region Mouse and keys
+		/// <summary>
+		/// The list takes the keys again and shows its selection (hidden while a cell editor was
+		/// open).
+		/// </summary>
 		public void FocusList()
 		{
 			Focus();
+			ShowSelection = true;
 		}
 
 		/// <summary>
