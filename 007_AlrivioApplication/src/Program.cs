@@ -44,6 +44,8 @@ namespace Alrivio.Application
 				WriteNotice(NoticeLine(args, pond));
 				MainWindow w = new MainWindow(pond);
 				MessageForm.HelpProvider = w;
+				// An error in a window is shown and the program goes on (Mono would end it).
+				System.Windows.Forms.Application.ThreadException += delegate(object sender, System.Threading.ThreadExceptionEventArgs e) { MessageForm.ShowOK(e.Exception.Message, null, e.Exception); };
 				System.Windows.Forms.Application.Run(w);
 			}
 			catch (Exception e)
