@@ -257,8 +257,9 @@ namespace Alrivio.Forms
 			MinimumSize = minSize;
 
 			SizeF size = g.MeasureString(text, eMessage.Font, maxMessageX);
-			// MinimumSize and MaximumSize clamp this width.
-			this.Width = (int)size.Width + iconWidth;
+			// Clamped to MinimumSize and MaximumSize here, since Mono does not clamp it before the
+			// form is shown.
+			this.Width = Math.Min(Math.Max((int)size.Width + iconWidth, MinimumSize.Width), MaximumSize.Width);
 
 			// The slot width includes an 8-pixel gap, so each button is drawn 8 pixels narrower.
 			// Text gets 32 pixels of padding.
