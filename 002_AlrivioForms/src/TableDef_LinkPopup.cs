@@ -21,7 +21,7 @@ namespace Alrivio.Forms
 		internal DevExpress.XtraEditors.TextEdit eThisTable;
 		private System.Windows.Forms.Label label1;
 		internal DevExpress.XtraEditors.ComboBoxEdit eOtherColumns;
-		private System.Windows.Forms.Label label3;
+		protected System.Windows.Forms.Label label3;
 		private System.ComponentModel.IContainer components;
 
 		public TableDef_LinkPopup()
@@ -217,7 +217,7 @@ namespace Alrivio.Forms
 		/// Copies all three boxes into the step on every edit, then redraws the step. It is skipped
 		/// while changedInCode is set, so text filled in by code is not written back.
 		/// </summary>
-		private void somethingChanged(object sender, System.EventArgs e)
+		protected virtual void somethingChanged(object sender, System.EventArgs e)
 		{
 			if (changedInCode) return;
 			TableDefPanel f = (TableDefPanel)callingForm;
