@@ -355,8 +355,11 @@ namespace Alrivio.Tests
 			Field<MenuItem>(form, "menuInsertText").PerformClick();
 			CellStaticText note = nut.Repeater.Cells.OfType<CellStaticText>().Single();
 			Assert.Equal(new object[] { "Note", 5, 2 }, new object[] { note.Text, note.GridX, note.SpanX });
+			nut.Name = "Design";
+			nut.Save(pond);		// saved, so that the split alone must mark it changed
 			Key(band, Keys.OemQuestion);		// split
 			Assert.Equal(1, note.SpanX);
+			Assert.True(nut.IsDirty);
 			Select(band, 5, 6, 2);
 			Key(band, Keys.Space);		// merge
 			Assert.Equal(2, note.SpanX);

@@ -635,6 +635,7 @@ namespace Alrivio.Forms {
 				SelY2--;
 			}
 			Pack();
+			nut.SetDirty();
 		}
 		public void CellCommand_Alignment(System.Drawing.ContentAlignment align) {
 			List<CellController> ctls = GetSelectedControls();
