@@ -190,6 +190,16 @@ namespace Shop {
 		private CodeNut TrustedCode()
 		{
 			CodeNut code = Saved(new CodeNut { SourceCode = LIB }, "Lib");
+			TestCode(code, "button0");
+			return code;
+		}
+
+		/// <summary>
+		/// Tests the code as CodeForm's Test button does, answering the trust question with the
+		/// given button (button0 OK, button1 Cancel); returns whether it was checked.
+		/// </summary>
+		private bool TestCode(CodeNut code, string answer)
+		{
 			using (Timer t = new Timer())
 			{
 				t.Interval = 100;
@@ -197,14 +207,24 @@ namespace Shop {
 					foreach (Form f in Application.OpenForms)
 						if (f is MessageForm && f.Visible)
 						{
-							((IButtonControl)f.Controls.Find("button0", true)[0]).PerformClick();
+							((IButtonControl)f.Controls.Find(answer, true)[0]).PerformClick();
 							return;
 						}
 				};
 				t.Start();
-				new CodeController(code, pond).Test();
+				return new CodeController(code, pond).Test();
 			}
-			return code;
+		}
+
+		[Fact]
+		public void CodeWithAWarningCompilesAndRunsAndADeclinedTestChecksNothing()
+		{
+			CodeNut code = Saved(new CodeNut { SourceCode = "namespace Warn { public class A { public static int F() { int unused = 5; return 1; } } }" }, "Warn");
+			Assert.False(TestCode(code, "button1"));
+			Assert.True(TestCode(code, "button0"));
+			object ret;
+			Assert.True(new CodeController(code, pond).RunStatic("Warn.A.F", null, out ret));
+			Assert.Equal(1, ret);
 		}
 
 		[Fact]

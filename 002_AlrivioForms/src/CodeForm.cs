@@ -120,7 +120,8 @@ namespace Alrivio.Forms
             updateNutFromForm ();
             try
             {
-                new CodeController (codeNut, nutGroup.MainPond).Test ();
+                if (!new CodeController (codeNut, nutGroup.MainPond).Test ())
+                    return;
             }
             catch (Exception ex)
             {   MessageForm.ShowOK (this, ex.Message, null, ex);

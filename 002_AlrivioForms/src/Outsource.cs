@@ -169,12 +169,14 @@ namespace Alrivio.Forms
                 this.pondpath = AppDomain.CurrentDomain.BaseDirectory;
         }
 
-        // For testing the code within the client. Checks if code compiles.
-        public void Test()
+        // For testing the code within the client. Checks if code compiles; false if the user
+        // declined, so nothing was checked.
+        public bool Test()
         {
             if (this.ensureUserApproves() == false)
-                return;
+                return false;
             this.ensureAssemblyExists();
+            return true;
         }
 
         private bool ensureUserApproves()
@@ -304,10 +306,11 @@ namespace Alrivio.Forms
                 foreach (string s in this.nut.References)
                     iparameters.ReferencedAssemblies.Add(s);
             System.CodeDom.Compiler.CompilerResults icompiled = provider.CompileAssemblyFromSource(iparameters, this.nut.SourceCode);
-            // Only the first error is reported; warnings also count in Errors, so a warning alone
-            // makes this throw.
-            if (icompiled.Errors.Count > 0)
-                throw new Exception(icompiled.Errors[0].ErrorText);
+            // Only the first error is reported; warnings, which Errors also holds, don't stop the
+            // compile.
+            foreach (System.CodeDom.Compiler.CompilerError error in icompiled.Errors)
+                if (!error.IsWarning)
+                    throw new Exception(error.ErrorText);
             if (icompiled.CompiledAssembly == null)
                 throw new Exception("Compile failed");
             this.assembly = icompiled.CompiledAssembly;
