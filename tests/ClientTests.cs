@@ -183,9 +183,21 @@ namespace Alrivio.Tests
 				fish["age"] = name.Length * 10;
 				pond.SaveFish(person, fish);
 			}
+			// a pet refers to its owner, by key
+			AxCompoundType pet = w.AddType("pet", "", new List<AxProperty> { new AxProperty("name", "string", "Name", "", 0, 100, false),
+				new AxProperty("owner", "person", null, "Owner", "", true, false, 0, 0, false, 0, 0, false) });
+			foreach (string[] nameOwner in new string[][] { new[] { "Rex", "Bob" }, new[] { "Tom", "Ann" } })
+			{
+				Hashtable fish = pond.CreateFish(pet);
+				fish["name"] = nameOwner[0];
+				fish["owner"] = pond.CatchFish("person", 100, null).Tables[0].Select("[SOURCE.person.name] = '" + nameOwner[1] + "'")[0]["SOURCE.person.key"];
+				pond.SaveFish(pet, fish);
+			}
 			save(w, new FishnetNut(), "subset");
 			ListNut list = new ListNut();
 			list.DataSource = new NutDataSource(NutDataSourceKind.Fishnet, "SOURCE.person", new NutBase.UsedNut("SOURCE.subset"));
+			list.Repeater = new Band();
+			list.Repeater.Cells.AddRange(new CellBase[] { new CellPrompt { Col = "SOURCE.person.name" }, new CellData { Col = "SOURCE.person.name" }, new CellData { DisplayExpr = "#SOURCE.person.age + 1" } });
 			save(w, list, "people");
 			string xml = Path.Combine(dir, "export.xml");
 			w.ExportXml(xml);
@@ -193,7 +205,7 @@ namespace Alrivio.Tests
 			AxPond copy = newPond("import.alrivio", "COPY");
 			MainWindow wc = window(copy);
 			List<string> errors = new List<string>();
-			Assert.Equal(2, wc.ImportXml(xml, errors));
+			Assert.Equal(4, wc.ImportXml(xml, errors));
 			Assert.Empty(errors);
 
 			Assert.Equal(pond.GetLocalTypeNames(false), copy.GetLocalTypeNames(false));
@@ -203,8 +215,16 @@ namespace Alrivio.Tests
 			Assert.Equal(rows(pond, "person"), rows(copy, "person"));
 			NutGroupItem[] nuts = new NutGroup(copy).GetAll();
 			Assert.Equal(new string[] { "COPY.people", "COPY.subset" }, Array.ConvertAll(nuts, delegate(NutGroupItem it) { return it.FullName; }));
-			// The nuts point at the database they were imported into.
-			Assert.True(wc.Group.GetNut(nuts[0], null).TraverseReferences("COPY.subset", null, false));
+			// The nuts and their cells point at the database they were imported into.
+			ListNut people = (ListNut)wc.Group.GetNut(nuts[0], null);
+			Assert.True(people.TraverseReferences("COPY.subset", null, false));
+			Assert.Equal(new[] { "[COPY.person.name]", "COPY.person.name", "=#COPY.person.age + 1" }, people.Repeater.Cells.ConvertAll(c => c.ToString()));
+			// Each pet refers to the same owner as before.
+			List<string> owners = new List<string>();
+			foreach (DataRow r in copy.CatchFish("pet", 100, null).Tables[0].Rows)
+				owners.Add(r["COPY.pet.name"] + ":" + copy.LoadFish(copied, (int)r["COPY.pet.owner"])["name"]);
+			owners.Sort();
+			Assert.Equal(new[] { "Rex:Bob", "Tom:Ann" }, owners);
 		}
 
 		private static List<string> linkTexts(Control parent)

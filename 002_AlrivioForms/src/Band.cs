@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Alrivio.Util;
 
 namespace Alrivio.Forms {
 	/// <summary>
@@ -43,11 +44,20 @@ namespace Alrivio.Forms {
 		}
 
 		/// <summary>
-		/// Replaces the AxisID oldID by newID in the cells' hyperlinks; returns whether any changed.
+		/// Replaces the AxisID oldID by newID in the cells' columns, expressions and hyperlinks;
+		/// returns whether any changed.
 		/// </summary>
 		public bool TraverseAxisIDs(NutBase owner, string oldID, string newID) {
 			bool ret = false;
 			foreach (CellBase c in Cells) {
+				CellData d = c as CellData;
+				if (d != null) {
+					ret |= AxUtil.UpdateAxisID(ref d.Col, oldID, newID, true);
+					ret |= AxUtil.UpdateAxisIDInExpression(ref d.DisplayExpr, oldID, newID);
+					ret |= AxUtil.UpdateAxisIDInExpression(ref d.DefaultExpr, oldID, newID);
+				}
+				if (c is CellPrompt)
+					ret |= AxUtil.UpdateAxisID(ref ((CellPrompt)c).Col, oldID, newID, true);
 				Hyperlink hy = c.Hyperlink;
 				if (hy == null)
 					continue;

@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Data;
 using System.IO;
@@ -695,15 +696,50 @@ namespace Alrivio.Application
 				}
 			}
 
-			// Records are written as "AXISID.type"; they go to the type of that name here.
+			// Records are written as "AXISID.type"; they go to the type of that name here. Each gets
+			// a new key, which the loader writes into its node; the old keys are taken out first and
+			// kept, so that references can be pointed at the new keys once every record is saved.
+			Dictionary<string, XmlNode> byOldKey = new Dictionary<string, XmlNode>();
+			foreach (XmlNode n in loader.FishNodes)
+			{
+				if (n["key"] == null)
+					continue;
+				byOldKey[localTypeName(n) + "." + n["key"].InnerText] = n;
+				n.RemoveChild(n["key"]);
+			}
 			int count = 0;
 			foreach (string typeName in loader.UniqueTypeNames)
 			{
 				string localName = typeName.Substring(typeName.IndexOf('.') + 1);
 				count += loader.SaveFish(pond, typeName, pond.AxisID + "." + localName, errors);
 			}
+			foreach (XmlNode n in byOldKey.Values)
+			{
+				AxCompoundType t = pond.GetLocalAxisType(localTypeName(n));
+				if (n["key"] == null || t == null)
+					continue;
+				Hashtable fish = null;
+				foreach (AxFieldInfo f in pond.GetFieldInfo(t))
+				{
+					XmlNode target;
+					if (f.Property.IsReference && n[f.Name] != null && byOldKey.TryGetValue(f.Property.TypeName + "." + n[f.Name].InnerText, out target) && target["key"] != null)
+					{
+						if (fish == null)
+							fish = pond.LoadFish(t, int.Parse(n["key"].InnerText));
+						fish[f.Name] = int.Parse(target["key"].InnerText);
+					}
+				}
+				if (fish != null)
+					pond.SaveFish(t, fish);
+			}
 			RefreshTypes();
 			return count;
+		}
+
+		private static string localTypeName(XmlNode record)
+		{
+			string typeName = record.Attributes["RecordType"].Value;
+			return typeName.Substring(typeName.IndexOf('.') + 1);
 		}
 
 		private void saveCopy_Click(object sender, EventArgs e)
