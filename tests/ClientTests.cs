@@ -133,6 +133,76 @@ namespace Alrivio.Tests
 		}
 
 		[Fact]
+		public void NewTypeMenuDefinesAReferenceToALocalTypeWithADisplayType()
+		{
+			AxPond pond = newPond("reference.alrivio", "REF");
+			MainWindow w = window(pond);
+			w.AddType("customer", "", new List<AxProperty> { new AxProperty("name", "string", "Name", "") });
+			pond.DisplayTypes.Save(new SysDisplayType { Name = "money", ControlString = "n:2" });
+			ToolStripMenuItem types = (ToolStripMenuItem)w.MainMenuStrip.Items[2];
+			answering(delegate { types.DropDownItems[1].PerformClick(); },	// New type...
+				delegate(Form f) { f.Controls.Find("eText", true)[0].Text = "order"; ((Button)f.Controls.Find("eOK", true)[0]).PerformClick(); },
+				delegate(Form f) { ((Button)f.Controls.Find("eNewProp", true)[0]).PerformClick(); },
+				delegate(Form f) {
+					f.Controls.Find("eDesc", true)[0].Text = "Customer";
+					f.Controls.Find("eName", true)[0].Text = "customer";
+					((DevExpress.XtraEditors.ComboBoxEdit)f.Controls.Find("eRef", true)[0]).SelectedIndex = 1;	// Reference to
+					DevExpress.XtraEditors.ComboBoxEdit type = (DevExpress.XtraEditors.ComboBoxEdit)f.Controls.Find("eType", true)[0];
+					type.SelectedIndex = type.Properties.Items.IndexOf("customer");
+					DevExpress.XtraEditors.ComboBoxEdit display = (DevExpress.XtraEditors.ComboBoxEdit)f.Controls.Find("eDisplayType", true)[0];
+					display.SelectedIndex = display.Properties.Items.IndexOf("money");
+					((Button)f.Controls.Find("eOK", true)[0]).PerformClick();
+				},
+				delegate(Form f) { ((Button)f.Controls.Find("eOK", true)[0]).PerformClick(); });
+
+			AxProperty customer = pond.GetFieldInfo(pond.GetLocalAxisType("order")).Find(delegate(AxFieldInfo f) { return f.Name == "customer"; }).Property;
+			Assert.Equal(new object[] { true, "customer", "money" }, new object[] { customer.IsReference, customer.TypeName, customer.DisplayTypeName });
+		}
+
+		/// <summary>
+		/// Runs action while a timer hands the topmost modal form to each answer in turn. An answer
+		/// that fails, or a dialog left when the answers are given, closes the dialogs and fails.
+		/// </summary>
+		private static void answering(MethodInvoker action, params Action<Form>[] answers)
+		{
+			Queue<Action<Form>> q = new Queue<Action<Form>>(answers);
+			bool busy = false;
+			Form last = null;
+			Exception failure = null;
+			using (Timer t = new Timer())
+			{
+				t.Interval = 100;
+				t.Tick += delegate {
+					Form top = null;
+					foreach (Form f in Application.OpenForms)
+						if (f.Visible && f.Modal)
+							top = f;
+					if (busy || top == null || top == last && q.Count == 0)
+						return;
+					if (q.Count == 0)
+					{
+						failure = failure ?? new Exception("a dialog no answer was meant for: " + top.Text);
+						top.Close();
+						return;
+					}
+					busy = true;
+					last = top;
+					Action<Form> answer = q.Dequeue();
+					// outside the tick, so that timers run in a dialog the answer opens
+					top.BeginInvoke((MethodInvoker)delegate {
+						busy = false;
+						try { answer(top); }
+						catch (Exception e) { failure = e; q.Clear(); top.Close(); }
+					});
+				};
+				t.Start();
+				action();
+			}
+			if (failure != null)
+				throw new Exception("in a dialog: " + failure.Message, failure);
+		}
+
+		[Fact]
 		public void NewNutIsSavedListedAndReopened()
 		{
 			AxPond pond = newPond("nuts.alrivio", "NUTS");

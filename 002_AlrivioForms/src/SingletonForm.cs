@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Windows.Forms;
 
+using Alrivio.Data;
 using Alrivio.Util;
 
 namespace Alrivio.Forms
@@ -32,6 +33,11 @@ namespace Alrivio.Forms
         /// Set only by eOK_Click after validation. Cancel or closing the window leaves it false.
         /// </summary>
         private bool OKPressed;
+
+        /// <summary>
+        /// The pond whose local and display types the property form offers.
+        /// </summary>
+        private AxPond pond;
 
         public SingletonForm()
         {
@@ -201,8 +207,9 @@ namespace Alrivio.Forms
         /// Returns the properties in display order, or null unless OK was pressed. A null seed
         /// starts with an empty list.
         /// </summary>
-        public List<AxProperty> ShowDialog(List<AxProperty> seed)
+        public List<AxProperty> ShowDialog(List<AxProperty> seed, AxPond pond)
         {
+            this.pond = pond;
             // Reset on each call so a reused form does not report an earlier OK.
             this.OKPressed = false;
 
@@ -234,7 +241,7 @@ namespace Alrivio.Forms
                 // without adding.
                 while (true)
                 {
-                    AxProperty prop = f.ShowDialog(null, null);
+                    AxProperty prop = f.ShowDialog(pond, null);
                     if (prop == null) return;
 
                     eProperties.Items.Add(PropToListViewItem(prop));
@@ -256,7 +263,7 @@ namespace Alrivio.Forms
             {
                 while (true)
                 {
-                    prop = f.ShowDialog(null, prop);
+                    prop = f.ShowDialog(pond, prop);
                     if (prop == null) return;
 
                     if (replace)

@@ -499,7 +499,7 @@ namespace Alrivio.Application
 			using (SingletonForm f = new SingletonForm())
 			{
 				f.Text = "Define " + name;
-				properties = f.ShowDialog((List<AxProperty>)null);
+				properties = f.ShowDialog(null, pond);
 			}
 			if (properties == null)
 				return;
@@ -522,7 +522,7 @@ namespace Alrivio.Application
 			using (SingletonForm f = new SingletonForm())
 			{
 				f.Text = "Define " + name;
-				properties = f.ShowDialog(new AxProposedCompoundType(pond.GetLocalAxisType(name)).Properties);
+				properties = f.ShowDialog(new AxProposedCompoundType(pond.GetLocalAxisType(name)).Properties, pond);
 			}
 			if (properties == null)
 				return;
