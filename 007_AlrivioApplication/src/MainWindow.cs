@@ -704,41 +704,47 @@ namespace Alrivio.Application
 			{
 				if (n["key"] == null)
 					continue;
-				byOldKey[localTypeName(n) + "." + n["key"].InnerText] = n;
+				byOldKey[localTypeName(n.Attributes["RecordType"].Value) + "." + n["key"].InnerText] = n;
 				n.RemoveChild(n["key"]);
 			}
 			int count = 0;
 			foreach (string typeName in loader.UniqueTypeNames)
+				count += loader.SaveFish(pond, typeName, pond.AxisID + "." + localTypeName(typeName), errors);
+			// The type and its reference fields are looked up once a type, not once a record (each is
+			// a call to the server on a served database).
+			foreach (string typeName in loader.UniqueTypeNames)
 			{
-				string localName = typeName.Substring(typeName.IndexOf('.') + 1);
-				count += loader.SaveFish(pond, typeName, pond.AxisID + "." + localName, errors);
-			}
-			foreach (XmlNode n in byOldKey.Values)
-			{
-				AxCompoundType t = pond.GetLocalAxisType(localTypeName(n));
-				if (n["key"] == null || t == null)
+				AxCompoundType t = pond.GetLocalAxisType(localTypeName(typeName));
+				if (t == null)
 					continue;
-				Hashtable fish = null;
-				foreach (AxFieldInfo f in pond.GetFieldInfo(t))
+				List<AxFieldInfo> references = pond.GetFieldInfo(t).FindAll(delegate(AxFieldInfo f) { return f.Property.IsReference; });
+				if (references.Count == 0)
+					continue;
+				foreach (XmlNode n in loader.FishNodes)
 				{
-					XmlNode target;
-					if (f.Property.IsReference && n[f.Name] != null && byOldKey.TryGetValue(f.Property.TypeName + "." + n[f.Name].InnerText, out target) && target["key"] != null)
+					if (n["key"] == null || n.Attributes["RecordType"].Value != typeName)
+						continue;
+					Hashtable fish = null;
+					foreach (AxFieldInfo f in references)
 					{
-						if (fish == null)
-							fish = pond.LoadFish(t, int.Parse(n["key"].InnerText));
-						fish[f.Name] = int.Parse(target["key"].InnerText);
+						XmlNode target;
+						if (n[f.Name] != null && byOldKey.TryGetValue(f.Property.TypeName + "." + n[f.Name].InnerText, out target) && target["key"] != null)
+						{
+							if (fish == null)
+								fish = pond.LoadFish(t, int.Parse(n["key"].InnerText));
+							fish[f.Name] = int.Parse(target["key"].InnerText);
+						}
 					}
+					if (fish != null)
+						pond.SaveFish(t, fish);
 				}
-				if (fish != null)
-					pond.SaveFish(t, fish);
 			}
 			RefreshTypes();
 			return count;
 		}
 
-		private static string localTypeName(XmlNode record)
+		private static string localTypeName(string typeName)
 		{
-			string typeName = record.Attributes["RecordType"].Value;
 			return typeName.Substring(typeName.IndexOf('.') + 1);
 		}
 
