@@ -149,6 +149,14 @@ namespace Alrivio.Data
        /// <summary>List of AxTableDefs whose consumedByTable is this table</summary>
         public System.Collections.Generic.List<AxTableDef> DependentTables(AxTableDef parent)
         {
+            return DependentTables(parent, 0);
+        }
+
+        private List<AxTableDef> DependentTables(AxTableDef parent, int depth)
+        {
+            // A chain of dependents deeper than the table count must revisit a table.
+            if (depth > this.AllTables.Count)
+                throw new Exception("Table dependency loop found");
             List<AxTableDef> list = new List<AxTableDef>();
             if (parent.dependentTables != null)
             {
@@ -159,7 +167,7 @@ namespace Alrivio.Data
                     // reached twice, which means a loop.
                     if (list.Count > this.AllTables.Count)
                         throw new Exception("Table dependency loop found");
-                    List<AxTableDef> moreTables = DependentTables(tableDef);
+                    List<AxTableDef> moreTables = DependentTables(tableDef, depth + 1);
                     if (moreTables != null)
                     {
                         list.AddRange(moreTables);
