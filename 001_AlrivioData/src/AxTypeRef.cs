@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections;
 using System.Data;
+using System.Text.RegularExpressions;
 using Alrivio.Util;
 
 namespace Alrivio.Data
@@ -53,7 +54,12 @@ namespace Alrivio.Data
                 // be set before each Calc().
                 expr.EvalVariable += new Expr_EvalIdentifierHandler(evalVariable);
             }
-            catch { expr=null; }
+            catch
+            {
+                expr=null;
+                if (searchFieldInfo!=null && !loadFieldNames.Contains(pondTypePrefix+searchFieldInfo.Name))
+                    loadFieldNames.Add(pondTypePrefix+searchFieldInfo.Name);
+            }
 
             RefreshAll();
         } // ctor
@@ -115,7 +121,7 @@ namespace Alrivio.Data
                 if (searchFieldInfo==null) throw new Exception("No search field defined for "+pondTypePrefix);
 
                 if (searchMode==AxRefSearchMode.Contains)
-                    b.FilterComplex(0, "match(#"+pondTypePrefix+searchFieldInfo.Name+",\"(?i:"+searchTerm.Replace("\"","\\\"")+")\")"); 
+                    b.FilterComplex(0, "match(#"+pondTypePrefix+searchFieldInfo.Name+",\"(?i:"+Regex.Escape(searchTerm).Replace("\"","\"\"")+")\")"); 
                 else
                 {
                     AxFastFilterTableStep searchFilter = new AxFastFilterTableStep(null);
@@ -216,8 +222,10 @@ namespace Alrivio.Data
             if (fixup) fish = pond.LoadFish(ctype, key);
             contextFish=fish;
             contextRow=null;
-            // This assumes expr is non-null.
-            string newDisp = expr.Calc().ToString();
+            // Without a usable expr the search field value is shown instead.
+            object dispObj = expr!=null ? expr.Calc()
+                : (searchFieldInfo==null || fish==null ? null : fish[searchFieldInfo.Name]);
+            string newDisp = dispObj==null ? "" : dispObj.ToString();
             if (newDisp!=fref.Display) outOfOrderFlag = true;  // =>  re-sort at next GetAll()
             fref.Display=newDisp;
         }
