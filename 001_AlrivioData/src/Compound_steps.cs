@@ -343,15 +343,15 @@ namespace Alrivio.Data
 
         public override void Sweep(List<AxFieldInfo> priorResultColumns, ref bool linkFound, AxParameterShed paramShed)
         {
-            // This copies the caller's flag, so a link found while sweeping the union's table can
-            // be told apart from links found elsewhere.
-            bool busyLink = linkFound;
+            // This starts clear rather than copying the caller's flag, so a link found while
+            // sweeping the union's table can be told apart from links found elsewhere.
+            bool busyLink = false;
             base.Sweep(priorResultColumns, ref linkFound, paramShed);
 
             // Other table must not have linked tables, so finish its sweep separately
             othertd.FinishSweep(ref busyLink, paramShed);
-            // The flag was true before the call if an earlier link existed, which also triggers
-            // this error.
+            // The flag is set only by links within the unioned table, so earlier links elsewhere
+            // do not trigger this error.
             if (busyLink)
                 throw new AxTableStepException(this, "Table in union has linked tables; unions can't have linked tables");
 
