@@ -164,7 +164,7 @@ namespace Alrivio.Data
                 {
                     // An open pond is reused only when both path and ID match; if either changed,
                     // the link is opened fresh and the old pond is closed below.
-                    if (it.Pond != null && it.PathOrHost.Equals(lit.PathOrHost) && it.LinkedAxisID.Equals(lit.LinkedAxisID))
+                    if (it.Pond != null && it.IsDirect && it.PathOrHost.Equals(lit.PathOrHost) && it.LinkedAxisID.Equals(lit.LinkedAxisID))
                     {
                         oldLit = it;
                     }
