@@ -978,10 +978,9 @@ namespace Alrivio.Data
 						}
 					}
 
-					// Stepping back one lets the next left row with the same key see the last
-					// right row again. This handles repeated left keys only if a single right row
-					// matches.
-					if (leftPos > 0) leftPos--;
+					// Stepping back over the matches lets the next left row with the same key see
+					// all of those right rows again.
+					leftPos -= matches.Count;
 
 					if (matches.Count == 0 && combStep.ExcludeNonMatchingLeft)
 					{
@@ -1116,7 +1115,7 @@ namespace Alrivio.Data
                     {
                         if (finfos[i].Name.Equals(refParts[2]))
                         {
-                            indexOrdinals[iter] = i; actualFieldInfo = finfos[i];  break;
+                            indexOrdinals[myFields.Count] = i; actualFieldInfo = finfos[i];  break;
                         }
                     }
 
@@ -1165,8 +1164,8 @@ namespace Alrivio.Data
                 // per row.
                 AxFieldInfo fi = step.UsedColumns[0];
                 int columnPos = myFields.IndexOf(fi);
+                if (columnPos < 0)  break;
                 int recordOrdinal = indexOrdinals[columnPos];
-                if (recordOrdinal < 0)  break;
 
                 IndexReader indexReader = null;
                 indexReader = ff.GetIndex(axType, recordOrdinal);
@@ -1205,9 +1204,13 @@ namespace Alrivio.Data
                 }
 
                 // Once the intersection of index results is empty, no record can pass, so the
-                // table is returned with its columns but with no rows.
+                // remaining steps run on the table with its columns but with no rows.
                 if (preciseKeyCount == 0)
+                {
+                    while (pos < atd.Steps.Count)
+                        singleSourceTransform(ref table, atd.Steps[pos++], paramShed);
                     return table;
+                }
 
                 /* filters the index can't fully answer are still checked on each row */
                 if (filterType == 'F' && !isPerfect)
@@ -2067,14 +2070,13 @@ namespace Alrivio.Data
                             {
                                 if (aResult is decimal)
                                 {
-                                    // An average over a group whose values are all byte, short,
-                                    // int or long stays an integer or a long and reaches the
-                                    // exception below.
+                                    // A sum over byte, short, int or long values is an integer
+                                    // or a long and is averaged as a double below.
                                     aResult = (decimal)aResult / (srcPos - firstMatchOfClass);
                                 }
-                                else if (aResult is double)
+                                else if (aResult is double || aResult is int || aResult is long)
                                 {
-                                    aResult = (double)aResult / (srcPos - firstMatchOfClass);
+                                    aResult = Convert.ToDouble(aResult) / (srcPos - firstMatchOfClass);
                                 }
                                 else
                                 {
