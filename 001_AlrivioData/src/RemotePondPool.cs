@@ -48,19 +48,23 @@ namespace Alrivio.Data
 
         private static List<PoolItem> available;
         private static List<PoolItem> inUse;
+        private static readonly object initLock = new object();
         /// <summary>
-        /// This lazy setup is not locked, so two threads arriving at once could both create the
-        /// lists and start a sweeper.
+        /// This lazy setup runs under a lock, so only one thread creates the lists and starts a
+        /// sweeper.
         /// </summary>
         private static void init()
         {
-            if (available == null)
+            lock (initLock)
             {
-                available = new List<PoolItem>();
-                inUse = new List<PoolItem>();
-                Thread th = new Thread(doBackgroundWork);
-                th.IsBackground = true;
-                th.Start();
+                if (available == null)
+                {
+                    inUse = new List<PoolItem>();
+                    available = new List<PoolItem>();
+                    Thread th = new Thread(doBackgroundWork);
+                    th.IsBackground = true;
+                    th.Start();
+                }
             }
         }
 
