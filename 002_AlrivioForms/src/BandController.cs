@@ -258,6 +258,8 @@ namespace Alrivio.Forms
 		public void PackY()
 		{
 			yCount = 0;
+			this.yCellGroups = null;
+			this.lastPackYForPaintRow = null;
 			// With no cells yCount stays 0 and the height falls back to gridYMin.
 			if (cells.Count > 0) // sometimes there are no cells...
 			{
@@ -620,9 +622,9 @@ namespace Alrivio.Forms
 			{
 				int y = cc.CellDef.GridY;
 				int span = cc.CellDef.SpanY;
-				// The loop stops two short of the span end, so line indices here are one below
+				// The loop stops one short of the span end, so line indices here are one below
 				// GridY and a group begins at the line after.
-				for (int j = y; j < y + span - 2; j++)
+				for (int j = y; j < y + span - 1; j++)
 				{
 					anyGridYIsSpannedByCell[j] = true;
 				}
