@@ -282,6 +282,7 @@ namespace Alrivio.Forms {
                 opNut.Steps.RemoveAt(si[i]);
                 eStepList.Items.RemoveAt(si[i]);
             }
+            for (int j=0; j<eStepList.Items.Count; ++j) eStepList.Items[j].Tag=j;
             opNut.SetDirty();
         }
 
