@@ -71,9 +71,9 @@ namespace Alrivio.Forms {
             using (Pen outlinePen = new Pen(color, 1.0f)) {
                 g.DrawLine(outlinePen, dataRect.X + 3, dataRect.Y + RADIUS, dataRect.X + 9, dataRect.Y + RADIUS);
                 object value = GetRowValue(row);
-                // Only a boolean true draws the tick, so string true values from a "bool" clause
-                // show just the baseline on screen.
-                if (true.Equals(value)) {
+                // Only the configured true value draws the tick, matching the editor.
+                // Any other value shows just the baseline on screen.
+                if (object.Equals(value, trueValue)) {
                     g.DrawLine(outlinePen, dataRect.X + 3, dataRect.Y + 6, dataRect.X + 6, dataRect.Y + 9);
                     g.DrawLine(outlinePen, dataRect.X + 6, dataRect.Y + 9, dataRect.X + 12, dataRect.Y + 3);
                 }
