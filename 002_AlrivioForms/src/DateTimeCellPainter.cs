@@ -33,10 +33,11 @@ namespace Alrivio.Forms {
         }
 
         public override void PopulateControl(DataRow row) {
-            // A null value opens the editor at today's date, so saving without edits writes that
-            // date instead of keeping null.
-            DateTime v = (row.IsNull(column)) ? DateTime.Today : (DateTime)row[column];
-            ctrl.DateTime = v;
+            // A null value opens the editor empty, so saving without edits keeps null.
+            if (row.IsNull(column))
+                ctrl.EditValue = null;
+            else
+                ctrl.DateTime = (DateTime)row[column];
             ctrl.SelectAll();
         }
 
@@ -49,7 +50,10 @@ namespace Alrivio.Forms {
                 return false;
 
             if (ctrl.EditValue == null || ctrl.Text.Length == 0) {
-                // Clearing the editor stores the current time, not null.
+                // An empty editor leaves a null value alone. Clearing a date stores the current
+                // time, not null, as date-time columns of a database take no null.
+                if (row.IsNull(column))
+                    return false;
                 row[column] = System.DateTime.Now;
             } else {
                 // needa SpecifyKind to LOCAL on placing the local value back into the row
