@@ -802,7 +802,7 @@ namespace Alrivio.Forms {
                 AxDataSet ds = (AxDataSet) lep.Controller.DataTable.DataSet;
                 return FormsUtils.SaveDataSet(this, ds, nutGroup.MainPond, lep.Controller);
             } catch {
-                return true;
+                return false;
             }
         }
 
