@@ -64,8 +64,8 @@ namespace Alrivio.Forms {
             object val = GetRowValue(row);
             if (val is byte[]) {
                 try { 
-                    MemoryStream imageStream = new MemoryStream((byte[])val);
-                    Image i =  new Bitmap(imageStream);
+                    using (MemoryStream imageStream = new MemoryStream((byte[])val))
+                    using (Image i =  new Bitmap(imageStream)) {
                     int iw = i.Width;
                     int ih = i.Height;
                     if (iw == 0 || ih == 0)
@@ -86,6 +86,7 @@ namespace Alrivio.Forms {
                     dataRect.Width = iw;
                     dataRect.Height = ih;
                     g.DrawImage(i,dataRect);
+                    }
                 } catch { }
             }
         }
