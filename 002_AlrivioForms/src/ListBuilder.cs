@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.Drawing;
 using Alrivio;
@@ -15,6 +16,8 @@ namespace Alrivio.Forms
 		protected int nextX = 2;
 		protected int nextY = 2;
 		public int DefaultMaxLines = 8;
+		[ThreadStatic]
+		private static HashSet<DataTable> tablesInProgress;
 		public ListBuilder()
 		{
 			listNut.Name = "automatic";
@@ -66,14 +69,26 @@ namespace Alrivio.Forms
 				}
 				AddDataCell(c.ColumnName, true);
 			}
-			foreach (DataRelation r in tab.ChildRelations)
+			if (tablesInProgress == null)
+				tablesInProgress = new HashSet<DataTable>();
+			tablesInProgress.Add(tab);
+			try
 			{
-				// Recurses once per child relation, so a deep relation chain gives nested lists of
-				// matching depth. Nested lists are always grid style, whatever gridStyle the
-				// caller passed.
-				ListNut nestedList = new ListBuilder((AxDataTable)r.ChildTable, dataSourceOverride, true, editable, sourceKind).Result;
-				nestedList.DataSource.TableName = r.ChildTable.TableName;
-				AddNestedList(nestedList);
+				foreach (DataRelation r in tab.ChildRelations)
+				{
+					// Recurses once per child relation, so a deep relation chain gives nested lists of
+					// matching depth. Nested lists are always grid style, whatever gridStyle the
+					// caller passed. A table already being built higher up the chain is not nested again.
+					if (tablesInProgress.Contains(r.ChildTable))
+						continue;
+					ListNut nestedList = new ListBuilder((AxDataTable)r.ChildTable, dataSourceOverride, true, editable, sourceKind).Result;
+					nestedList.DataSource.TableName = r.ChildTable.TableName;
+					AddNestedList(nestedList);
+				}
+			}
+			finally
+			{
+				tablesInProgress.Remove(tab);
 			}
 		}
 		public ListBuilder(AxDataTable tab)
