@@ -141,8 +141,11 @@ namespace Alrivio.Forms {
     ///Note: only one level deep.</summary>
     public ListController GetNestedList(String tableName) {
       foreach (CellController c in repeaterBC.Cells) {
-        // tableName is not compared, so this returns the first nested list found.
-        if (c is NestedListCellController) return ((NestedListCellController)c).NestedList;
+        // Returns the first nested list whose table name matches.
+        if (c is NestedListCellController) {
+          ListController nested = ((NestedListCellController)c).NestedList;
+          if (nested != null && nested.dataTableName == tableName) return nested;
+        }
       }
       return null;
     }
@@ -340,7 +343,7 @@ namespace Alrivio.Forms {
         newHeight = selGroup.Height;
         return added;
       } else {
-        if (!list.CanAdd) { newHeight = selGroup.Height; return false; }
+        if (!list.CanAdd) { newHeight = selGroup != null ? selGroup.Height : (groups.Count > 0 ? groups[0].Height : 0); return false; }
 
         //Create the new row, marked with a unique temp key value, and put in the same values for the column matches
         DataRow newRow = dataTable.NewRow();
