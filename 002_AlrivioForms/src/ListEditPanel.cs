@@ -1400,7 +1400,7 @@ namespace Alrivio.Forms {
 			//open if closed,
 			if (this.filters[idx].ClosedBar!=null) {
 				for (int i=0; i<=idx; ++i) {
-					this.openUpFilter(i,true);
+					if (this.filters[i].OpenBar==null) this.openUpFilter(i,true);
 				}
 			}
 			if (this.filters[idx].OpenBar!=null) this.filters[idx].OpenBar.Focus();
