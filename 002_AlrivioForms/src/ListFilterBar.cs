@@ -155,10 +155,11 @@ namespace Alrivio.Forms
 				foreach (ListViewItem item in eList.Items)
 					item.Selected = false;
 
-				foreach (int i in value)
-				{
-					eList.Items[i].Selected = true;
-				}
+				if (value != null)
+					foreach (int i in value)
+					{
+						eList.Items[i].Selected = true;
+					}
 			}
 		}
 		
