@@ -1307,7 +1307,7 @@ namespace Alrivio.Forms
 				return FormsUtils.SaveDataSet(this, dataSet, nutGroup.MainPond,
 					lep.Controller);
 			}
-			catch {return true;} // problem was already reported
+			catch {return false;} // problem was already reported
 		}
 
 
@@ -1626,6 +1626,7 @@ namespace Alrivio.Forms
 			if (changedInCode)
 				return;
 			listNut.SetDirty();
+			dataManager = null; // recreated lazily for the new source
 			// The offer to rebuild the layout happens when the user leaves the General tab.
 			sourceChangedFlag = true;
 			// design-time data retrieval handled in response to tab change
