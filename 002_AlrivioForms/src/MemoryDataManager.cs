@@ -26,8 +26,8 @@ namespace Alrivio.Forms
 
         public override string[] GetColumnNames(string tableName)
         {
-            // Assumes dataSet is not null; with a null ds from the constructor this throws.
-            DataTable tab = dataSet.Tables[tableName];
+            // A null dataSet from the constructor also gives an empty array.
+            DataTable tab = dataSet == null ? null : dataSet.Tables[tableName];
             if (tab == null)
             {
                 // An unknown table name gives an empty array rather than an error.
