@@ -279,6 +279,8 @@ namespace Alrivio.Forms
 			int rowcnt = (maxx - 8) / buttonWidth;
 			if(rowcnt > buttonCount)
 				rowcnt = buttonCount;
+			if(rowcnt < 1)
+				rowcnt = 1;
 			// Ceiling division, e.g. 5 buttons at 3 per row give 2 rows and a panel 8 + 2*32 = 72
 			// high.
 			int rows = buttonCount / rowcnt;
