@@ -37,8 +37,8 @@ namespace Alrivio.Forms {
 
         public override bool SaveValue(DataRow row) {
             // Values are compared as decimal so that, for example, int 5 and decimal 5 count as
-            // unchanged. Convert.ToDecimal throws on DBNull.
-            if (Convert.ToDecimal(row[column]).Equals(ctrl.Value))
+            // unchanged. A DBNull value always counts as changed.
+            if (!(row[column] is DBNull) && Convert.ToDecimal(row[column]).Equals(ctrl.Value))
                 return false;
 
             row[column] = ctrl.Value;
