@@ -266,6 +266,7 @@ namespace Alrivio.Forms
 				return;
 			}
 
+			NutDataSourceKind oldKind = dataSource.Kind;
 			if (ntype == NutType.Fishnet) {
 				dataSource.Kind = NutDataSourceKind.Fishnet;
 			} else if (ntype == NutType.Outsource) {
@@ -288,7 +289,7 @@ namespace Alrivio.Forms
 			
 			// Otherwise link an existing nut file. A null name ends the action here.
 			string fileName = askUserForReferencedNut(ntype);
-			if (fileName == null) return;
+			if (fileName == null) { dataSource.Kind = oldKind; return; }
 			dataSource.UsedNut = new NutBase.UsedNut(fileName);
 
 			doAction3();
