@@ -712,7 +712,7 @@ namespace Alrivio.Forms
 				// The text is unescaped first so "\t" becomes a real tab. The appended "," gives a
 				// fallback when the box is empty. Only the first character is kept: "\t" gives a
 				// tab, "" gives ',', ";|" gives ';'.
-				outsourceNut.Delimiter = (unescapeEntry(eDelimiter.Text.Trim()) + ",")[0];
+				outsourceNut.Delimiter = (unescapeEntry(eDelimiter.Text) + ",")[0];
 				// An empty qualifier becomes a space.
 				outsourceNut.Qualifier = (eQualifier.Text + " ")[0];
 				// An empty decimal point becomes '.'.
