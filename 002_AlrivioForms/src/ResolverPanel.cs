@@ -103,7 +103,7 @@ namespace Alrivio.Forms
 		{
 			foreach(PCItem pci in paramControls)
 			{
-				if(pci.Visible)
+				if(pci.Visible && pci.Painter != null)
 				{
 					try
 					{
