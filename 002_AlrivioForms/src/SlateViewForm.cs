@@ -161,7 +161,7 @@ namespace Alrivio.Forms
             }
             catch
             {
-                return true;
+                return false;
             }
         }
         #endregion
