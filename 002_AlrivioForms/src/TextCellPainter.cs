@@ -46,8 +46,9 @@ namespace Alrivio.Forms {
                 ctrl.Properties.ScrollBars = ScrollBars.None;
                 ctrl.Properties.WordWrap = false;
                 bounds.Height = Math.Max(bounds.Height + 2, ctrl.Font.Height + 8);
-                // The handler is added on every single-line show, so repeated shows of the same
-                // painter add it more than once.
+                // The handler is removed before it is added, so repeated shows of the same
+                // painter keep a single subscription.
+                ctrl.KeyPress -= new KeyPressEventHandler(ctrl_KeyPress);
                 ctrl.KeyPress += new KeyPressEventHandler(ctrl_KeyPress);
             }
             
@@ -76,8 +77,11 @@ namespace Alrivio.Forms {
                     ctrl.Properties.ScrollBars = ScrollBars.Vertical;
                     // must send \r again to get control to insert new line now that it is larger
                     SendKeys.Send("\r");
+                    // The original key is consumed; the resent one inserts the newline.
+                    e.Handled = true;
+                    return;
                 }
-                // The key is left unhandled so the editor still inserts the newline itself.
+                // Otherwise the key is left unhandled so the editor inserts the newline itself.
                 e.Handled = false;
             }
         }
