@@ -178,7 +178,7 @@ namespace Alrivio.Forms
                     {
                         startIdx = beginloopTok;
                     }
-                    else if (beginloopPos >= tokens[beginloopTok].Text.Length - 1)
+                    else if (beginloopPos >= tokens[beginloopTok].Text.Length)
                     {
                         startIdx = beginloopTok + 1;
                     }
@@ -198,7 +198,7 @@ namespace Alrivio.Forms
                     {
                         endIdx = firstTok;
                     }
-                    else if (firstPos >= tokens[firstTok].Text.Length - 1)
+                    else if (firstPos >= tokens[firstTok].Text.Length)
                     {
                         endIdx = firstTok + 1;
                     }
@@ -607,6 +607,11 @@ namespace Alrivio.Forms
         public XmlReportBuilder(string fileContents)
             : base(fileContents)
         {
+        }
+
+        protected override string rowColumnText(DataColumn col, DataRow row)
+        {
+            return HttpUtility.HtmlEncode(row[col].ToString());
         }
 
         #endregion
