@@ -91,6 +91,7 @@ namespace Alrivio.Forms {
 				nounderedit = usedNut.Resolve(nutGroup, owningNut);
 			} catch (Exception e) {
 				MessageForm.ShowOK(e.Message, (string)null, e);
+				onEndingDialog();
 				return;
 			}
 			// Nested objects open on the owning form; referenced objects get no owner form.
