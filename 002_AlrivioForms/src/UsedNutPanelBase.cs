@@ -88,6 +88,7 @@ namespace Alrivio.Forms
             this.toolStripMenuItem1});
             this.eMenu.Name = "eMenu";
             this.eMenu.Size = new System.Drawing.Size(180, 26);
+            this.eMenu.Closed += new System.Windows.Forms.ToolStripDropDownClosedEventHandler(this.eMenu_Closed);
             // 
             // toolStripMenuItem1
             // 
@@ -212,7 +213,7 @@ namespace Alrivio.Forms
         }
         /// <summary>
         /// onStartingDialog is raised here, but the matching onEndingDialog is raised in
-        /// createMenuItem_Click.
+        /// createMenuItem_Click, or in eMenu_Closed when the menu closes without a choice.
         /// </summary>
         protected void showMenu(Control caller, bool includeAllOfOneType)
         {
@@ -356,6 +357,11 @@ namespace Alrivio.Forms
             NutType ntype = (NutType)(intag < 0 ? 0 : intag);
             this.onEndingDialog();
             doHandleMenuItem(intag, ntype);
+        }
+        private void eMenu_Closed(object sender, ToolStripDropDownClosedEventArgs e)
+        {
+            if (e.CloseReason != ToolStripDropDownCloseReason.ItemClicked)
+                this.onEndingDialog();
         }
         protected NutBase createNutByType(NutType ntype)
         {
