@@ -84,8 +84,8 @@ namespace Alrivio.Forms
         }
 
         /// <summary>
-        /// Shared handler for the two class-name boxes and for the Changed events of the data
-        /// source and code panels. Ignored while the form is being loaded.
+        /// Shared handler for the name, comment and two class-name boxes and for the Changed events
+        /// of the data source and code panels. Ignored while the form is being loaded.
         /// </summary>
         void anyTextChanged (object sender, EventArgs e)
         {
@@ -184,6 +184,7 @@ namespace Alrivio.Forms
             this.eComment.Name = "eComment";
             this.eComment.Size = new System.Drawing.Size (322, 20);
             this.eComment.TabIndex = 1;
+            this.eComment.TextChanged += new EventHandler (this.anyTextChanged);
             //
             // label3
             //
@@ -203,6 +204,7 @@ namespace Alrivio.Forms
             this.eName.Name = "eName";
             this.eName.Size = new System.Drawing.Size (184, 20);
             this.eName.TabIndex = 0;
+            this.eName.TextChanged += new EventHandler (this.anyTextChanged);
             //
             // label1
             //
