@@ -535,8 +535,11 @@ namespace Alrivio.Local1
                         newfile.packedMode = true;
 
                         // transfer objno info (file counter)
-                        newfile.maxCounterNo = maxCounterNo - 1;
-                        newfile.GetCounter();
+                        if (maxCounterNo != int.MinValue)
+                        {
+                            newfile.maxCounterNo = maxCounterNo - 1;
+                            newfile.GetCounter();
+                        }
 
                         // transfer all blocks
                         foreach (Block b in blocks)
@@ -824,10 +827,10 @@ namespace Alrivio.Local1
             {
                 // Blocks in the way of a growing table are moved away until it fits, including its
                 // end marker.
-                if (blocks.Count < 2)
+                if (blocks.Count < 1)
                     break;
                 long btabEnd = FILEPOS_BTAB + (blocks.Count + 1) * BTAB_BTABRECSIZE;
-                Block b = blocks[1];
+                Block b = blocks[0];
                 long pos = b.StartsAt;
                 if (pos >= btabEnd)
                     break;
