@@ -340,6 +340,7 @@ namespace Alrivio.Local1
 			}
 			if(v.InsertMode) { //discard the new chunk
 				v.InsertMode = false;
+				cleanup(v);
 				return true;
 			}
 			VBlock b;
@@ -526,7 +527,7 @@ namespace Alrivio.Local1
 			int retn = -1;
 				VBlock b = v.LastBlock();
 			if(b.ExtData.UsedChunks == 0) { //optimize easy case
-				return 0;
+				return b.ChunkNo;
 			}
 			if(b.LastUsed != -1) {
 				return b.ChunkNo + b.LastUsed + 1; //assume vector not screwed up.. not previously extended 
