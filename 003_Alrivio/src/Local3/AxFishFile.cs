@@ -746,6 +746,7 @@ namespace Alrivio.Local3
                     AxCompoundType addedT = AddType(proposed);
                     newtlay = getTypeLayout(addedT, "ChangeType");
                 }
+                bool converted = false;
                 try
                 {
                     int newFieldCount = newtlay.FieldLayouts.Count;
@@ -884,10 +885,11 @@ namespace Alrivio.Local3
                             } // if old record
                         } // for each old record
                     } // if any records
+                    converted = true;
                 } // try
-                finally // delete the old type
+                finally // delete the old type once all its records are converted
                 {
-                    if (oldtlay.Mainlist != null)
+                    if (converted && oldtlay.Mainlist != null)
                     {
                         vFile.DeleteVector(oldtlay.Vno);
                         oldtlay.Vno = 0;
@@ -896,7 +898,8 @@ namespace Alrivio.Local3
                     }
                     // The old type is deleted only after its vector is gone, since DeleteType
                     // refuses a type that still has records.
-                    DeleteType(oldtlay.UserType);
+                    if (converted)
+                        DeleteType(oldtlay.UserType);
                 }
                 oldIsNew = false;
             } // Each affected type
@@ -960,7 +963,6 @@ namespace Alrivio.Local3
                         newfields[j] = newfields[j].Clone();
                         string oldfnm = newfields[j].Name;
                         newfields[j].Name = newname + oldfnm.Substring(oldnamelen);
-                        newfields[j].Property = affprop;
                     }
             } // for each name change
             AxProposedCompoundType proposed = new AxProposedCompoundType(t);
