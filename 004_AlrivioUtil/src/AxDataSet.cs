@@ -535,7 +535,7 @@ namespace Alrivio.Util
             }
             else
             {
-                sorters.AddRange(ValueFilters);
+                foreach (ValueFilter vf in ValueFilters) if (vf.Column.Table == this) sorters.Add(vf);
             }
 
             // Sorts only the first nrows entries, so rows dropped by the filter stay past the end
