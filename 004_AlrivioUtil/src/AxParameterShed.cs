@@ -11,6 +11,9 @@ protected OptionalFilterList optionalFilters = new OptionalFilterList();
 
 public OptionalFilterList OptionalFilters {
     get {
+        if (optionalFilters == null) {
+            optionalFilters = new OptionalFilterList();
+        }
         return optionalFilters;
     }
 }
