@@ -224,7 +224,7 @@ public abstract class AxUtil {
 		MemoryStream mstrm = new MemoryStream();
 		f.Serialize(mstrm, obj);
 		mstrm.Close();
-		return mstrm.GetBuffer();
+		return mstrm.ToArray();
 	}
 
 	public static object BlobToObject(byte[] blob) {
@@ -315,7 +315,7 @@ public abstract class AxUtil {
 	/// <remarks> Increments only limited set of primitive objects </remarks>
 	public static object IncrementPrimitive(AxPrimitive p, Object o) {
 		if (p == AxPrimitive.STRING)   { return ((string)   o) + '\x0001'; }
-		if (p == AxPrimitive.INT16)    { return ((short)    o) +   1;      }
+		if (p == AxPrimitive.INT16)    { return (short)(((short)o) + 1);  }
 		if (p == AxPrimitive.INT32)    { return ((int)      o) +   1;      }
 		if (p == AxPrimitive.INT64)    { return ((long)     o) +   1;      }
 		if (p == AxPrimitive.DATE)     { AxDate d = (AxDate)o;             // can't just add since it's immutable
