@@ -602,7 +602,7 @@ public class Expr {
             val1 = Convert.ToDecimal(val1);
           } else if (val1 is decimal) {
             val2 = Convert.ToDecimal(val2);
-          } else if (val2 is Int64 || val1 is Int64) {
+          } else if (val2 is Int64 || val1 is Int64 || val2 is Int32 || val1 is Int32) {
             try {
               val2 = Convert.ToInt64(val2);
               val1 = Convert.ToInt64(val1);
@@ -753,7 +753,7 @@ public class Expr {
 
       } else if (term.TType == TokenClass.float_) {
 
-        pushE(stack, ref stacki, Double.Parse(term.Tok));
+        pushE(stack, ref stacki, Double.Parse(term.Tok, System.Globalization.CultureInfo.InvariantCulture));
 
       } else if (term.TType == TokenClass.bool_) {
 
