@@ -42,12 +42,9 @@ public class IniFile {
             return;
         }
 
-        lastKnownWriteDate = lastWritedt;
-
-        config.Clear();
-
         try {
             StreamReader sr = new StreamReader(configPath);
+            Dictionary<string, string> loaded = new Dictionary<string, string>();
 
             while (!sr.EndOfStream) {
                 string line = sr.ReadLine();
@@ -59,10 +56,16 @@ public class IniFile {
                 if (eqPos > 0) {
                     string key = line.Substring(0, eqPos).Trim();
                     string value = line.Substring(eqPos + 1).Trim();
-                    config[key] = value;
+                    loaded[key] = value;
                 }
             }
             sr.Close();
+
+            config.Clear();
+            foreach (KeyValuePair<string, string> entry in loaded) {
+                config[entry.Key] = entry.Value;
+            }
+            lastKnownWriteDate = lastWritedt;
         }
         catch {
             // ignore
