@@ -170,6 +170,9 @@ namespace Alrivio.Server
 				if(pwEnc!=null)
 					pw = (string) deserializeDecrypt(con, pwEnc);
 			
+				con.UserName = null;
+				con.Superuser = false;
+				con.Roleset = "";
 				con.ServedPond = Globals.Ponds.GetByAxisID(axisID);
 				if(con.ServedPond==null)
 					throw new Exception("AxisID '"+axisID+"' is unavailable");
@@ -401,6 +404,15 @@ namespace Alrivio.Server
 			AxConnection con = beginServeRequest(sesKey, true);
 			try
 			{
+				if(con.UserName==null)
+				{ // guest access
+					if(!typeName.EndsWith("^^dbprop") &&
+						!typeName.EndsWith("^axislink") &&
+						!typeName.EndsWith("^displaytype"))
+						throw new Exception("Can't load data in guest access mode");
+				}
+				else if(!con.Superuser && typeName.EndsWith("^user"))
+					throw new Exception("Only the super account can load user information");
 				lock(con.ServedPond)
 				{
 					AxPond pond = con.ServedPond.Pond;
