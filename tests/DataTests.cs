@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Data;
 using System.IO;
+using System.Linq;
 using Alrivio.Data;
 using Alrivio.Util;
 using Xunit;
@@ -145,6 +146,7 @@ namespace Alrivio.Tests
 			agg.GroupBy = "SHOP.cust.city";
 			agg.AddOutput("twice", AggregateKind.Sum, "sum");
 			agg.AddOutput("twice", AggregateKind.Count, "n");
+			agg.AddOutput("SHOP.cust.amount", AggregateKind.Average, "avg");
 			b.AddStep(0, agg);
 			AxDataSet ds = pond.CatchFish(b.Fishnet);
 			DataTable t = ds.Tables["SHOP.cust_sum1"];
@@ -152,6 +154,7 @@ namespace Alrivio.Tests
 			Assert.Equal(new object[] { "Oslo", "Rome" }, Column(t, "SHOP.cust.city"));
 			Assert.Equal(new object[] { 80L, 120L }, Column(t, "sum"));
 			Assert.Equal(new object[] { 2, 2 }, Column(t, "n"));
+			Assert.Equal(new object[] { 20.0, 30.0 }, Column(t, "avg"));
 		}
 
 		[Fact]
@@ -178,6 +181,16 @@ namespace Alrivio.Tests
 			DataTable t = ds.Tables["SHOP.cust"];
 			Assert.Equal(5, t.Rows.Count);
 			Assert.Equal(2, t.Select("[SHOP.ord.total] > 0 AND [SHOP.cust.name] = 'Ann'").Length);
+
+			// each of Ann's two orders meets both of her payments
+			AddType(pond, "pay", "cust:int32", "paid:int32");
+			int ann = (int)t.Select("[SHOP.cust.name] = 'Ann'")[0]["SHOP.cust.key"];
+			Add(pond, "pay", "cust", ann, "paid", 1);
+			Add(pond, "pay", "cust", ann, "paid", 2);
+			b = new FishnetBuilder("SHOP.ord");
+			b.Combine(0, "SHOP.ord.cust", b.AddTypedTable("SHOP.pay", int.MaxValue), "SHOP.pay.cust");
+			t = pond.CatchFish(b.Fishnet).Tables["SHOP.ord"];
+			Assert.Equal(4, t.Select("[SHOP.ord.cust] = " + ann).Length);
 
 			b = new FishnetBuilder("SHOP.cust");
 			b.FilterEquals(0, "SHOP.cust.city", "Oslo", null);
@@ -294,6 +307,17 @@ namespace Alrivio.Tests
 			inFilter.Values = new object[] { 5, 500, 1199 };
 			b.AddStep(0, inFilter);
 			Assert.Equal(new object[] { 5, 500, 1199 }, Column(Catch(b, "SHOP.num"), "SHOP.num.n"));
+
+			// no key passes the indexed filter; the steps after it still shape the table
+			b = new FishnetBuilder("SHOP.num");
+			b.FilterRange(0, "SHOP.num.n", true, false, "5000", null, "6000", null);
+			AxCalcTableStep calc = new AxCalcTableStep(null);
+			calc.Formula = "twice = #SHOP.num.n * 2";
+			calc.Primitive = AxPrimitive.INT32;
+			b.AddStep(0, calc);
+			AxDataTable none = Catch(b, "SHOP.num");
+			Assert.Empty(none.Rows);
+			Assert.Contains("twice", none.Columns.Cast<DataColumn>().Select(c => c.ColumnName));
 		}
 
 		[Fact]
