@@ -111,6 +111,18 @@ namespace Alrivio.Tests
 				Hashtable again = ff.LoadFish(t, (int)a["key"]);
 				Assert.Equal("short", again["note"]);
 				Assert.Null(again["pic"]);
+
+				// the block table grows over the first blocks of the file
+				for (int i = 0; i < 30; i++)
+				{
+					AxProposedCompoundType more = new AxProposedCompoundType();
+					more.Name = "more" + i;
+					more.Properties.Add(Prop("n", "int32"));
+					ff.CreateFish(ff.AddType(more), null);
+				}
+				ff.Close();
+				ff = new AxFishFile(path);
+				Assert.Equal("short", ff.LoadFish(ff.GetAxisType("thing"), (int)a["key"])["note"]);
 			}
 			finally
 			{
@@ -235,6 +247,31 @@ namespace Alrivio.Tests
 					info.AffectedTypes[0].Fields.First(f => f.FieldName == "flag").ChangeMode);
 				Assert.Throws<Exception>(() => ff.ChangeType(t, p, info, null));
 				Assert.Equal(true, ff.LoadFish(ff.GetAxisType("thing"), key)["flag"]);
+
+				// a value that does not convert stops the change; the records stay under the old type
+				p = new AxProposedCompoundType(ff.GetAxisType("thing"));
+				p.Properties[p.Properties.FindIndex(x => x.Name == "n64")] = Prop("n64", "int32");
+				info = ff.AnalyzeChangeType(ff.GetAxisType("thing"), p);
+				Assert.ThrowsAny<Exception>(() => ff.ChangeType(ff.GetAxisType("thing"), p, info, null));
+				Assert.Equal(1L << 40, ff.LoadFish(ff.GetAxisType("_old_thing"), key)["n64"]);
+
+				// a change of a type is carried into the type that embeds it
+				AxProposedCompoundType addr = new AxProposedCompoundType();
+				addr.Name = "addr";
+				addr.Properties.Add(Prop("city", "string", 0, 20));
+				AxCompoundType at = ff.AddType(addr);
+				AxProposedCompoundType person = new AxProposedCompoundType();
+				person.Name = "person";
+				person.Properties.Add(Prop("name", "string", 0, 20));
+				person.Properties.Add(Prop("home", "addr"));
+				Hashtable ann = new Hashtable();
+				ann["name"] = "Ann";
+				key = (int)ff.CreateFish(ff.AddType(person), ann)["key"];
+				p = new AxProposedCompoundType(at);
+				p.Properties.Add(Prop("zip", "string", 0, 10));
+				ff.ChangeType(at, p, ff.AnalyzeChangeType(at, p), null);
+				Assert.Equal("Ann", ff.LoadFish(ff.GetAxisType("person"), key)["name"]);
+				Assert.Contains("home.zip", ff.GetFieldInfo(ff.GetAxisType("person")).Select(f => f.Name));
 			}
 			finally
 			{
@@ -250,6 +287,8 @@ namespace Alrivio.Tests
 			Hashtable h = Values(5);
 			try
 			{
+				// a file that has issued no counter yet
+				ff.SaveCopyAs(copyPath);
 				AxCompoundType t = AddThing(ff);
 				ff.CreateFish(t, h);
 				ff.SaveCopyAs(copyPath);
