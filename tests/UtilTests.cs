@@ -27,6 +27,19 @@ namespace Alrivio.Tests
 			Expr e = new Expr("#qty * 2 > 5");
 			e.EvalVariable += (sender, prefix, ident, tag) => ident == "qty" ? (object)3 : null;
 			Assert.Equal(true, e.Calc());
+
+			// two int32 results of functions, and a decimal literal under a comma culture
+			Expr product = new Expr("length(\"ab\") * length(\"abc\") + 0.5");
+			System.Globalization.CultureInfo culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+			System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+			try
+			{
+				Assert.Equal(6.5, product.Calc());
+			}
+			finally
+			{
+				System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+			}
 		}
 
 		static AxDataTable MakeTable(AxDataSet ds)
