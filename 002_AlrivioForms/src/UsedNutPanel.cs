@@ -86,9 +86,9 @@ namespace Alrivio.Forms {
 
 		protected void doOpen() {
 			onStartingDialog();
-			NutBase nounderedit;
+			NutBase nutUnderEdit;
 			try {
-				nounderedit = usedNut.Resolve(nutGroup, owningNut);
+				nutUnderEdit = usedNut.Resolve(nutGroup, owningNut);
 			} catch (Exception e) {
 				MessageForm.ShowOK(e.Message, (string)null, e);
 				onEndingDialog();
@@ -98,15 +98,15 @@ namespace Alrivio.Forms {
 			Form owningFormToOpenOn = usedNut.IsNested ? owningForm : null;
 			onEndingDialog();
 
-			nutWindowManager.OpenNutWindow(nounderedit, owningFormToOpenOn, NutEditingContext.DesignFirst, null, null);
+			nutWindowManager.OpenNutWindow(nutUnderEdit, owningFormToOpenOn, NutEditingContext.DesignFirst, null, null);
 		}
 
 		protected override void doHandleMenuItem(int menuTag, NutType ntype) {
 			if (whichLinkClicked == 1) {
 				// Link 1 means Create: the new object is wrapped, reported, and opened right away
 				// for editing.
-				NutBase newNounderedit = createNutByType(ntype);
-				usedNut = new NutBase.UsedNut(newNounderedit);
+				NutBase newNutUnderEdit = createNutByType(ntype);
+				usedNut = new NutBase.UsedNut(newNutUnderEdit);
 				onUsedNutCreated(usedNut);
 				onChanged();
 				doOpen();
