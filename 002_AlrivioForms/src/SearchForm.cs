@@ -87,7 +87,7 @@ namespace Alrivio.Forms {
 				List<AxFishRef> matches = typeRef.Search(eTerm.Text, mode);
 				if (matches.Count == 0) {
 					showMessage(NOMATCHMESSAGE);
-				} else if (matches.Count >= 500) {
+				} else if (matches.Count >= AxTypeRef.MAXVISIBLE) {
 					showMessage(EXCEEDMESSAGE);
 				} else {
 					showMessage("");
