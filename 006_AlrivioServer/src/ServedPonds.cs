@@ -134,7 +134,7 @@ namespace Alrivio.Server
                 // No control singleton: create one
                 AxCompoundType t = this.ConfigPond.GetLocalAxisType("control");
                 Hashtable h = this.ConfigPond.CreateFish(t);
-                h["port"] = "3569";
+                h["port"] = AxListener.DEFAULTPORT;
                 this.ConfigPond.SaveFish(t, h);
                 ds = this.ConfigPond.CatchFish("control", 1, null);
             }
