@@ -404,15 +404,7 @@ namespace Alrivio.Server
 			AxConnection con = beginServeRequest(sesKey, true);
 			try
 			{
-				if(con.UserName==null)
-				{ // guest access
-					if(!typeName.EndsWith("^^dbprop") &&
-						!typeName.EndsWith("^axislink") &&
-						!typeName.EndsWith("^displaytype"))
-						throw new Exception("Can't load data in guest access mode");
-				}
-				else if(!con.Superuser && typeName.EndsWith("^user"))
-					throw new Exception("Only the super account can load user information");
+				checkReadRights(con, con.ServedPond.AxisID+"."+typeName);
 				lock(con.ServedPond)
 				{
 					AxPond pond = con.ServedPond.Pond;
@@ -514,20 +506,9 @@ namespace Alrivio.Server
 				if(net.AllTables.Count!=1)
 					throw new Exception("Can't inspect type name of fishnet");
 				string ts = ((AxTypedTableDef) net.AllTables[0]).AxisType;
-				if(con.UserName==null)
-				{ // guest access
-					if(!ts.EndsWith(".^^dbprop") &&
-						!ts.EndsWith(".^axislink") &&
-						!ts.EndsWith(".^displaytype"))
-						throw new Exception("Can't load data in guest access mode");
-				}
-				else if(!con.Superuser)
-				{
-					bool isUserType = false;
-					try{isUserType = ts.EndsWith("^user");}catch{throw new Exception("Can't inspect type name of fishnet");}
-					if(isUserType)
-						throw new Exception("Only the super account can load user information");
-				}
+				if(ts==null)
+					throw new Exception("Can't inspect type name of fishnet");
+				checkReadRights(con, ts);
 
 				AxDataTable dt;
 				lock(con.ServedPond)
@@ -553,6 +534,23 @@ namespace Alrivio.Server
 				endServeRequest(con);
 			}
 			return con.SimpleLoadResult.Length;
+		}
+
+		/// <summary>
+		/// A guest reads only the database settings, links and display types of the qualified type
+		/// name; only the super account reads the users.
+		/// </summary>
+		private static void checkReadRights(AxConnection con, string qualifiedTypeName)
+		{
+			if(con.UserName==null)
+			{ // guest access
+				if(!qualifiedTypeName.EndsWith(".^^dbprop") &&
+					!qualifiedTypeName.EndsWith(".^axislink") &&
+					!qualifiedTypeName.EndsWith(".^displaytype"))
+					throw new Exception("Can't load data in guest access mode");
+			}
+			else if(!con.Superuser && qualifiedTypeName.EndsWith("^user"))
+				throw new Exception("Only the super account can load user information");
 		}
 
 		// Return value: Chunk of byte[] which are being transferred
