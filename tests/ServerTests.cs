@@ -61,6 +61,7 @@ namespace Alrivio.Tests
 			item.Properties.Add(new AxProperty("name", "string", "name", "", 0, 32, false));
 			item.Properties.Add(new AxProperty("note", "string", "note", "", 0, 2000, false));
 			item.Properties.Add(new AxProperty("sold", "datetime", "sold", ""));
+			item.Properties.Add(new AxProperty("due", "date", "due", ""));
 			AxCompoundType it = shop.AddType(item);
 			Hashtable[] items = new Hashtable[150];
 			for (int i = 0; i < items.Length; i++)
@@ -269,11 +270,13 @@ namespace Alrivio.Tests
 				created = (int)h["key"];
 				h["name"] = "new";
 				h["sold"] = sold;
+				h["due"] = new AxDate(sold);
 				Assert.True(pond.SaveFish(item, h));
 				Assert.Equal((short)2, h["^ver"]);
 				Hashtable loaded = pond.LoadFish(item, created);
 				Assert.Equal("new", loaded["name"]);
 				Assert.Equal(sold, loaded["sold"]);
+				Assert.Equal(new AxDate(sold), loaded["due"]);
 				deleted = (int)pond.CatchFish("item", 1, null).Tables[0].Rows[0]["SHOP.item.key"];
 				pond.DeleteFish(item, deleted);
 				pond.Close();

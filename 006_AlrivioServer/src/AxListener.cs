@@ -143,6 +143,7 @@ namespace Alrivio.Server
 		{
 			BinaryFormatter bf = new BinaryFormatter(null, 
 				new StreamingContext(StreamingContextStates.Remoting));
+			bf.Binder = new PayloadBinder();
 			MemoryStream ms = new MemoryStream(enc, false);
 			object deserializedObject = null;
 			using(CryptoStream cs = new CryptoStream(ms, con.Crypto.CreateDecryptor(), CryptoStreamMode.Read))
@@ -150,6 +151,22 @@ namespace Alrivio.Server
 				deserializedObject = bf.Deserialize(cs);
 			}
 			return deserializedObject;
+		}
+
+		/// <summary>
+		/// A client's payload is a string or a record of property values, so only those types are
+		/// read back; DBNull travels as a UnitySerializationHolder.
+		/// </summary>
+		private sealed class PayloadBinder : SerializationBinder
+		{
+			public override Type BindToType(string assemblyName, string typeName)
+			{
+				Type t = Type.GetType(typeName + ", " + assemblyName);
+				if (t != null && (t == typeof(Hashtable) || t == typeof(AxDate) || t == typeof(DateTime) || t == typeof(decimal) ||
+					t.IsPrimitive || typeName == "System.UnitySerializationHolder"))
+					return t;
+				throw new SerializationException("A client may not send an object of type " + typeName);
+			}
 		}
 
 		public override object InitializeLifetimeService()
