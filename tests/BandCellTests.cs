@@ -167,8 +167,10 @@ namespace Alrivio.Tests
 			nest.Hyperlink.Args = new NameValueCollection { { "a", "1" } };
 			nest.Hyperlink.DataSourceOverride = new NutDataSource(NutDataSourceKind.Fishnet, "t", new NutBase.UsedNut("X.F"));
 			list.Repeater.Cells.Add(nest);
+			list.DataSource = new NutDataSource(NutDataSourceKind.AllOfOneType, "t", (NutBase.UsedNut)null);
 
 			ListNut copy = (ListNut)list.Clone();
+			copy.DataSource.TableName = "u";
 			CellNest nestCopy = (CellNest)copy.Repeater.Cells[0];
 			nestCopy.Hyperlink.Args["a"] = "2";
 			nestCopy.Hyperlink.DataSourceOverride.TableName = "u";
@@ -178,7 +180,7 @@ namespace Alrivio.Tests
 			Assert.NotSame(nest, nestCopy);
 			Assert.NotSame(nest.Hyperlink, nestCopy.Hyperlink);
 			Assert.NotSame(nest.Hyperlink.Target.Resolve(null, list), nestCopy.Hyperlink.Target.Resolve(null, copy));
-			Assert.Equal(new object[] { "1", "t", 0 }, new object[] { nest.Hyperlink.Args["a"], nest.Hyperlink.DataSourceOverride.TableName, nest.GridX });
+			Assert.Equal(new object[] { "1", "t", 0, "t" }, new object[] { nest.Hyperlink.Args["a"], nest.Hyperlink.DataSourceOverride.TableName, nest.GridX, list.DataSource.TableName });
 		}
 
 		[Fact]

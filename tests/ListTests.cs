@@ -399,6 +399,59 @@ namespace Alrivio.Tests
 				new object[] { name.FillColor, city.FillColor, name.TopInset, name.LeftInset, city.RightInset, name.LeftColor.ToArgb(), city.RightColor.ToArgb() });
 			Assert.Equal(new[] { 3, 6, 3, 6 }, new[] { name.MinLines, name.MaxLines, city.MinLines, city.MaxLines });
 			Assert.True(nut.IsDirty);
+
+			// the pointer goes from the top margin, where a click adds a column, straight onto the
+			// name cell's control: a click there selects the cell
+			Select(band, 3, 3, 2);
+			MethodInfo mouse = typeof(Control).GetMethod("OnMouseMove", BindingFlags.Instance | BindingFlags.NonPublic);
+			mouse.Invoke(band, new object[] { new MouseEventArgs(MouseButtons.None, 0, band.BandController.GetGridX(2) - 5, 3, 0) });
+			Control nameControl = band.BandController.Cells.Single(c => c.CellDef == name).DesignControl;
+			typeof(Control).GetMethod("OnMouseDown", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(nameControl,
+				new object[] { new MouseEventArgs(MouseButtons.Left, 1, 2, 2, 0) });
+			typeof(Control).GetMethod("OnMouseUp", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(band,
+				new object[] { new MouseEventArgs(MouseButtons.Left, 1, nameControl.Left + 2, nameControl.Top + 2, 0) });
+			Assert.Equal(new[] { 2, 2, 2, 2, 2 }, new[] { name.GridX, band.SelX1, band.SelX2, band.SelY1, band.SelY2 });
+		}
+
+		[Fact]
+		public void CodeAndReferenceEditorsKeepAValueTheyCannotShow()
+		{
+			Font font = SystemFonts.DefaultFont;
+			DataTable cust = pond.CatchFish("cust", int.MaxValue, null).Tables[0];
+			DataRow bob = cust.Select("[SHOP.cust.city] = 'Rome'")[0];
+			CodeListCellPainter code = new CodeListCellPainter(new CellData(), null, cust.Columns["SHOP.cust.city"], false, new ControlString("c:code\tO=Oslo"), font);
+			code.PopulateControl(bob);
+			Assert.False(code.SaveValue(bob));
+			AxParameter town = new AxParameter("town", "Town", false, false, AxPrimitive.STRING, null, null);
+			town.SingleValue = "Rome";
+			CodeListParamCellPainter codeParam = new CodeListParamCellPainter(town, font, null, new ControlString("c:code\tO=Oslo"));
+			codeParam.PopulateControl();
+			codeParam.ShowControl(mdi, new Rectangle(0, 0, 100, 20));
+			codeParam.SaveValue();
+			Assert.Equal("Rome", town.SingleValue);
+
+			// a reference whose database isn't linked here: its references can't be loaded
+			DataTable visits = new DataTable();
+			DataColumn who = visits.Columns.Add("who", typeof(int));
+			AxDataTable.SetColumnProperty(who, "axisid", "ELSEWHERE");
+			AxDataTable.SetColumnProperty(who, "type", "cust");
+			DataRow visit = visits.Rows.Add(5);
+			ReferenceListCellPainter reference = new ReferenceListCellPainter(new CellData(), null, who, pond, false, font);
+			reference.PopulateControl(visit);
+			Assert.False(reference.SaveValue(visit));
+			Assert.Equal(5, visit["who"]);
+			// a reference parameter that is not set yet is saved as no reference
+			AxParameter customer = new AxParameter("customer", "Customer", false, true, AxPrimitive.KEY, "SHOP.cust", null);
+			ReferenceListParamCellPainter refParam = new ReferenceListParamCellPainter(customer, font, null, pond);
+			refParam.PopulateControl();
+			refParam.SaveValue();
+			Assert.Equal(0, customer.SingleValue);
+			AxParameter visitor = new AxParameter("visitor", "Visitor", false, true, AxPrimitive.KEY, "ELSEWHERE.cust", null);
+			visitor.SingleValue = 5;
+			refParam = new ReferenceListParamCellPainter(visitor, font, null, pond);
+			refParam.PopulateControl();
+			refParam.SaveValue();
+			Assert.Equal(5, visitor.SingleValue);
 		}
 
 		[Fact]

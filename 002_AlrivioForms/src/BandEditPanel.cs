@@ -829,6 +829,7 @@ namespace Alrivio.Forms {
 		// = = = =
 		private void childControl_MouseDown(object sender, MouseEventArgs e) {
             Capture = true;
+			mouseCanOp = ' ';	// a click on a cell's control is no margin operation, whatever the last move over the panel offered
 			OnMouseDown(new MouseEventArgs(e.Button, e.Clicks, e.X + ((Control) sender).Left, e.Y + ((Control) sender).Top, e.Delta));
 		}
 		protected override void OnPaint(PaintEventArgs e) {

@@ -443,8 +443,10 @@ namespace Alrivio.Forms {
 		}
 
 		public override void SaveValue() {
-			CodeListItem item = (CodeListItem)ctrl.EditValue;
-			param.SingleValue = item.Code;
+			// A value that matches no code leaves no item selected, and the parameter keeps it.
+			CodeListItem item = ctrl.EditValue as CodeListItem;
+			if (item != null)
+				param.SingleValue = item.Code;
 		}
 
 		public override void Paint(Graphics g, Rectangle cellRect, Rectangle dataRect, Rectangle visibleRect, bool isForPrint) {
@@ -563,9 +565,12 @@ namespace Alrivio.Forms {
 		}
 
 		public override void SaveValue() {
+			// Without the references the editor was not populated, so the parameter is kept.
+			if (typeRef == null)
+				return;
 			// Typed text that matches no item is refused; only a chosen item or an empty value can
 			// be saved.
-			if (ctrl.EditValue is string)
+			if (ctrl.EditValue is string && ((string)ctrl.EditValue).Length > 0)
 				throw new Exception("Must choose a value from the list");
 			AxFishRef fish = ctrl.EditValue as AxFishRef;
 			// No selection is saved as 0, the no-reference value.

@@ -90,10 +90,9 @@ namespace Alrivio.Forms
 
         public override bool SaveValue(DataRow row)
         {
-            // EditValue is cast to a list item, so text typed outside the list makes this cast
-            // fail.
-            CodeListItem item = (CodeListItem)ctrl.EditValue;
-            if (row[column].Equals(item.Code)) return false;
+            // A value that matches no code leaves no item selected, and the stored value is kept.
+            CodeListItem item = ctrl.EditValue as CodeListItem;
+            if (item == null || row[column].Equals(item.Code)) return false;
             row[column] = item.Code;
             return true;
         }
@@ -320,6 +319,8 @@ namespace Alrivio.Forms
 
         public override bool SaveValue(DataRow row)
         {
+            // Without the references the editor was not populated, so the stored key is kept.
+            if (typeRef == null) return false;
             // The popup is closed first so a pending selection in it is taken into EditValue
             // before it is read.
             ctrl.ClosePopup();

@@ -94,9 +94,12 @@ namespace Alrivio.Forms {
 		}
 
 		public override NutBase Clone() {
-			// Bands are cloned one by one after base.Clone so the copy gets bands of its own; a
-			// null band is left as base.Clone set it.
+			// Bands and the data source are cloned one by one after base.Clone so the copy gets its
+			// own; a null one is left as base.Clone set it.
 			ListNut result = (ListNut)base.Clone();
+			if (DataSource != null) {
+				result.DataSource = DataSource.Clone();
+			}
 			if (Repeater != null) {
 				result.Repeater = Repeater.Clone();
 			}

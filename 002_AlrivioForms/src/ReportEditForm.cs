@@ -135,10 +135,10 @@ namespace Alrivio.Forms
 				{ reportNut.PaperSize = new PrintDocument().PrinterSettings.DefaultPageSettings.PaperSize;}
 				ePaperSize.Text = reportNut.PaperSize.PaperName;
 				eLandscape.Checked = reportNut.Landscape;
+				if( reportNut.Margins == null) reportNut.Margins = new Margins();
 				// The combo already shows the stored paper name, so this only refreshes the size
 				// fields, page extents and margin sliders, without marking the report dirty.
 				handleChangedPageSize( false, 0, 0, false);
-				if( reportNut.Margins == null) reportNut.Margins = new Margins();
 				setupMarginSliders();
 				// Called directly so the sliders are placed before any scrolling happens. The
 				// handler ignores its arguments.
