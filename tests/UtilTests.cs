@@ -27,6 +27,8 @@ namespace Alrivio.Tests
 			Expr e = new Expr("#qty * 2 > 5");
 			e.EvalVariable += (sender, prefix, ident, tag) => ident == "qty" ? (object)3 : null;
 			Assert.Equal(true, e.Calc());
+			// each search word is matched as written
+			Assert.Equal(-2L, new Expr("matchf(\"1+1 (c)\", \"1+1 (c)\")").Calc());
 
 			// two int32 results of functions, and a decimal literal under a comma culture
 			Expr product = new Expr("length(\"ab\") * length(\"abc\") + 0.5");
@@ -40,6 +42,20 @@ namespace Alrivio.Tests
 			{
 				System.Threading.Thread.CurrentThread.CurrentCulture = culture;
 			}
+		}
+
+		[Fact]
+		public void ApplyGivesArgumentsToSingleValuedParameters()
+		{
+			AxParameterShed shed = new AxParameterShed();
+			shed.Add(new AxParameter("city", "City", false, false, AxPrimitive.STRING, null, null), false, true);
+			shed.Add(new AxParameter("cities", "Cities", true, false, AxPrimitive.STRING, null, null), false, true);
+			AxArgumentSet args = new AxArgumentSet();
+			args["city"] = "Oslo";
+			args["cities"] = "Rome";
+			shed.Apply(args);
+			Assert.Equal("Oslo", shed.Get("city", true).SingleValue);
+			Assert.False(shed.Get("cities", true).IsSet);
 		}
 
 		static AxDataTable MakeTable(AxDataSet ds)
@@ -94,6 +110,10 @@ namespace Alrivio.Tests
 				XmlElement child = (XmlElement)rec.SelectSingleNode("Record");
 				Assert.Equal("true", ((XmlElement)child.SelectSingleNode("parent")).GetAttribute("ReferenceParent"));
 				Assert.Equal("n1", child.SelectSingleNode("note").InnerText);
+				// the whole data set: the child record stands once, under its parent
+				ds.AxWriteXml(path, true);
+				doc.Load(path);
+				Assert.Single(doc.SelectNodes("//Record[@RecordType='A.c']"));
 			}
 			finally
 			{

@@ -30,11 +30,12 @@ namespace Alrivio.Util
 
         public void AxWriteXml(XmlWriter w, bool includeChildRows)
         {
-            // Every table is exported on its own, so with includeChildRows a child table's rows
-            // can appear both nested under their parents and again at the top level.
+            // With includeChildRows a child table's rows are written nested under their parents,
+            // so the child table is not written again at the top level.
             w.WriteStartElement("axisbase1");
             foreach (AxDataTable tab in Tables)
             {
+                if (includeChildRows && tab.ParentRelations.Count > 0) continue;
                 tab.axWriteXml(w, null, includeChildRows, null);
             }
             w.WriteEndElement();

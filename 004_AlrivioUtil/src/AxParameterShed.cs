@@ -119,9 +119,10 @@ public void Apply(AxArgumentSet us) {
     foreach (AxParameter p in plist) {
 
         object o = us[p.Name];
-        if (o != null) {
-            // We don't check to see whether the datatype matches, because it doesn't make much difference.
-            // It will be checked again and cast to the correct type when it's used so no problems can result.
+        // An argument is a single value, so a multi-valued parameter keeps its values.
+        if (o != null && !p.IsMultiple) {
+            // The datatype isn't checked here: the SingleValue setter converts a numeric value
+            // and refuses a value of another type.
             p.SingleValue = o;
         }
     }

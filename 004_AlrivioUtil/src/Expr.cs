@@ -1017,7 +1017,7 @@ public class Expr {
       string[] sa = ((string) args[1]).Split(new char[] {' '}, System.StringSplitOptions.RemoveEmptyEntries);
       int count = 0;
       foreach (string s in sa) {
-        Regex r = new Regex(".*"+s.Replace("\\", "\\\\")+".*", RegexOptions.IgnoreCase);
+        Regex r = new Regex(".*"+Regex.Escape(s)+".*", RegexOptions.IgnoreCase);
         if (r.IsMatch((string) args[0])) {
           count++;
         }
