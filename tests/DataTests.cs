@@ -155,6 +155,10 @@ namespace Alrivio.Tests
 			Assert.Equal(new object[] { 80L, 120L }, Column(t, "sum"));
 			Assert.Equal(new object[] { 2, 2 }, Column(t, "n"));
 			Assert.Equal(new object[] { 20.0, 30.0 }, Column(t, "avg"));
+
+			// the designer's check refuses an output that sums a column the table doesn't have
+			agg.AddOutput("SHOP.cust.amout", AggregateKind.Sum, "bad");
+			Assert.Throws<AxTableStepException>(() => b.Fishnet.Verify(pond, null, null, new AxParameterShed(), 0));
 		}
 
 		[Fact]

@@ -82,6 +82,13 @@ namespace Alrivio.Data
             AddColsNoDups(UsedColumns, found, false);
             foreach (OutputDef od in Outputs)
             {
+                // A count takes no input column; every other output names one that must exist.
+                if (od.Aggregation != AggregateKind.Count)
+                {
+                    found = ColumnsByName(new string[] { od.ColumnName }, priorResultColumns);
+                    CheckNullCols(found, "Summary column is invalid: " + od.ColumnName);
+                    AddColsNoDups(UsedColumns, found, false);
+                }
                 AxFieldInfo fi = new AxFieldInfo(od.OutputColumnName, AxPrimitive.DECIMAL, null);
                 t.BaseColumns.Add(fi);
             }
